@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace IntelligentClass.Model.Base.Platform
+{
+    internal class Hdkt
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ObriRex
+{
+	/// <summary>
+	/// Notified each time a Packet is created.
+	/// </summary>
+	public interface PacketListener 
+	{
+	    void onCreatePacket(Packet packet);
+	}
+}
