@@ -8,7 +8,7 @@ namespace System
     /// <summary>
     /// 字符串静态帮助类
     /// </summary>
-    static class StringExtensions
+    public static class StringExtensions
     {
         #region 文本处理相关方法
 

@@ -2,6 +2,7 @@ using IntelligentClass.CommonData.Model;
 using IntelligentClass.Logger;
 using Newtonsoft.Json;
 using System;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 

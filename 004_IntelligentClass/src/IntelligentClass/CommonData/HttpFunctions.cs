@@ -139,7 +139,7 @@ namespace IntelligentClass.CommonData
 
             try
             {
-                var result = await Main.HttpClient.PostAsync(url, param.ToString());
+                var result = await Main.HttpClient.PostAsync<string>(url, param.ToString());
                 var retObj = JObject.Parse(result);
                 // 判断是否成功
                 if (retObj.Value<string>("result") != "000000")
@@ -179,7 +179,7 @@ namespace IntelligentClass.CommonData
             };
 
             string url = Config.EduBrainTeacherAssistant.UrlCombine("/teacher-assistant/api/platformParams/get");
-            var result = await Main.HttpClient.PostAsync(url, param.ToString(), token);
+            var result = await Main.HttpClient.PostAsync<string>(url, param.ToString(), token);
             JToken res = JObject.Parse(result);
             var resLogin = res.Value<JObject>("data");
             return resLogin.ToObject<PlatformParams>();
@@ -255,7 +255,7 @@ namespace IntelligentClass.CommonData
             {
                 // Cancellation surfaces as an exception and is caught and logged below like any
                 // other error.
-                var httpResult = await _httpClient.RequestAsync(_CreateGzipRequest(url, param.ToString()), token);
+                var httpResult = await _httpClient.RequestAsync<string>(_CreateGzipRequest(url, param.ToString()), token);
                 token.ThrowIfCancellationRequested();
 
                 JObject json = JObject.Parse(httpResult);
@@ -351,7 +351,7 @@ namespace IntelligentClass.CommonData
             string url = Config.Class_ListStudentUrl;
             try
             {
-                var httpResult = await _httpClient.RequestAsync(_CreateGzipRequest(url, reqObj.ToString()), token);
+                var httpResult = await _httpClient.RequestAsync<string>(_CreateGzipRequest(url, reqObj.ToString()), token);
                 token.ThrowIfCancellationRequested();
 
                 JObject json = JObject.Parse(httpResult);
@@ -452,7 +452,7 @@ namespace IntelligentClass.CommonData
                 new JProperty("end", 1000));
             try
             {
-                var resultStr2 = await Main.HttpClient.PostAsync(realStuQueryUrl, json.ToString(), token);
+                var resultStr2 = await Main.HttpClient.PostAsync<string>(realStuQueryUrl, json.ToString(), token);
                 var result = JObject.Parse(resultStr2);
                 // A reply without "userinfo" throws, and the error is logged below.
                 var resUserInfo = result.GetValue("userinfo").ToObject<List<Student>>();
@@ -540,7 +540,7 @@ namespace IntelligentClass.CommonData
 
             // userId is inserted into the path as is, without escaping.
             var realGrpQueryUrl = platformUrl + "/aamif/rest/user/" + userId + accessTokenHelp;
-            var reqStr = await Main.HttpClient.GetAsync(realGrpQueryUrl, token);
+            var reqStr = await Main.HttpClient.GetAsync<string>(realGrpQueryUrl, token);
 
             var json = JObject.Parse(reqStr);
             if (json.Value<string>("result") == "000000")
@@ -576,7 +576,7 @@ namespace IntelligentClass.CommonData
             };
             try
             {
-                var httpResult = await Main.HttpClient.PostAsync(Config.Class_CardConfigUrl, param.ToString(), token);
+                var httpResult = await Main.HttpClient.PostAsync<string>(Config.Class_CardConfigUrl, param.ToString(), token);
                 var resObj = JObject.Parse(httpResult);
                 if (resObj.Value<string>("result") == "000000")
                 {
@@ -590,7 +590,7 @@ namespace IntelligentClass.CommonData
                             new JProperty("orgId", user.OrgId),
                             new JProperty("userId", user.UserId),
                         };
-                        httpResult = await Main.HttpClient.PostAsync(cardUrl, param.ToString(), token);
+                        httpResult = await Main.HttpClient.PostAsync<string>(cardUrl, param.ToString(), token);
                         cardClasses = JsonConvert.DeserializeObject<List<CardClassModel>>(JObject.Parse(httpResult).GetValue("data").ToString());
                     }
                 }
@@ -629,7 +629,7 @@ namespace IntelligentClass.CommonData
 
 
                 string url = Config.Class_InterestListClassUrl(user) + "?accessToken=" + user.AccessToken;
-                var httpResult = await Main.HttpClient.PostAsync(url, param.ToString(), token);
+                var httpResult = await Main.HttpClient.PostAsync<string>(url, param.ToString(), token);
 
                 JObject json = JObject.Parse(httpResult);
                 if (json.GetValue("list") == null)
@@ -673,7 +673,7 @@ namespace IntelligentClass.CommonData
                 param.Add("start", 0);
                 param.Add("end", 1000);
                 string url = Config.Class_InterestListStudentUrl(user) + "?accessToken=" + user.AccessToken;
-                var httpResult = await Main.HttpClient.PostAsync(url, param.ToString(), token);
+                var httpResult = await Main.HttpClient.PostAsync<string>(url, param.ToString(), token);
                 JObject json = JObject.Parse(httpResult);
                 // A reply without a member list means an empty group. Students is left unset.
                 if (json.GetValue("memberList") == null)
@@ -704,7 +704,7 @@ namespace IntelligentClass.CommonData
         /// </summary>
         private static async Task<List<User7Org>> GetRealClass7Async(UserParam user, CancellationToken token = default)
         {
-            var reqStr = await Main.HttpClient.GetAsync(
+            var reqStr = await Main.HttpClient.GetAsync<string>(
                 Config.Class_ReadClass7Url(user) + "?user_id=" + user.UserId + "&accessToken=" + user.AccessToken, token);
             var json = JObject.Parse(reqStr);
             if (json.Value<string>("code") == "000000")
@@ -788,7 +788,7 @@ namespace IntelligentClass.CommonData
             string reqParams = await formContent.ReadAsStringAsync();
             try
             {
-                var resultStr = await Main.HttpClient.GetAsync(realStuQueryUrl + "?" + reqParams, token);
+                var resultStr = await Main.HttpClient.GetAsync<string>(realStuQueryUrl + "?" + reqParams, token);
                 JObject json = JObject.Parse(resultStr);
                 var student7s = JObject.Parse(resultStr).Value<JObject>("result").GetValue("member_list").ToObject<List<Student7>>();
                 foreach (var item in student7s)
@@ -845,7 +845,7 @@ namespace IntelligentClass.CommonData
 
 
                 string url = Config.Class_InterestListClass7Url(user) + "?" + reqParams;
-                var httpResult = await Main.HttpClient.GetAsync(url, token);
+                var httpResult = await Main.HttpClient.GetAsync<string>(url, token);
 
                 var json = JObject.Parse(httpResult);
                 interestClass = json.Value<JObject>("result").GetValue("group_list")?.
@@ -858,7 +858,7 @@ namespace IntelligentClass.CommonData
                 foreach (var item in interestClass)
                 {
                     taskList.Add(Task.Factory.StartNew(id => _LoadInterestStudents7Async(user, (InterestClass)id, token), item,
-                        token, TaskCreationOptions.None, TaskScheduler.Default));
+                        token, TaskCreationOptions.None, TaskScheduler.Default).Unwrap());
                 }
                 await Task.WhenAll(taskList);
             }
@@ -875,7 +875,7 @@ namespace IntelligentClass.CommonData
             {
                 // group_id is added to the URL without escaping.
                 string url = Config.Class_InterestListStudent7Url(user) + "?group_id=" + item.Id + "&accessToken=" + user.AccessToken;
-                var httpResult = await Main.HttpClient.GetAsync(url);
+                var httpResult = await Main.HttpClient.GetAsync<string>(url, CancellationToken.None);
                 var json = JObject.Parse(httpResult);
                 item.IsCloudLoaded = true;
                 // Unlike the 3.0 path, members are not filtered by user type. Only the teacher's
@@ -925,7 +925,7 @@ namespace IntelligentClass.CommonData
             // Fixed src and version values are sent along with the user's session and platform
             // codes.
             string url = Config.EduBrainResCourse.UrlCombine("/res-course/userTextBook/listUserTextBook");
-            var result = await Main.HttpClient.PostAsync(url, param.ToString(), token);
+            var result = await Main.HttpClient.PostAsync<string>(url, param.ToString(), token);
             JToken res = JObject.Parse(result);
             // Request errors and a missing "data" propagate to the caller.
             return (res.Value<JArray>("data")).ToObject<List<Book>>();
@@ -955,7 +955,7 @@ namespace IntelligentClass.CommonData
             string url = Config.EduBrainResCourse.UrlCombine("/res-course/resource/queryChapters");
             // ConfigureAwait(false) lets the parsing below run on a pool thread rather than the
             // calling thread.
-            var result = await Main.HttpClient.PostAsync(url, param.ToString(), token).ConfigureAwait(false);
+            var result = await Main.HttpClient.PostAsync<string>(url, param.ToString(), token).ConfigureAwait(false);
             var resObj = JObject.Parse(result);
             var resultCode = resObj.Value<string>("result");
             // A non-success code is logged and returns null. Request errors propagate.

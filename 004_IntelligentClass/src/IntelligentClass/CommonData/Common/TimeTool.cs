@@ -25,15 +25,11 @@ namespace IntelligentClass.CommonData.Common
             }
         }
 
-        /// <summary>
-        /// Until a remote time is set the stopwatch has never run, so Now stays at the time the
-        /// type was initialized.
-        /// </summary>
         public static DateTime Now => _remoteTime.Add(_Stopwatch.Elapsed);
 
         public static long CurrentTimeMillis => (long)(Now.ToUniversalTime() - new DateTime(1970, 01, 01, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
 
-        private static Stopwatch _Stopwatch = new Stopwatch();
+        private static Stopwatch _Stopwatch = Stopwatch.StartNew();
 
         private static DateTime _remoteTime = DateTime.Now;
 
