@@ -22,6 +22,7 @@ using WelneVel.App.Modules.PPT;
 using WelneVel.App.Modules.Record;
 using WelneVel.App.Tools;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.DrawingBoard.Core.PageManager;
 using static WelneVel.CommonUtils.GlobalConstantCU;
 

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using WelneVel.App.Controls;
 using WelneVel.App.Modules.Edit.Model;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Common

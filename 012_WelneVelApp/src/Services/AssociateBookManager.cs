@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Modules.User.Model;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Services
 {

@@ -21,6 +21,7 @@ using WelneVel.App.Common;
 using WelneVel.App.Modules.Camera.Model;
 using WelneVel.App.Modules.Record;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Modules.Camera
 {

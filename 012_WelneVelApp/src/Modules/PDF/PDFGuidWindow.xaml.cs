@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Modules.PDF
 {

@@ -16,6 +16,7 @@ using SlimDX;
 using WelneVel.App.Common;
 using WelneVel.App.Controls;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.Threading.Tasks;
 
 namespace WelneVel.App.Modules.PDF

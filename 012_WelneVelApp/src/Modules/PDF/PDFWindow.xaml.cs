@@ -16,6 +16,7 @@ using System.Windows.Ink;
 using System.IO;
 using TELNERIO.Device.Pen;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.App.Controls;
 using WelneVel.App.Common;
 

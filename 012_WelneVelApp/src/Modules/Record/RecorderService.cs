@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using WelneVel.App.Common;
 using WelneVel.App.Tools;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Modules.Record
 {

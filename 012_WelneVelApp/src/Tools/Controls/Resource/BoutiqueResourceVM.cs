@@ -7,6 +7,7 @@ using WelneVel.App.Services;
 using WelneVel.App.Tools.Controls.Resource.Data;
 using WelneVel.App.Tools.Controls.Resource.Model;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.CommonUtils.ManageFileFolder;
 using WelneVel.DrawingBoard.Core.PageManager;
 using WelneVel.Transports;

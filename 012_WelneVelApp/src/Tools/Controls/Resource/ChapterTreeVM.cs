@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.Services;
 using WelneVel.App.Services;
 using WelneVel.App.Modules.User.Model;

@@ -9,6 +9,7 @@ using WelneVel.App.Modules.User.Model;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Services;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using WelneVel.App.Tools.Common;
