@@ -32,6 +32,7 @@ namespace IntelligentDesktop.Ipc
             if (bytes.Length > MaxMessageSize)
             {
                 Log.Error($"接收数据长度 {bytes.Length} 大于 {MaxMessageSize}，返回");
+                return;
             }
 
             var ms = new MemoryStream(bytes);
