@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using WelneVel.CommonUtils;
+using Logger = WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.Setup
 {
