@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using WelneVel.App.Controls;
 using WelneVel.CommonUtils;
+using ManageFileFolder = WelneVel.CommonUtils.ManageFileFolder;
 using WelneVel.CommonUtils.Logger;
 using WelneVel.DrawingBoard.BasicElements.FileControls;
 using WelneVel.DrawingBoard.BasicElements.FileControls.View;

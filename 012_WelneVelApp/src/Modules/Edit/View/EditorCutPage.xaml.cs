@@ -30,6 +30,7 @@ using WelneVel.App.Modules.Present.ViewModel;
 using WelneVel.App.Thread;
 using WelneVel.App.Update;
 using WelneVel.CommonUtils;
+using StringExtensions = WelneVel.CommonUtils.StringExtensions;
 using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.CommonUtils.Async;
 using WelneVel.CommonUtils.Communication.Enums;
