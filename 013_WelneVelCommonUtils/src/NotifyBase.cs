@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Linq.Expressions;
 
 namespace WelneVel.CommonUtils
@@ -7,18 +6,16 @@ namespace WelneVel.CommonUtils
     /// <summary>
     /// Base for data models that raise PropertyChanged by name or by a property expression.
     /// </summary>
-    public class NotifyBase : INotifyPropertyChanged
+    public class NotifyBase : ObservableObject
     {
-        public event PropertyChangedEventHandler PropertyChanged;
-
         public void RaisePropertyChanged(string propertyName)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            Notify(propertyName);
         }
 
         protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
         {
-            RaisePropertyChanged(ObjectExtensions.GetMemberName(property.Body));
+            OnPropertyChanged(property);
         }
     }
 }
