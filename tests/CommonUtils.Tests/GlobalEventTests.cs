@@ -15,12 +15,14 @@ namespace CommonUtils.Tests
         [Fact]
         public void FireEvent_CallsSubscribersUntilUn()
         {
+            var suffix = "!";
             GlobalEvent.On("test-un", OnNoArgs);
+            GlobalEvent.On("test-un", () => _calls.Add("closure" + suffix));
             GlobalEvent.FireEvent("test-un");
             GlobalEvent.Un("test-un", this);
             GlobalEvent.FireEvent("test-un");
 
-            Assert.Equal(new[] { "none" }, _calls);
+            Assert.Equal(new[] { "none", "closure!" }, _calls);
         }
 
         [Fact]
