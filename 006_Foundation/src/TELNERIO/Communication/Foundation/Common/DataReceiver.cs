@@ -37,7 +37,7 @@ namespace TELNERIO.Communication.Foundation.Common
             {
                 case CommunicationProtocolType.UDP:
                     // The UDP listener gets no port here, unlike the command pipe.
-                    udpListener = new Communication.Foundation.UDP.ReliableUnicastReceiver(1024, 100);
+                    udpListener = new Communication.Foundation.UDP.ReliableUnicastReceiver(1024u, 100u);
                     udpListener.DataReceived += new Action<byte[], IPEndPoint>(Listener_DataReceived);
                     break;
                 case CommunicationProtocolType.TCP:

@@ -17,8 +17,6 @@ using System.Net.Sockets;
 
 using System.IO;
 
-using TELNERIO.Toolkit.Command;
-
 using System.Threading;
 
 using TELNERIO.Communication.Foundation.Logger;

@@ -15,10 +15,6 @@ using
 
      TELNERIO.Toolkit.Net;
 
-using
-
-    TELNERIO.Toolkit.Command;
-
 using System.Net.Sockets;
 
 using System.Net;
@@ -989,13 +985,15 @@ namespace TELNERIO.Communication.Foundation.TCP
 
                 //读取一批数据
 
-                receiveInfo.RecvLength += connectSocket.EndReceive(iar);
+                int readLength = connectSocket.EndReceive(iar);
+
+                receiveInfo.RecvLength += readLength;
 
 
 
-                //判断对方是否断开连接
+                //判断对方是否断开连接（包括数据包未接收完时断开）
 
-                if (receiveInfo.RecvLength == 0)
+                if (readLength == 0)
 
                 {
 
@@ -1063,9 +1061,9 @@ namespace TELNERIO.Communication.Foundation.TCP
 
                     {
 
-                        //超出缓存大小
+                        //超出缓存大小：关闭连接
 
-                        return;
+                        throw new SocketException((int)SocketError.MessageSize);
 
                     }
 
@@ -1092,7 +1090,7 @@ namespace TELNERIO.Communication.Foundation.TCP
 
                         {
 
-                            return;
+                            throw new SocketException((int)SocketError.MessageSize);
 
                         }
 

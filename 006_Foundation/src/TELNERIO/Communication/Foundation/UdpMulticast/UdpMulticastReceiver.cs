@@ -131,7 +131,8 @@ namespace TELNERIO.Communication.Foundation.UdpMulticast
                             {
                                 client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                             }
-                            client.Client.Bind(new IPEndPoint(IPAddress.Parse(localIp), this.multicastPort));
+                            // 绑定任意地址：绑定单播地址的套接字收不到发往组播地址的数据包（网卡由加入组播时指定）
+                            client.Client.Bind(new IPEndPoint(IPAddress.Any, this.multicastPort));
 
                             if (udpReceiveBufferSize > 0)
                             {
