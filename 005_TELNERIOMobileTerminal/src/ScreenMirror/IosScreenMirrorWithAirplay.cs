@@ -12,6 +12,7 @@ using TELNERIO.Toolkit.Net;
 using TELNERIO.Toolkit.NetUtilities;
 using TELNERIO.Toolkit.Timer;
 using TELNERIO.Toolkit.Win32Wrapper;
+using User32 = TELNERIO.Toolkit.Win32Wrapper.User32;
 using System.Windows.Interop;
 using System.Diagnostics;
 using TELNERIO.Toolkit.Win32Wrapper.ApiMessage.WndMessage;
