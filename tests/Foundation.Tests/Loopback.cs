@@ -24,6 +24,18 @@ namespace Foundation.Tests
             return new IPEndPoint(IPAddress.Loopback, listening.Port);
         }
 
+        /// <summary>
+        /// Connects to a listener's port on 127.0.0.1; reads on the stream time out.
+        /// </summary>
+        public static TcpClient Connect(IPEndPoint listening, out NetworkStream stream)
+        {
+            TcpClient client = new TcpClient();
+            client.Connect(To(listening));
+            stream = client.GetStream();
+            stream.ReadTimeout = Timeout;
+            return client;
+        }
+
         public static byte[] Bytes(int length, int seed)
         {
             byte[] data = new byte[length];

@@ -24,14 +24,12 @@ namespace Foundation.Tests
         /// </summary>
         private class PhoneClient : IDisposable
         {
-            private readonly TcpClient client = new TcpClient();
+            private readonly TcpClient client;
             private readonly NetworkStream stream;
 
             public PhoneClient(IPEndPoint receiver)
             {
-                client.Connect(new IPEndPoint(IPAddress.Loopback, receiver.Port));
-                stream = client.GetStream();
-                stream.ReadTimeout = Loopback.Timeout;
+                client = Loopback.Connect(receiver, out stream);
             }
 
             public void Send(ushort tag, byte[] data)
@@ -145,11 +143,9 @@ namespace Foundation.Tests
             connector.ClientConnected += () => connected.Set();
             try
             {
-                using (TcpClient client = new TcpClient())
+                NetworkStream stream;
+                using (TcpClient client = Loopback.Connect(connector.LocalEndPoint, out stream))
                 {
-                    client.Connect(new IPEndPoint(IPAddress.Loopback, connector.LocalEndPoint.Port));
-                    NetworkStream stream = client.GetStream();
-                    stream.ReadTimeout = Loopback.Timeout;
                     Assert.True(connected.WaitOne(Loopback.Timeout));
 
                     byte[] message = Encoding.UTF8.GetBytes("{\"ip\":\"127.0.0.1\"}");

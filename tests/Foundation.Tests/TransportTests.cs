@@ -123,11 +123,9 @@ namespace Foundation.Tests
             receiver.StartReceive();
             try
             {
-                using (TcpClient client = new TcpClient())
+                NetworkStream stream;
+                using (TcpClient client = Loopback.Connect(receiver.LocalEndPoint, out stream))
                 {
-                    client.Connect(Loopback.To(receiver.LocalEndPoint));
-                    NetworkStream stream = client.GetStream();
-                    stream.ReadTimeout = Loopback.Timeout;
                     Loopback.WriteFrame(stream, new byte[] { 7, 0 }, new byte[] { 42 });
                     Assert.True(Loopback.Wait(() => token != null));
                     Assert.Equal(new byte[] { 7, 0 }, prefixSeen);
@@ -153,11 +151,9 @@ namespace Foundation.Tests
             receiver.StartReceive();
             try
             {
-                using (TcpClient client = new TcpClient())
+                NetworkStream stream;
+                using (TcpClient client = Loopback.Connect(receiver.LocalEndPoint, out stream))
                 {
-                    client.Connect(Loopback.To(receiver.LocalEndPoint));
-                    NetworkStream stream = client.GetStream();
-                    stream.ReadTimeout = Loopback.Timeout;
                     if (oversized)
                     {
                         // Announces 1000 bytes to a 64-byte buffer: the receiver must drop the connection.
