@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
@@ -11,13 +12,12 @@ namespace TELNERIO.Toolkit.NetUtilities
     {
         public NetworkInterfaceType NicType { get; set; }
         public string NicDesc { get; set; }
-        public string IpAddress { get; set; }
     }
 
     public static class LocalNetworkExtendHelper
     {
         /// <summary>
-        /// 每个已启用的非回环网卡上的每个IPv4地址各一项
+        /// 每个带有IPv4地址的已启用非回环网卡各一项
         /// </summary>
         public static List<LocalNetworkInfo> GetAllNetworkInfoByIpv4()
         {
@@ -26,11 +26,8 @@ namespace TELNERIO.Toolkit.NetUtilities
             {
                 if (nic.OperationalStatus != OperationalStatus.Up || nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
                     continue;
-                foreach (UnicastIPAddressInformation address in nic.GetIPProperties().UnicastAddresses)
-                {
-                    if (address.Address.AddressFamily == AddressFamily.InterNetwork)
-                        result.Add(new LocalNetworkInfo() { NicType = nic.NetworkInterfaceType, NicDesc = nic.Description ?? string.Empty, IpAddress = address.Address.ToString() });
-                }
+                if (nic.GetIPProperties().UnicastAddresses.Any(a => a.Address.AddressFamily == AddressFamily.InterNetwork))
+                    result.Add(new LocalNetworkInfo() { NicType = nic.NetworkInterfaceType, NicDesc = nic.Description ?? string.Empty });
             }
             return result;
         }
