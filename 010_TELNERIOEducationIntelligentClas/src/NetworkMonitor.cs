@@ -123,7 +123,7 @@ namespace TELNERIO.Education.IntelligentClass.Communication.Data
         /// 附加属性,必须是可以被Protobuf.AutoType序列化的
         /// </summary>
         [JsonProperty("additional")]
-        [ProtoMember(14)]
+        [ProtoMember(14, DynamicType = true)]
         public object Additional { get; set; }
 
         public NetworkMonitor()
