@@ -19,13 +19,13 @@ namespace IntelligentClass.CommonData
         internal static JxzsConfig JxzsConfig { get; private set; }
 
         /// <summary>
-        /// Each address falls back to its built-in domain when the configuration, its UrlDomain, or
-        /// the field itself is null.
+        /// Each address falls back to Main.ServerDomain, then to its built-in domain, when the
+        /// configuration, its UrlDomain, or the field itself is null.
         /// </summary>
-        internal static string EduBrainTeacherAssistant => JxzsConfig?.UrlDomain?.EduBrainTeacherAssistant ?? "https://assistant.gateway.example";
-        internal static string EduBrainResCourse => JxzsConfig?.UrlDomain?.EduBrainResCourse ?? "https://rescourse.gateway.example";
-        internal static string HdcourseDomainGateway => JxzsConfig?.UrlDomain?.HdcourseDomainGateway ?? "http://hdcourse.gateway.example";
-        internal static string ZhktapiDomainGateway => JxzsConfig?.UrlDomain?.ZhktapiDomainGateway ?? "http://zhktapi.gateway.example";
+        internal static string EduBrainTeacherAssistant => JxzsConfig?.UrlDomain?.EduBrainTeacherAssistant ?? Main.ServerDomain ?? "https://assistant.gateway.example";
+        internal static string EduBrainResCourse => JxzsConfig?.UrlDomain?.EduBrainResCourse ?? Main.ServerDomain ?? "https://rescourse.gateway.example";
+        internal static string HdcourseDomainGateway => JxzsConfig?.UrlDomain?.HdcourseDomainGateway ?? Main.ServerDomain ?? "http://hdcourse.gateway.example";
+        internal static string ZhktapiDomainGateway => JxzsConfig?.UrlDomain?.ZhktapiDomainGateway ?? Main.ServerDomain ?? "http://zhktapi.gateway.example";
 
         internal static async Task<bool> SetConfigAsync(CancellationToken token = default)
         {

@@ -22,6 +22,13 @@ namespace IntelligentClass.CommonData
         /// </summary>
         internal static HttpClient HttpClient { get; } = new DigitalBrainClient(TimeSpan.FromMilliseconds(20000));
 
+        /// <summary>
+        /// Server that stands in for the built-in domains (time, config and the domain fallbacks),
+        /// e.g. "http://127.0.0.1:8080" for a server on this machine. Null keeps the built-in
+        /// domains; the domains of the fetched config apply either way.
+        /// </summary>
+        public static string ServerDomain { get; set; }
+
         #endregion
 
         #region 公开方法

@@ -36,7 +36,7 @@ namespace IntelligentClass.CommonData.Common
         public static async Task SetRemoteTimeAsync(CancellationToken token)
         {
             HttpClient httpClient = new HttpClient();
-            string url = $"http://campus.api-gateway.example/brain-gateway/system/interface/api/timestamp";
+            string url = (Main.ServerDomain ?? "http://campus.api-gateway.example").UrlCombine("/brain-gateway/system/interface/api/timestamp");
             try
             {
                 string timeStr = await httpClient.GetAsync<string>(url, token);
@@ -50,7 +50,7 @@ namespace IntelligentClass.CommonData.Common
             catch (Exception ex)
             {
                 Log<Default>.Error($"校园大脑获取服务器时间失败 {url}，异常：{ex}");
-                var req = new HttpRequestMessage(HttpMethod.Head, "http://www.baidu.com");
+                var req = new HttpRequestMessage(HttpMethod.Head, Main.ServerDomain ?? "http://www.baidu.com");
                 var resp = await httpClient.SendAsync(req, HttpCompletionOption.ResponseHeadersRead);
                 RemoteTime = resp.Headers.Date.Value.LocalDateTime;
             }
