@@ -1,10 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InTheHand.Net;
-using InTheHand.Net.Sockets;
-using System.Drawing.Imaging;
-using CommDataStruct;
-using Ionic.Zip;
 
 namespace ObriRex
 {
@@ -36,8 +31,8 @@ namespace ObriRex
 			int xxx = xx % 74;
 			dot.x = dot.x + xxx * 221;
 			dot.y = dot.y + yy * 217;
-			this.gCur_x = (float)dot.x + (float)(dot.fx / 100);
-			this.gCur_y = (float)dot.y + (float)(dot.fy / 100);
+			this.gCur_x = (float)dot.x + (float)dot.fx / 100f;
+			this.gCur_y = (float)dot.y + (float)dot.fy / 100f;
 			// Force is a 16-bit little-endian value, with the low byte at 7 and the high byte at
 			// 8.
 			dot.force = (int)lpData[8] & 255;
@@ -234,8 +229,8 @@ namespace ObriRex
 			int xxx = xx % 74;
 			dot.x = dot.x + xxx * 221;
 			dot.y = dot.y + yy * 217;
-			this.gCur_x = (float)dot.x + (float)(dot.fx / 100);
-			this.gCur_y = (float)dot.y + (float)(dot.fy / 100);
+			this.gCur_x = (float)dot.x + (float)dot.fx / 100f;
+			this.gCur_y = (float)dot.y + (float)dot.fy / 100f;
 			dot.force = (int)lpData[8] & 255;
 			dot.force <<= 8;
 			dot.force += (int)lpData[7] & 255;
@@ -472,8 +467,8 @@ namespace ObriRex
 					this.gbFirstPtSkiped = true;
 					return;
 				}
-				this.gPre_x = (float)dot.x + (float)(dot.fx / 100);
-				this.gPre_y = (float)dot.y + (float)(dot.fy / 100);
+				this.gPre_x = (float)dot.x + (float)dot.fx / 100f;
+				this.gPre_y = (float)dot.y + (float)dot.fy / 100f;
 			}
 			this.pointZ = dot.force;
 			// Tilt angle is a 16-bit little-endian value in bytes 15..16.
@@ -765,8 +760,8 @@ namespace ObriRex
 			dot.timeLong = sec * 1000L + (long)((int)lpData[17] & 255) + (long)(((int)lpData[18] & 255) << 8);
 			if (!this.gbFirstDown && dot.force > 0)
 			{
-				this.gPre_x = (float)dot.x + (float)(dot.fx / 100);
-				this.gPre_y = (float)dot.y + (float)(dot.fy / 100);
+				this.gPre_x = (float)dot.x + (float)dot.fx / 100f;
+				this.gPre_y = (float)dot.y + (float)dot.fy / 100f;
 			}
 			this.pointZ = dot.force;
 			int tmpAngle = ((int)lpData[19] & 255) + ((int)lpData[20] & 255) * 256;

@@ -1,9 +1,4 @@
 using System;
-using InTheHand.Net;
-using InTheHand.Net.Bluetooth;
-using InTheHand.Net.Bluetooth.AttributeIds;
-using InTheHand.Net.Sockets;
-using Ionic.Zip;
 
 namespace ObriRex
 {

@@ -1,6 +1,4 @@
 using System;
-using InTheHand.Net.Bluetooth;
-using InTheHand.Net.Sockets;
 
 namespace ObriRex
 {

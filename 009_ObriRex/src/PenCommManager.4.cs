@@ -1,6 +1,4 @@
 using System;
-using System.Net.Sockets;
-using Ionic.Zip;
 
 namespace ObriRex
 {

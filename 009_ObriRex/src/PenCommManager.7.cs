@@ -1,36 +1,4 @@
 using System;
-using BTCOMM;
-
-using System.Windows.Forms;
-using Microsoft.Win32;
-using System.Security;
-using System.Security.Cryptography;
-using System.Net.NetworkInformation;
-using System.Net.Sockets;
-using Ionic.Zip;
-
-
-
-using System.Media;
-
-
-using System.Windows.Forms.VisualStyles;
-
-
-using System.Drawing;
-using System.Security.Permissions;
-
-
-
-using InTheHand.Net;
-using InTheHand.Net.Bluetooth;
-using InTheHand.Net.Sockets;
-
-
-using System.Drawing.Drawing2D;
-
-
-
 
 namespace ObriRex
 {

@@ -1,7 +1,4 @@
 using System;
-using System.Security.Cryptography;
-using System.Drawing;
-
 
 namespace ObriRex
 {
@@ -86,10 +83,9 @@ namespace ObriRex
                                 gOOID = gOyOID * 16 + gOxOID;
                                 gOSID = gOySID * 2 + gOxSID;
 
-                                // Branches on gSID, not on gOSID decoded just above, so the bit
-                                // layout follows whatever gSID already holds. Other values leave
-                                // BID, PID and position unchanged.
-                                switch (gSID)
+                                // The sheet id just decoded sets the bit layout. Other values
+                                // leave BID, PID and position unchanged.
+                                switch (gOSID)
                                 {
                                     case 0:
                                     case 1:

@@ -5,13 +5,6 @@ using System.Threading;
 
 using System.Net.Sockets;
 
-using System.Runtime.CompilerServices;
-
-using System.Runtime.Remoting.Messaging;
-
-
-
-
 namespace ObriRex {
     abstract public class PenCommRaw : PacketListener
 {
