@@ -437,7 +437,7 @@ namespace ObriRex
                         gFirstOfflineDots[0].fy = gOAbsfy;
                         gFirstOfflineDots[0].force = force;
                         gFirstOfflineDots[0].angle = angle;
-                        gFirstOfflineDots[0].timeLong = gTimeLong;
+                        gFirstOfflineDots[0].timeLong = gOfflineTimeLong;
                         gFirstOfflineDotsCnt++;
 
                         gbDownGot = true;
@@ -530,7 +530,7 @@ namespace ObriRex
                             gFirstOfflineDots[gPtPos].fy = gOAbsfy;
                             gFirstOfflineDots[gPtPos].force = force;
                             gFirstOfflineDots[gPtPos].angle = angle;
-                            gFirstOfflineDots[gPtPos].timeLong = gTimeLong;
+                            gFirstOfflineDots[gPtPos].timeLong = gOfflineTimeLong;
                            
                             gFirstOfflineDotsCnt++;
 
@@ -688,7 +688,7 @@ namespace ObriRex
                                             gPt3fy = gOAbsfy;
                                             gPt3Force = force;
                                             gPt3Angle = angle;
-                                            gPt3TimeLong = gTimeLong;
+                                            gPt3TimeLong = gOfflineTimeLong;
 
                                             if (gbDebug == true)
                                             {
@@ -750,7 +750,7 @@ namespace ObriRex
                                     gPt3fy = gOAbsfy;
                                     gPt3Force = force;
                                     gPt3Angle = angle;
-                                    gPt3TimeLong = gTimeLong;
+                                    gPt3TimeLong = gOfflineTimeLong;
 
                                     if (gbDebug == true)
                                     {
@@ -957,7 +957,7 @@ namespace ObriRex
                             gFirstOfflineDots[gPtPos].fy = gOAbsfy;
                             gFirstOfflineDots[gPtPos].force = force;
                             gFirstOfflineDots[gPtPos].angle = angle;
-                            gFirstOfflineDots[gPtPos].timeLong = gTimeLong;
+                            gFirstOfflineDots[gPtPos].timeLong = gOfflineTimeLong;
 
                             gFirstOfflineDotsCheckState = 1;
                             gbFirstOfflineDotsUp = true;
@@ -1233,9 +1233,7 @@ namespace ObriRex
                 }
 
                 {
-                    // Current point record. Unlike the buffered dots, its time comes from
-                    // gOfflineTimeLong, so during the first-dot phase it is sent as well as the
-                    // buffer.
+                    // Current point record, sent after the buffered dots and the held point.
                     UInt16 msecs = (UInt16)(gOfflineTimeLong % 1000);
                     long msecs1 = gOfflineTimeLong / 1000;
                     int offtemp = (gOSID * 1024) + gOBID;
