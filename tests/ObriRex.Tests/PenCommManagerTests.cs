@@ -46,7 +46,7 @@ namespace ObriRex.Tests
         {
             Assert.True(manager.Open());
 
-            manager.SetAutoPowerOffTime(300 - 200);
+            manager.SetAutoPowerOffTime(100);
             manager.SetPenLocalName("Pen");
 
             Assert.Equal(new byte[] { 0, 0xcf, 4, 0xb2, 2, 100, 0, 0 }, HidLink.Written[0].Take(8));
