@@ -24,21 +24,44 @@ namespace ObriRex.Tests
             manager.Close();
         }
 
-        // Anchor at (1000.5, 2000) on sheet 3, OID 67, block 9, page 37; then down, four moves
-        // along a line and the lift.
-        static byte[][] Stroke(byte anchorType, byte[] down)
+        // Anchor at (1000.5, 2000) on sheet 3, OID 67, block 9, page 37; then the down and one
+        // point per x offset, y rising by one each, the last one lifted.
+        static byte[][] Stroke(byte anchorType, byte[] down, params int[] dxs)
         {
-            return new[] {
-                PenLink.Anchor(anchorType, 67, 9, 37, 1000, 2000, 64), down,
-                PenLink.Move(2, 1, 64, 300, 2), PenLink.Move(4, 2, 64, 300, 3),
-                PenLink.Move(6, 3, 64, 300, 4), PenLink.Move(8, 4, 64, 300, 5),
-                PenLink.Move(10, 5, 64, 0, 6) };
+            byte[][] packets = new byte[dxs.Length + 2][];
+            packets[0] = PenLink.Anchor(anchorType, 67, 9, 37, 1000, 2000, 64);
+            packets[1] = down;
+            for (int i = 0; i < dxs.Length; i++)
+            {
+                packets[i + 2] = PenLink.Move(dxs[i], i + 1, 64, i < dxs.Length - 1 ? 300 : 0, (byte)(i + 2));
+            }
+            return packets;
         }
 
-        static void AssertPlace(Dot dot, int x, int y)
+        static readonly int[] Line = { 2, 4, 6, 8, 10 };
+
+        // The line: down, four moves and the lift, each on the page with x + 2 and y + 1.
+        static void AssertLine(Dot[] dots)
         {
-            Assert.Equal(new[] { 3, 9, 67, 37, x, 50, y, 0 },
-                new[] { dot.sectionId, dot.noteId, dot.ownerId, dot.pageId, dot.x, dot.fx, dot.y, dot.fy });
+            Assert.Equal(new[] { DotType.PEN_DOWN, DotType.PEN_MOVE, DotType.PEN_MOVE, DotType.PEN_MOVE, DotType.PEN_MOVE, DotType.PEN_UP },
+                dots.Select(d => d.type).ToArray());
+            for (int i = 0; i < dots.Length; i++)
+            {
+                Assert.Equal(new[] { 3, 9, 67, 37, 1000 + 2 * i, 50, 2000 + i, 0 },
+                    new[] { dots[i].sectionId, dots[i].noteId, dots[i].ownerId, dots[i].pageId, dots[i].x, dots[i].fx, dots[i].y, dots[i].fy });
+            }
+            Assert.Equal(300, dots[0].force);
+        }
+
+        Dot[] LiveStroke(params int[] dxs)
+        {
+            Assert.True(manager.Open());
+            PenLink.Feed(0xf0, Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }, dxs));
+            Assert.True(pen.PenUp.Wait(Wait));
+            lock (pen.Dots)
+            {
+                return pen.Dots.ToArray();
+            }
         }
 
         [Fact]
@@ -81,22 +104,21 @@ namespace ObriRex.Tests
         [Fact]
         public void LiveDotReports_ReachOnReceiveDot()
         {
-            Assert.True(manager.Open());
+            AssertLine(LiveStroke(Line));
+        }
 
-            PenLink.Feed(0xf0, Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }));
+        [Theory]
+        [InlineData(new[] { 60, 62, 64, 66, 68, 70 }, 1060, 1070)] // the down dot flew off: the stroke starts at the next
+        [InlineData(new[] { 2, 4, 6, 8, 200, 12, 14, 16, 18 }, 1000, 1018)] // one dot jumps 190 ahead
+        public void LiveDotReports_FlyingDotsAreDropped(int[] dxs, int firstX, int lastX)
+        {
+            Dot[] dots = LiveStroke(dxs);
 
-            Assert.True(pen.PenUp.Wait(Wait));
-            Dot[] dots;
-            lock (pen.Dots)
-            {
-                dots = pen.Dots.ToArray();
-            }
             Assert.Equal(DotType.PEN_DOWN, dots[0].type);
-            AssertPlace(dots[0], 1000, 2000);
-            Assert.Equal(300, dots[0].force);
-            AssertPlace(dots[1], 1002, 2001);
-            Assert.Equal(DotType.PEN_MOVE, dots[1].type);
+            Assert.Equal(firstX, dots[0].x);
             Assert.Equal(DotType.PEN_UP, dots.Last().type);
+            Assert.Equal(lastX, dots.Last().x);
+            Assert.All(dots, d => Assert.InRange(d.x, firstX, lastX));
         }
 
         [Fact]
@@ -106,17 +128,14 @@ namespace ObriRex.Tests
 
             HidLink.Feed(PenLink.Report(0xc3, 0));
             // Colour 2 in the anchor's high nibble; the down carries its time in bytes 6..9.
-            PenLink.Feed(0xc4, Stroke(0x21, new byte[] { 0xfe, 2, 0, 1, 44, 1, 10, 0, 0, 0 }));
+            PenLink.Feed(0xc4, Stroke(0x21, new byte[] { 0xfe, 2, 0, 1, 44, 1, 10, 0, 0, 0 }, Line));
             HidLink.Feed(PenLink.Report(0xc5, 0));
 
             Assert.True(pen.Finished.Wait(Wait));
             Dot[] dots = pen.OfflineDots.Take(pen.OfflineCount).ToArray();
-            Assert.Equal(DotType.PEN_DOWN, dots[0].type);
-            AssertPlace(dots[0], 1000, 2000);
-            Assert.Equal(2, dots[0].color);
+            AssertLine(dots);
+            Assert.All(dots, d => Assert.Equal(2, d.color));
             Assert.Equal(10000, dots[0].timeLong);
-            Assert.Contains(dots, d => d.type == DotType.PEN_MOVE && d.x == 1004 && d.y == 2002);
-            Assert.Equal(DotType.PEN_UP, dots.Last().type);
         }
 
         [Fact]
