@@ -16,7 +16,6 @@ using WelneVel.App.Modules.Edit.View;
 using WelneVel.App.Modules.PDF;
 using WelneVel.App.Modules.PPT;
 using WelneVel.App.Modules.Record;
-using WelneVel.App.Modules.Shot;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Tools.Controls.Resource;
 using WelneVel.App.WhiteBoard;
@@ -28,7 +27,6 @@ using WelneVel.DrawingBoard.Core.PageManager;
 using PageManager = WelneVel.DrawingBoard.Core.PageManager;
 using WelneVel.App.Controls;
 using System.Drawing;
-using SlimDX.Windows;
 using Newtonsoft.Json.Linq;
 
 namespace WelneVel.App.Tools
@@ -435,7 +433,7 @@ namespace WelneVel.App.Tools
                 }
                 else if (App.IsFirstTimeOpenResource)
                 {
-                    MyContainerPanel.TabType = UserService.Instance.IsLogin ? ResourceTabType.MyResource : ResourceTabType.DefaultResource;
+                    MyContainerPanel.TabType = UserService.Instance.IsLogin ? ResourceTabType.MyResource : ResourceTabType.CloudResource;
                     App.IsFirstTimeOpenResource = false;
                 }
                 if (!ResourcePanel.IsOpen)
@@ -1011,7 +1009,7 @@ namespace WelneVel.App.Tools
                 whiteboard.WindowState = WindowState.Maximized;
             }
             // Registered here and unregistered in ToolWindow_Closing; the two must stay paired.
-            WelneVel.App.Common.KeyboardMonitor.Instance.Register();
+            KeyboardMonitor.Instance.Register();
         }
 
         private void ToolThumb_DragDelta(object sender, DragDeltaEventArgs e)

@@ -802,7 +802,7 @@ namespace WelneVel.App.WhiteBoard
                         if (proportion > 1)
                         {
                             (_grd as UserControl).Width = width;
-                            (_grd as UserControl).Height = width - 140 / proportion;
+                            (_grd as UserControl).Height = (width - 140) / proportion;
 
                         }
                         else

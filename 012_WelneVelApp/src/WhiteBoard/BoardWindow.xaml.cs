@@ -18,9 +18,9 @@ using WelneVel.DrawingBoard.Model.FileControls;
 using WelneVel.DrawingBoard.Model.Resource;
 using TELNERIO.MobileTerminal.FileTransfer;
 using WelneVel.App.Common;
+using WelneVel.App.Core;
 using WelneVel.App.Controls;
 using DialogResult = System.Windows.Forms.DialogResult;
-using MessageBox = WelneVel.CommonUtils.MessageBox;
 using WelneVel.DrawingBoard.Model;
 using WelneVel.App.Tools;
 using System.Collections.Generic;
@@ -178,7 +178,7 @@ namespace WelneVel.App.WhiteBoard
 
                            string extensionName = fileName.Split('.').Last().ToLower();
 
-                           bool isRes = Utils.IsValidResouce(extensionName);
+                           bool isRes = GlobalMethod.IsValidResouce(extensionName);
 
                            if (currentUploadingItem != null)
                            {
@@ -197,7 +197,7 @@ namespace WelneVel.App.WhiteBoard
                                    Course.Instance.CurrentBoard.DesingerCanvas.Delete_Executed(null, null);
                                }
 
-                               if (Utils.IsVideo(extensionName))
+                               if (GlobalMethod.IsVideo(extensionName))
                                {
                                    BehaviorManager.Track("移动讲台上传视频");
                                }
@@ -577,7 +577,7 @@ namespace WelneVel.App.WhiteBoard
             string extension = Path.GetExtension(path);
             // The extension is checked without its dot and in lower case, so ".MP4" is checked as
             // "mp4".
-            return !string.IsNullOrEmpty(extension) && Utils.IsValidResouce(extension.TrimStart('.').ToLower());
+            return !string.IsNullOrEmpty(extension) && GlobalMethod.IsValidResouce(extension.TrimStart('.').ToLower());
         }
 
         private static string GetWebUrl(string url)

@@ -1,8 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
-using WelneVel.App.Helpers.Controls;
-using WelneVel.App.Modules.User.Controls;
 using WelneVel.App.Modules.User.Model;
+using WelneVel.App.Tools.Controls.Resource.Model;
 
 namespace WelneVel.App.Tools.Controls.Resource
 {
@@ -40,6 +39,34 @@ namespace WelneVel.App.Tools.Controls.Resource
         private void treeView_Loaded(object sender, RoutedEventArgs e)
         {
            
+        }
+
+        private void Open_Click(object sender, RoutedEventArgs e)
+        {
+            vm.StartDownLoadAsync((sender as FrameworkElement).DataContext as ExcellentResModel);
+        }
+
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            vm.CancelDownLoad((sender as FrameworkElement).DataContext as ExcellentResModel);
+        }
+
+        private void PagePre_Click(object sender, RoutedEventArgs e)
+        {
+            if (vm.PageIndex > 1)
+            {
+                vm.PageIndex--;
+                vm.QueryResources();
+            }
+        }
+
+        private void PageNext_Click(object sender, RoutedEventArgs e)
+        {
+            if (vm.PageIndex < vm.PageCount)
+            {
+                vm.PageIndex++;
+                vm.QueryResources();
+            }
         }
     }
 }

@@ -4,7 +4,6 @@ using WelneVel.App.Controls;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Modules.User.Model;
 using WelneVel.App.Services;
-using WelneVel.App.Tools.Controls.Resource.Data;
 using WelneVel.App.Tools.Controls.Resource.Model;
 using WelneVel.CommonUtils;
 using Logger = WelneVel.CommonUtils.Logger;
@@ -43,7 +42,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                     PageIndex = 1;
                  
                     QueryResources();
-                    this.RaisePropertyChanged("SelectedChapter");
+                    this.OnPropertyChanged("SelectedChapter");
                 }
             }
         }
@@ -60,7 +59,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 {
                     param_classification = value;
                     this.NotifyReLoad();
-                    this.RaisePropertyChanged("Param_classification");
+                    this.OnPropertyChanged("Param_classification");
                 }
             }
         }
@@ -77,7 +76,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 {
                     param_resType = value;
                     this.NotifyReLoad();
-                    this.RaisePropertyChanged("Param_resType");
+                    this.OnPropertyChanged("Param_resType");
                 }
             }
         }
@@ -95,7 +94,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 {
                     param_orderBy = value;
                     this.NotifyReLoad();
-                    this.RaisePropertyChanged("Param_orderBy");
+                    this.OnPropertyChanged("Param_orderBy");
                 }
             }
         }
@@ -358,7 +357,7 @@ namespace WelneVel.App.Tools.Controls.Resource
             //资源下载取消
             foreach (var item in cacheResourceDic.Values.ToList())
             {
-                if (item.NetTask != null && item.NetTask.State == TaskState.Running)
+                if (item.NetTask != null && item.NetTask.State == TaskState.Downloading)
                 {
                     item.NetTask.Cancel();
                 }
@@ -480,10 +479,10 @@ namespace WelneVel.App.Tools.Controls.Resource
         /// </summary>
         private void NetTask_StateChanged(INetTask arg1, TaskState arg2)
         {
-            // Any state other than Running clears IsDownloading. Failed also shows an error
+            // Any state other than Downloading clears IsDownloading. Failed also shows an error
             // notice.
             ExcellentResModel resource = arg1.Tag as ExcellentResModel;
-            if (arg2 == TaskState.Running)
+            if (arg2 == TaskState.Downloading)
             {
                 resource.IsDownloading = true;
             }

@@ -50,7 +50,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                     PageIndex = 1;
                     //重新绑定数据
                     QueryResources();
-                    this.RaisePropertyChanged("SelectedChapter");
+                    this.OnPropertyChanged("SelectedChapter");
                 }
             }
         }
@@ -82,7 +82,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 {
                     param_classification = value;
                     NotifyReLoad();
-                    this.RaisePropertyChanged("Param_classification");
+                    this.OnPropertyChanged("Param_classification");
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 {
                     param_resType = value;
                     NotifyReLoad();
-                    this.RaisePropertyChanged("Param_resType");
+                    this.OnPropertyChanged("Param_resType");
                 }
             }
         }
@@ -116,7 +116,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 {
                     param_orderBy = value;
                     NotifyReLoad();
-                    this.RaisePropertyChanged("Param_orderBy");
+                    this.OnPropertyChanged("Param_orderBy");
                 }
             }
         }

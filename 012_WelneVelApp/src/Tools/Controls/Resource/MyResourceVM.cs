@@ -42,7 +42,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                     // A new chapter always starts from the first page.
                     PageIndex = 1;
                     QueryResources();
-                    this.RaisePropertyChanged("SelectedChapter");
+                    this.OnPropertyChanged("SelectedChapter");
                 }
             }
         }
@@ -58,7 +58,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                     this.param_classification = value;
 
                     this.NotifyReLoad();
-                    this.RaisePropertyChanged("Param_classification");
+                    this.OnPropertyChanged("Param_classification");
                 }
             }
         }
@@ -74,7 +74,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                     this.param_resType = value;
 
                     this.NotifyReLoad();
-                    this.RaisePropertyChanged("Param_resType");
+                    this.OnPropertyChanged("Param_resType");
                 }
             }
         }
@@ -90,7 +90,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                     this.param_orderBy = value;
 
                     this.NotifyReLoad();
-                    this.RaisePropertyChanged("Param_orderBy");
+                    this.OnPropertyChanged("Param_orderBy");
                 }
             }
         }
