@@ -38,7 +38,18 @@ namespace App.Tests
             task.ProgressChanged += (t, p) => { lock (events) events.Add("progress:" + p); };
             task.Completed += t => { lock (events) events.Add("completed:" + t.State); };
             task.Canceled += t => { lock (events) events.Add("canceled"); };
-            task.Start();
+            // Without a context the events come in order on the download thread (xunit's
+            // context would post each one to the pool).
+            var saved = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try
+            {
+                task.Start();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(saved);
+            }
             return task;
         }
 
