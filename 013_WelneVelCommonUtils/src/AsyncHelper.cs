@@ -19,5 +19,17 @@ namespace WelneVel.CommonUtils
                     : new AsyncResult<T>(task.Result, null)),
                 CancellationToken.None, TaskContinuationOptions.None, scheduler);
         }
+
+        /// <summary>
+        /// The same for work without a result: completed sees only its exception, in Error.
+        /// </summary>
+        public static void DoAsync(Action work, Action<AsyncResult<object>> completed)
+        {
+            DoAsync<object>(() =>
+            {
+                work();
+                return null;
+            }, completed);
+        }
     }
 }

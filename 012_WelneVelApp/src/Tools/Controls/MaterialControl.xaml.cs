@@ -6,10 +6,6 @@ using WelneVel.CommonUtils;
 using WelneVel.CommonUtils.Logger;
 using WelneVel.DrawingBoard.Core;
 using WelneVel.DrawingBoard.Core.PageManager;
-using WelneVel.DrawingBoard.BasicElements.Common.ViewModel;
-using TELNERIO.Toolkit.WPF.Animations.Easeings;
-using TELNERIO.Toolkit.WPF.Animations.Effects;
-using TELNERIO.Toolkit.WPF.Animations.Media.Animation;
 
 namespace WelneVel.App.Tools.Controls
 {

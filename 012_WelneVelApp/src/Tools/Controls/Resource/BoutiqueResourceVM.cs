@@ -1,5 +1,4 @@
 using WelneVel.App.Common;
-using WelneVel.App.Common.Security;
 using WelneVel.App.Controls;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Modules.User.Model;

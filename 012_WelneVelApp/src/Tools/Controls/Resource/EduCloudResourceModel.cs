@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WelneVel.App.Modules.Common.Data.Exception.Bll;
 using WelneVel.CommonUtils;
 using WelneVel.Transports;
 

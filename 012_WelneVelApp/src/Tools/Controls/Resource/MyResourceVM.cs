@@ -16,7 +16,7 @@ namespace WelneVel.App.Tools.Controls.Resource
     using WelneVel.CommonUtils.Logger;
     using WelneVel.CommonUtils.ManageFileFolder;
     using WelneVel.DrawingBoard.Core;
-    using WelneVel.DrawingBoard.Core.Pages;
+    using PageManager = WelneVel.DrawingBoard.Core.PageManager;
     using WelneVel.Transports;
 
     public class MyResourceVM : ChapterTreeVM

@@ -12,8 +12,6 @@ using WelneVel.CommonUtils;
 using Logger = WelneVel.CommonUtils.Logger;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
-using WelneVel.App.Tools.Common;
-using WelneVel.App.Resources;
 
 namespace WelneVel.App.Tools.Controls.Resource
 {
