@@ -353,6 +353,19 @@ namespace WelneVel.App.Tools.Controls.Resource
         }
 
         /// <summary>
+        /// Moves PageIndex by step within 1 to PageCount; false, with PageIndex unchanged, when
+        /// that would leave the range. The caller then queries the new page.
+        /// </summary>
+        public bool TurnPage(int step)
+        {
+            int page = PageIndex + step;
+            if (page < 1 || page > PageCount)
+                return false;
+            PageIndex = page;
+            return true;
+        }
+
+        /// <summary>
         /// 资源列表总页数
         /// </summary>
         public int PageCount

@@ -54,5 +54,16 @@ namespace WelneVel.App.Tools.Controls.Resource
             }
         }
 
+        private void PagePre_Click(object sender, RoutedEventArgs e)
+        {
+            if (vm.TurnPage(-1))
+                vm.QueryResources();
+        }
+
+        private void PageNext_Click(object sender, RoutedEventArgs e)
+        {
+            if (vm.TurnPage(1))
+                vm.QueryResources();
+        }
     }
 }

@@ -43,20 +43,14 @@ namespace WelneVel.App.Tools.Controls.Resource
 
         private void PagePre_Click(object sender, RoutedEventArgs e)
         {
-            if (vm.PageIndex > 1)
-            {
-                vm.PageIndex--;
+            if (vm.TurnPage(-1))
                 vm.QueryResources();
-            }
         }
 
         private void PageNext_Click(object sender, RoutedEventArgs e)
         {
-            if (vm.PageIndex < vm.PageCount)
-            {
-                vm.PageIndex++;
+            if (vm.TurnPage(1))
                 vm.QueryResources();
-            }
         }
     }
 }
