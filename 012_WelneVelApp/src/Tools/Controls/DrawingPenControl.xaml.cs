@@ -49,7 +49,7 @@ namespace WelneVel.App.Tools.Controls
                 // Each read of the getter returns a new command. The parameter is one of the 1–12
                 // values from TexturePenList and is stored as PenType; int.Parse throws on
                 // anything non-numeric.
-                return new DelegateCommand<string>((Hwnd) =>
+                return new DelegateCommand<object>((Hwnd) =>
                 {
                     Course.Instance.PModel.PenType = int.Parse(Hwnd.ToString());
                 });
