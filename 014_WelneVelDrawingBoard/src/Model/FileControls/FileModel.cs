@@ -2,11 +2,8 @@ using System;
 using System.Net.NetworkInformation;
 using WelneVel.CommonUtils;
 using WelneVel.DrawingBoard.Common;
-using WelneVel.DrawingBoard.Extensions;
-using WelneVel.DrawingBoard.ViewModel;
 using System.Windows;
 using WelneVel.DrawingBoard.Model.Insert;
-using LtMain.Model.Insert;
 
 namespace WelneVel.DrawingBoard.Model.FileControls
 {

@@ -118,12 +118,7 @@ namespace WelneVel.DrawingBoard.BasicElements.Shapes.ViewModel
             }
             // Styling is applied after the switch so every branch gets it, including a null
             // circle. Line stroke and shape stroke get separate brushes of the same colour.
-            ShapeModel.LineStroke = new SolidColorBrush(color);
-            ShapeModel.ShapeFill = Brushes.Transparent;
-            ShapeModel.ShapeFont = new Model.FontModel();
-            ShapeModel.ShapeOpacity = 1.0;
-            ShapeModel.ShapeStroke = new SolidColorBrush(color);
-            ShapeModel.ShapeStrokeThickness = thickness;
+            ApplyPen(color, thickness);
         }
 
         /// <summary>
