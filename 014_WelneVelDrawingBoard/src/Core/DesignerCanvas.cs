@@ -37,6 +37,8 @@ namespace WelneVel.DrawingBoard.Core
 
         public DesignerCanvas()
         {
+            // A background makes the empty page take presses (shape drags, deselecting); the zero
+            // offset is what an item's PartnerPanel adds to its own position.
             Background = Brushes.Transparent;
             SetLeft(this, 0);
             SetTop(this, 0);

@@ -11,8 +11,6 @@ namespace WelneVel.CommonUtils.PopWindow
     public enum EMessageType
     {
         MessageTypeInformation,
-        MessageTypeWarning,
-        MessageTypeError,
     }
 
     /// <summary>
@@ -24,7 +22,7 @@ namespace WelneVel.CommonUtils.PopWindow
 
         public MessageWindowAutoHide(string message, EMessageType type = EMessageType.MessageTypeInformation)
         {
-            Title = type == EMessageType.MessageTypeInformation ? "提示" : "警告";
+            Title = "提示";
             SizeToContent = SizeToContent.WidthAndHeight;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             Topmost = true;

@@ -1,12 +1,10 @@
 namespace WelneVel.DrawingBoard.Core.Model
 {
     /// <summary>
-    /// Kind of an item animation (AnimationModel.AnimationType).
+    /// Kind of an item animation (AnimationModel.AnimationType); nothing in this version names a
+    /// kind, so it holds none.
     /// </summary>
     public enum AnimationType
     {
-        Enter,
-        Emphasis,
-        Exit,
     }
 }

@@ -6,6 +6,5 @@ namespace WelneVel.DrawingBoard.Model.Course
     public enum CourseSlideType
     {
         Local,
-        Remote,
     }
 }

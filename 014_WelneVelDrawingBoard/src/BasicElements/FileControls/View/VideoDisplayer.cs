@@ -12,7 +12,6 @@ namespace WelneVel.DrawingBoard.BasicElements.FileControls.View
     public enum MediaType
     {
         Video,
-        Audio,
     }
 
     /// <summary>
