@@ -17,6 +17,9 @@ namespace WelneVel.DrawingBoard.BasicElements.FileControls.View
         {
             Media = new MediaElement { LoadedBehavior = MediaState.Manual, UnloadedBehavior = MediaState.Manual, Source = source };
             Media.MediaEnded += (s, e) => Media.Stop();
+            // A manual MediaElement opens its file on the first Play or Pause; pausing on load
+            // shows the first frame without playing.
+            Loaded += (s, e) => Media.Pause();
         }
 
         protected Button NewButton(string text, Action action)
