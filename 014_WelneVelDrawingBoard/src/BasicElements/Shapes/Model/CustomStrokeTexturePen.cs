@@ -15,7 +15,22 @@ namespace WelneVel.DrawingBoard.BasicElements.Shapes.Model
         {
         }
 
-        public double StrokeWidth { get; set; } = 10;
+        /// <summary>
+        /// Width of the line; the stroke's drawing attributes follow it (the line), so its bounds and
+        /// hit testing match what is drawn.
+        /// </summary>
+        public double StrokeWidth
+        {
+            get { return _strokeWidth; }
+            set
+            {
+                _strokeWidth = value;
+                DrawingAttributes.Width = value;
+                DrawingAttributes.Height = value;
+            }
+        }
+
+        private double _strokeWidth = 10;
 
         protected override void DrawCore(DrawingContext drawingContext, DrawingAttributes drawingAttributes)
         {
