@@ -605,7 +605,7 @@ namespace WelneVel.App
                 SystemUtils.ResetSystemMouseStyle();
 
                 ShapeRecognizer.Instance.Dispose();
-                MobileTerminalManager.Dispose();
+                MobileTerminalManager?.Dispose();
                 Environment.Exit(0);
             }
             catch (Exception ex)

@@ -416,7 +416,7 @@ namespace WelneVel.App
                                 if (Singleton<ConfigWindow>.HasInstance)
                                 {
                                     var config = Singleton<ConfigWindow>.Instance;
-                                    if (config.CurrentState == RecordConfigState.Normal)
+                                    if (config.CurrentState == Modules.Record.VisualState.配置)
                                     {
                                         config.StartCommand.Execute(null);
                                     }
@@ -585,16 +585,16 @@ namespace WelneVel.App
             // succeeds or the activation dialog leaves Authority active.
             PenManager.IsActived = false;
             BehaviorManager.Track("智能笔连接");
-            Dispatcher.Invoke(() =>
-                {
-                    if (string.IsNullOrEmpty(PenManager.Instance.CurrentPenId))
+            if (string.IsNullOrEmpty(PenManager.Instance.CurrentPenId))
+            {
+                Dispatcher.Invoke(() =>
                     {
                         Logger.Log.Info("未获取到智能笔地址");
                         MessageNotifier.Error("未获取到智能笔地址\r\n请开关智能笔重新连接");
-                        return;
                     }
-                }
-            );
+                );
+                return;
+            }
 
             Task.Run(() =>
                 {
