@@ -4,15 +4,18 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
-using WelneVel.App;
+using WelneVel.App.Modules.User;
+using WelneVel.App.Services;
 using WelneVel.App.Tools.Controls.Resource;
 using Xunit;
 
 namespace App.Tests
 {
     /// <summary>
-    /// The resource lists against a loopback service that pages 45 resources.
+    /// The resource lists against a loopback service that pages 45 resources. In part 1's
+    /// collection, since HttpFunctions.ServerDomain is shared with its tests.
     /// </summary>
+    [Collection("part1")]
     public class MyResourceManagerTests
     {
         private const int Total = 45;
@@ -54,7 +57,7 @@ namespace App.Tests
             var paths = new List<string>();
             using (var server = Serve(requests, paths))
             {
-                MyResourceManager.ServerDomain = server.Url;
+                HttpFunctions.ServerDomain = server.Url;
                 var first = MyResourceManager.GetMyResourceList(Query(1), out var firstInfo).ToList();
                 var last = MyResourceManager.GetMyResourceList(Query(3), out var lastInfo).ToList();
 
@@ -81,7 +84,7 @@ namespace App.Tests
             var paths = new List<string>();
             using (var server = Serve(requests, paths))
             {
-                MyResourceManager.ServerDomain = server.Url;
+                HttpFunctions.ServerDomain = server.Url;
                 var page = MyResourceManager.GetBoutiqueList(Query(2), out var info).ToList();
 
                 Assert.Equal("/res-course/cloud/courseBoutiqueList", paths.Single());
@@ -99,7 +102,7 @@ namespace App.Tests
                 return Task.CompletedTask;
             }))
             {
-                MyResourceManager.ServerDomain = server.Url;
+                HttpFunctions.ServerDomain = server.Url;
                 PageInfoAgent info = null;
                 Assert.Throws<ApplicationException>(() => MyResourceManager.GetMyResourceList(Query(1), out info));
             }

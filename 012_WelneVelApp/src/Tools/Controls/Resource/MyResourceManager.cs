@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using WelneVel.App.Modules.User;
+using WelneVel.App.Services;
 using WelneVel.App.Tools.Controls.Resource.Model;
 using Logger = WelneVel.CommonUtils.Logger;
 
@@ -15,12 +16,6 @@ namespace WelneVel.App.Tools.Controls.Resource
     public static class MyResourceManager
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
-
-        /// <summary>
-        /// Domain of the course resource service used in place of App.PREFIX_KC when set; a run
-        /// or a test points the lists at this machine with it.
-        /// </summary>
-        public static string ServerDomain { get; set; }
 
         /// <summary>
         /// 获取我的资源列表
@@ -39,12 +34,13 @@ namespace WelneVel.App.Tools.Controls.Resource
         }
 
         /// <summary>
-        /// The configured address is read through a delegate, so App is only touched when no
-        /// ServerDomain is set.
+        /// The "ServerDomain" setting (HttpFunctions.ServerDomain), when set, replaces the
+        /// configured domain; the configured address is read through a delegate, so App is only
+        /// touched without it.
         /// </summary>
         private static string Url(string path, Func<string> configured)
         {
-            return ServerDomain == null ? configured() : ServerDomain.TrimEnd('/') + path;
+            return HttpFunctions.ServerDomain == null ? configured() : HttpFunctions.ServerDomain.TrimEnd('/') + path;
         }
 
         /// <summary>
