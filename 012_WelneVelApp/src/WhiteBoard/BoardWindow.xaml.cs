@@ -22,7 +22,6 @@ using DialogResult = System.Windows.Forms.DialogResult;
 using WelneVel.DrawingBoard.Model;
 using WelneVel.App.Tools;
 using System.Collections.Generic;
-using WelneVel.CommonUtils.Controls;
 
 namespace WelneVel.App.WhiteBoard
 {
