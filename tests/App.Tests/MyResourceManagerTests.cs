@@ -36,7 +36,7 @@ namespace App.Tests
                 int page = (int)request["page"]["curPage"], size = (int)request["page"]["numPerPage"];
                 var list = Enumerable.Range((page - 1) * size + 1, Math.Max(0, Math.Min(size, Total - (page - 1) * size)))
                     .Select(i => new JObject(new JProperty("resId", "r" + i), new JProperty("productCode", "p" + i), new JProperty("title", "课件" + i), new JProperty("fileExt", "ppt")));
-                var answer = new JObject(new JProperty("code", 0), new JProperty("data", new JObject(
+                var answer = new JObject(new JProperty("result", "000000"), new JProperty("data", new JObject(
                     new JProperty("list", new JArray(list)),
                     new JProperty("pageInfo", new JObject(new JProperty("totalPage", (Total + size - 1) / size), new JProperty("recordCount", Total))))));
                 var bytes = System.Text.Encoding.UTF8.GetBytes(answer.ToString());
