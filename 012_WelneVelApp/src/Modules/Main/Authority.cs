@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using IntelligentClass.CommonUtils.Authorization;
 using WelneVel.App.Common;
 using WelneVel.App.Modules.User;
 using WelneVel.CommonUtils;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media.Animation;
 using WelneVel.App.Controls;
-using WelneVel.App.Modules.Document;
 using WelneVel.CommonUtils;
 using WelneVel.CommonUtils.Transitions;
 

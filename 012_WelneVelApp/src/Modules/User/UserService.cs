@@ -17,6 +17,7 @@ using WelneVel.App.Modules.User.Model.User70;
 using WelneVel.CommonUtils;
 using WelneVel.CommonUtils.Logger;
 using WelneVel.CommonUtils.Security;
+using Nito.AsyncEx;
 
 namespace WelneVel.App.Modules.User
 {

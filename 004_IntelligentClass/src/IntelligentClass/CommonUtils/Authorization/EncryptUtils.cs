@@ -5,7 +5,7 @@ using System.Text;
 
 namespace IntelligentClass.CommonUtils.Authorization
 {
-    internal class EncryptUtils
+    public class EncryptUtils
     {
 
         /// <summary>

@@ -3,33 +3,14 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TELNERIO.Device.Pen.Interfaces.Item;
 using Microsoft.Win32;
 using WelneVel.App.Common;
-using WelneVel.App.Componnents.Login;
 using WelneVel.App.Controls;
-using WelneVel.App.Libs.Cache;
-using WelneVel.App.ViewModel.IRC;
-using IRCDemo;
-using System.Web;
-using CoursewareClientLib;
-using iFlyReader;
-using CoursewarePresentation;
 using System.Net.Http.Headers;
 using System.Net.Http;
-using WelneVel.App.Hosts;
-using TELNERIO.Toolkit.Logging;
 using WelneVel.CommonUtils;
-using WelneVel.CommonUtils.Misc;
-using WelneVel.Transports.Http;
-using TELNERIO.Education.IntelligentClass.Communication.Data.Message;
-using WelneVel.App.Common.Host;
-using WelneVel.TutoringClient;
 using WelneVel.App.Modules.User.View;
-using WelneVel.App.Modules.Course.View;
 using WelneVel.App.Modules.Edit.View;
-using WelneVel.App.Modules.Edit.Model;
-using WelneVel.App.Modules.Course.Model;
 
 namespace WelneVel.App.Modules.User.Controls
 {

@@ -15,7 +15,6 @@ namespace WelneVel.App.Modules.User.Model
     using Newtonsoft.Json.Linq;
 
     using WelneVel.App.Common;
-    using WelneVel.App.Modules.Network;
     using WelneVel.App.Modules.User.Model.Platform;
     using WelneVel.App.Modules.User.Model.User70;
     using WelneVel.CommonUtils.Crypto;

@@ -1,0 +1,8 @@
+namespace WelneVel.CommonUtils.Transitions
+{
+    public enum SlideDirection
+    {
+        Forward,
+        Backward
+    }
+}
