@@ -1,7 +1,4 @@
 using System;
-using System.Security.Cryptography;
-using System.Drawing;
-
 
 namespace ObriRex
 {
@@ -86,10 +83,9 @@ namespace ObriRex
                                 gOOID = gOyOID * 16 + gOxOID;
                                 gOSID = gOySID * 2 + gOxSID;
 
-                                // Branches on gSID, not on gOSID decoded just above, so the bit
-                                // layout follows whatever gSID already holds. Other values leave
-                                // BID, PID and position unchanged.
-                                switch (gSID)
+                                // The sheet id just decoded sets the bit layout. Other values
+                                // leave BID, PID and position unchanged.
+                                switch (gOSID)
                                 {
                                     case 0:
                                     case 1:
@@ -441,7 +437,7 @@ namespace ObriRex
                         gFirstOfflineDots[0].fy = gOAbsfy;
                         gFirstOfflineDots[0].force = force;
                         gFirstOfflineDots[0].angle = angle;
-                        gFirstOfflineDots[0].timeLong = gTimeLong;
+                        gFirstOfflineDots[0].timeLong = gOfflineTimeLong;
                         gFirstOfflineDotsCnt++;
 
                         gbDownGot = true;
@@ -534,7 +530,7 @@ namespace ObriRex
                             gFirstOfflineDots[gPtPos].fy = gOAbsfy;
                             gFirstOfflineDots[gPtPos].force = force;
                             gFirstOfflineDots[gPtPos].angle = angle;
-                            gFirstOfflineDots[gPtPos].timeLong = gTimeLong;
+                            gFirstOfflineDots[gPtPos].timeLong = gOfflineTimeLong;
                            
                             gFirstOfflineDotsCnt++;
 
@@ -692,7 +688,7 @@ namespace ObriRex
                                             gPt3fy = gOAbsfy;
                                             gPt3Force = force;
                                             gPt3Angle = angle;
-                                            gPt3TimeLong = gTimeLong;
+                                            gPt3TimeLong = gOfflineTimeLong;
 
                                             if (gbDebug == true)
                                             {
@@ -754,7 +750,7 @@ namespace ObriRex
                                     gPt3fy = gOAbsfy;
                                     gPt3Force = force;
                                     gPt3Angle = angle;
-                                    gPt3TimeLong = gTimeLong;
+                                    gPt3TimeLong = gOfflineTimeLong;
 
                                     if (gbDebug == true)
                                     {
@@ -961,7 +957,7 @@ namespace ObriRex
                             gFirstOfflineDots[gPtPos].fy = gOAbsfy;
                             gFirstOfflineDots[gPtPos].force = force;
                             gFirstOfflineDots[gPtPos].angle = angle;
-                            gFirstOfflineDots[gPtPos].timeLong = gTimeLong;
+                            gFirstOfflineDots[gPtPos].timeLong = gOfflineTimeLong;
 
                             gFirstOfflineDotsCheckState = 1;
                             gbFirstOfflineDotsUp = true;
@@ -1237,9 +1233,7 @@ namespace ObriRex
                 }
 
                 {
-                    // Current point record. Unlike the buffered dots, its time comes from
-                    // gOfflineTimeLong, so during the first-dot phase it is sent as well as the
-                    // buffer.
+                    // Current point record, sent after the buffered dots and the held point.
                     UInt16 msecs = (UInt16)(gOfflineTimeLong % 1000);
                     long msecs1 = gOfflineTimeLong / 1000;
                     int offtemp = (gOSID * 1024) + gOBID;
