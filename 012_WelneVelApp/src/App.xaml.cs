@@ -447,7 +447,7 @@ namespace WelneVel.App
                 Unosquare.FFME.MediaElement.EnableWpfMultiThreadedVideo = !Unosquare.FFME.Platform.GuiContext.Current.IsInDebugMode;
 
                 // 读取配置的录制帧率
-                int.TryParse(ConfigurationManager.AppSettings["FPS"], out FPS);
+                if (int.TryParse(ConfigurationManager.AppSettings["FPS"], out var fps)) FPS = fps;
 
                 ShowGuidIfNeed();
                 AppDomain.CurrentDomain.BaseDirectory.PathCombine(@"temp").CreateFolderIfNotExist();

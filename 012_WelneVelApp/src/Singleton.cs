@@ -22,7 +22,7 @@ namespace WelneVel.App
             {
                 if (_instance == null)
                 {
-                    // For windows, a Closing handler clears the slot, so a closed window is never
+                    // For windows, a Closed handler clears the slot, so a closed window is never
                     // reused and the next access builds a new one.
                     return ResetAndGetInstance();
                 }
@@ -85,7 +85,9 @@ namespace WelneVel.App
                 CreateInstance();
                 if (_instance is Window)
                 {
-                    (_instance as Window).Closing += (sender, e) =>
+                    // Closed, not Closing: a window that cancels its closing (MainWindow hides
+                    // to the tray) stays the instance.
+                    (_instance as Window).Closed += (sender, e) =>
                     {
                         _instance = null;
                     };

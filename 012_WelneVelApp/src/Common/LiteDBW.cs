@@ -47,7 +47,8 @@ namespace WelneVel.App.Common
                     File.Copy(oldDBPath, newDBPath);
                 }
 
-                DB = new LiteRepository($"Filename={newDBPath}");
+                // Upgrade: a data file written by LiteDB 4 is converted to the LiteDB 5 format on open.
+                DB = new LiteRepository($"Filename={newDBPath};Upgrade=true");
 
                 #endregion
             }
@@ -67,17 +68,17 @@ namespace WelneVel.App.Common
             {
                 // At user version 41, every EditorModel record is deleted. The 4.0 import below
                 // then rebuilds them from the old config file.
-                if (DB.Engine.UserVersion == 41)
+                if (DB.Database.UserVersion == 41)
                 {
-                    DB.Delete<EditorModel>(Query.All(1));
-                    DB.Engine.UserVersion = 42;
+                    DB.DeleteMany<EditorModel>(m => true);
+                    DB.Database.UserVersion = 42;
                 }
                 // This runs on every start. Repeats are harmless because courses whose Id is
                 // already stored are skipped.
                 _Migrate40To42();
                 // Marked 42 even if the migration logged an error, because the migration catches
                 // its own exceptions.
-                DB.Engine.UserVersion = 42;
+                DB.Database.UserVersion = 42;
 
                 // Must follow the migration, which may just have saved StorageFolder as the drive
                 // where the old config was found.
@@ -225,7 +226,7 @@ namespace WelneVel.App.Common
                     var id = j.Value<string>("Id");
                     // Existing records are never overwritten, so courses already edited in the new
                     // format keep their changes.
-                    if (DB.SingleOrDefaultById<EditorModel>(id) != null)
+                    if (DB.Database.GetCollection<EditorModel>().FindById(id) != null)
                     {
                         continue;
                     }
@@ -378,7 +379,7 @@ namespace WelneVel.App.Common
 
         public static void SaveConfig(string key, string value)
         {
-            var exist = DB.SingleOrDefaultById<Config>(key);
+            var exist = DB.Database.GetCollection<Config>().FindById(key);
             if (exist == null)
             {
                 DB.Insert(new Config { Key = key, Value = value });
@@ -395,7 +396,7 @@ namespace WelneVel.App.Common
         /// </summary>
         public static string GetConfig(string key)
         {
-            var config = DB.SingleOrDefaultById<Config>(key);
+            var config = DB.Database.GetCollection<Config>().FindById(key);
             return config?.Value;
         }
 
