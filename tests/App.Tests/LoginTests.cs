@@ -1,0 +1,132 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Data.Tests;
+using WelneVel.App.Common;
+using WelneVel.App.Modules.User;
+using WelneVel.App.Modules.User.Model;
+using WelneVel.App.Modules.User.Model.Platform;
+using Xunit;
+
+namespace App.Tests
+{
+    /// <summary>
+    /// Login through UserService and HttpFunctions against a loopback platform server
+    /// (HttpFunctions.ServerDomain points every built-in domain at it).
+    /// </summary>
+    [Collection("part1")]
+    public class LoginTests
+    {
+        private static LoginPlatform Platform(string url) => new LoginPlatform
+        {
+            LoginPlatformCode = "330100",
+            PlatformName = "测试平台",
+            Encryption = "MD5",
+            PlatformUrl = url,
+            LoginUrl = url + "/login?accessToken=",
+        };
+
+        private static FakeServer Server()
+        {
+            var server = new FakeServer();
+            HttpFunctions.ServerDomain = server.Url;
+            server.Routes["/teacher-assistant/api/platformParams/get"] =
+                "{\"result\":\"000000\",\"data\":{\"aam\":{\"aam_url\":\"" + server.Url + "/aamif/rest\"}}}";
+            server.Routes["/login"] = "{\"result\":\"000000\",\"personid\":\"u1\",\"usessionid\":\"s1\",\"platformCode\":\"330101\",\"status\":\"1\"}";
+            server.Routes["/aamif/rest/user/u1"] = "{\"result\":\"000000\",\"data\":{\"personid\":\"u1\",\"name\":\"张老师\",\"platformCode\":\"330101\"}}";
+            server.Routes["/hdcourse/getHdktToken"] = "{\"result\":\"000000\",\"accessToken\":\"t1\"}";
+            server.Routes["/aamif/rest/loginToken/create"] = "{\"result\":\"000000\",\"loginToken\":\"lt1\"}";
+            return server;
+        }
+
+        [Fact]
+        public async Task OnlineLoginFillsTheUserFromThePlatform()
+        {
+            using (var server = Server())
+            {
+                var user = await UserService.Instance.LoginAsync("teacher", "secret", Platform(server.Url));
+
+                Assert.Equal("u1", user.UserId);
+                Assert.Equal("s1", user.SessionId);
+                Assert.Equal("teacher", user.UserName);
+                Assert.Equal("张老师", user.TrueName);
+                Assert.Equal("t1", user.AccessToken);
+                Assert.Equal("lt1", user.LoginToken);
+                Assert.Equal("330101", user.PlatformCode);
+            }
+        }
+
+        [Fact]
+        public async Task WrongPasswordIsALoginErrorWithThePlatformsCode()
+        {
+            using (var server = Server())
+            {
+                server.Routes["/login"] = "{\"result\":\"000002\",\"message\":\"密码错误\"}";
+
+                var ex = await Assert.ThrowsAsync<LoginException>(() => UserService.Instance.LoginAsync("teacher", "bad", Platform(server.Url)));
+
+                Assert.Equal("000002", ex.Code);
+                Assert.Equal("密码错误", ex.Message);
+            }
+        }
+
+        [Fact]
+        public async Task OfflineLoginUsesTheRememberedAccountWhenThePlatformIsUnreachable()
+        {
+            string url;
+            using (var server = Server()) url = server.Url;
+            // The server is gone: the online attempt fails with a network error, not a LoginException,
+            // which is when the login window falls back to the offline login.
+            await Assert.ThrowsAnyAsync<HttpRequestException>(() => UserService.Instance.LoginAsync("offline", "pw", Platform(url)));
+
+            var remembered = new UserModel { UserId = "u9", UserName = "offline", LoginName = "offline", Password = "pw", IsRemember = true, LoginPlatform = Platform(url) };
+            UserService.Instance.InsertUserAsync(remembered);
+            UserService.Instance.LocalUsers.Clear();
+            try
+            {
+                var user = await UserService.Instance.OfflineLoginAsync("offline", "pw");
+                Assert.Equal("u9", user.UserId);
+
+                var wrong = await Assert.ThrowsAsync<LoginException>(() => UserService.Instance.OfflineLoginAsync("offline", "nope"));
+                Assert.Equal("000002", wrong.Code);
+                var unknown = await Assert.ThrowsAsync<LoginException>(() => UserService.Instance.OfflineLoginAsync("stranger", "pw"));
+                Assert.Equal("999999", unknown.Code);
+            }
+            finally
+            {
+                UserService.Instance.DeletUserAsync(remembered);
+            }
+        }
+
+        [Fact]
+        public async Task SixWrongPasswordsLockTheLoginAndTheCountOutlivesARestart()
+        {
+            LockController.ClearErrorCount();
+            try
+            {
+                for (var i = 1; i < LockController.Instance.LimitCount; i++)
+                    LockController.AddErrorCount();
+                Assert.False(LockController.Instance.IsLocked);
+                Assert.Equal(LockController.Instance.LimitCount - 1, CacheHelper.Get<int>("LockController-ErrorCount"));
+
+                LockController.AddErrorCount();
+                await Task.Delay(50);
+
+                Assert.True(LockController.Instance.IsLocked);
+                Assert.InRange(LockController.Instance.DelayOver, 295, 300);
+                // Further errors during the lock do not push the lock end forward.
+                var end = CacheHelper.Get<DateTime>("LockController-LastErrorTime");
+                LockController.AddErrorCount();
+                Assert.Equal(end, CacheHelper.Get<DateTime>("LockController-LastErrorTime"));
+                Assert.Equal(LockController.Instance.LimitCount, CacheHelper.Get<int>("LockController-ErrorCount"));
+            }
+            finally
+            {
+                LockController.Stop();
+                await Task.Delay(300);
+                LockController.ClearErrorCount();
+            }
+            Assert.False(LockController.Instance.IsLocked);
+        }
+    }
+}
