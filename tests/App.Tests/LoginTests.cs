@@ -44,7 +44,12 @@ namespace App.Tests
         {
             using (var server = Server())
             {
-                var user = await UserService.Instance.LoginAsync("teacher", "secret", Platform(server.Url));
+                server.Routes["/teacher-assistant/api/loginPlatform/query"] = "{\"result\":\"000000\",\"data\":[{\"platformCode\":\"330100\",\"platformName\":\"测试平台\",\"encryption\":\"MD5\",\"platformUrl\":\""
+                    + server.Url + "\",\"loginUrl\":\"" + server.Url + "/login?accessToken=\"}]}";
+                var platforms = await UserService.Instance.QueryPlatformAsync("teacher");
+                Assert.Equal("测试平台", Assert.Single(platforms).PlatformName);
+
+                var user = await UserService.Instance.LoginAsync("teacher", "secret", platforms[0]);
 
                 Assert.Equal("u1", user.UserId);
                 Assert.Equal("s1", user.SessionId);
