@@ -16,7 +16,6 @@ using WelneVel.App.Common;
 using WelneVel.App.Controls;
 using WelneVel.App.Modules.Edit.Model;
 using WelneVel.App.Modules.Edit.View;
-using WelneVel.App.Main;
 using WelneVel.App.Modules.Main;
 using WelneVel.App.Modules.PPT;
 using WelneVel.App.Modules.Record;

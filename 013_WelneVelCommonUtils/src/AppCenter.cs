@@ -19,7 +19,7 @@ namespace WelneVel.CommonUtils
             Log.Info("AppCenter.TrackEvent: " + eventName);
         }
 
-        public static void TrackException(Exception exception, string message)
+        public static void TrackException(Exception exception, string message = null)
         {
             Log.Error("AppCenter.TrackException: " + message, exception);
         }

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using WelneVel.App.Common;
 using WelneVel.App.Modules.Edit.Model;
-using WelneVel.App.RemoteResources;
 using WelneVel.CommonUtils;
 
 namespace WelneVel.App.Modules.Main

@@ -1,4 +1,4 @@
-namespace WelneVel.App.Services
+namespace WelneVel.App.Modules.User
 {
     /// <summary>
     /// The user fields every resource-platform request carries.

@@ -1,4 +1,4 @@
-namespace WelneVel.App.Services
+namespace WelneVel.App.Modules.User
 {
     /// <summary>
     /// 分页信息（接口返回的 pageInfo）

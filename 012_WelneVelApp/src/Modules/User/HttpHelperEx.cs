@@ -2,7 +2,7 @@ using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace WelneVel.App.Services
+namespace WelneVel.App.Modules.User
 {
     public static class HttpHelperEx
     {
