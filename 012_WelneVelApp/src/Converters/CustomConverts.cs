@@ -7,17 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using WelneVel.App.Entrance.User;
 using WelneVel.App.Modules.Edit.Model;
-using WelneVel.App.Modules.Edit.ViewModel;
-using WelneVel.App.ViewModel.Widget;
-using WelneVel.Transports.Command;
-using WelneVel.Transports.Enums;
-using WelneVel.Transports.Events;
-using WelneVel.Transports.Utility;
 using WelneVel.Windows.Data;
-using WelneVel.WinForm.Transports.EventCs;
-using WelneVel.WinForm.Transports.Presentation;
 using ArrowType = WelneVel.Transports.Utility.ArrowType;
 
 namespace WelneVel.App.Converters

@@ -1,9 +1,7 @@
-using SlimDX;
 using System;
 using System.Windows;
 using System.Windows.Media;
 using FFPlay.D3D;
-using D3D = SlimDX.Direct3D9;
 using System.Windows.Interop;
 
 namespace FFPlay.D3D

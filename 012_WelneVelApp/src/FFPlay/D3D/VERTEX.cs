@@ -6,7 +6,7 @@ namespace FFPlay.D3D
     internal struct VERTEX
     {
         /// D3DXVECTOR3->FLOAT[3]
-        public global::SlimDX.Vector3 pos;
+        public global::SharpDX.Vector3 pos;
 
         /// DWORD->unsigned int
 
@@ -16,6 +16,6 @@ namespace FFPlay.D3D
 
         /// D3DXVECTOR2->FLOAT[2]
 
-        public global::SlimDX.Vector2 texPos;
+        public global::SharpDX.Vector2 texPos;
     }
 }

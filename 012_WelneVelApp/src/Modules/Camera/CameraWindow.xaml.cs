@@ -718,7 +718,7 @@ namespace WelneVel.App.Modules.Camera
             }
             left = left.ToScreenX();
             rect.X = left;
-            rect.Y = 4.ToScreenX();
+            rect.Y = 4.ToScreenY();
             rect.Width = isleft ? ((int)CameraDisplayWidth - 8).ToScreenX() : ((int)CameraDisplayHeight - 8).ToScreenY();
             rect.Height = isleft ? ((int)CameraDisplayHeight - 8).ToScreenY() : ((int)CameraDisplayWidth - 8).ToScreenX();
             return rect;

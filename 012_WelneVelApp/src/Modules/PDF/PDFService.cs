@@ -12,12 +12,10 @@ using System.Windows.Threading;
 using System.Xml.Serialization;
 using Microsoft.Win32;
 using O2S.Components.PDFRender4NET;
-using SlimDX;
 using WelneVel.App.Common;
 using WelneVel.App.Controls;
 using WelneVel.CommonUtils;
 using Logger = WelneVel.CommonUtils.Logger;
-using WelneVel.Threading.Tasks;
 
 namespace WelneVel.App.Modules.PDF
 {
@@ -209,7 +207,7 @@ namespace WelneVel.App.Modules.PDF
 			if (this.PDFWindow == null)
 			{
 				this.IsImporting = true;
-				var result = await Task.Factory.StartNew(this.ImportCore, filePath);
+				var result = await Task.Factory.StartNew(() => this.ImportCore(filePath));
 				this.IsImporting = false;
 				if (!result)
 				{
@@ -425,7 +423,7 @@ namespace WelneVel.App.Modules.PDF
 		{
 			if (string.IsNullOrEmpty(this._pdfPath))
 			{
-				MessageNotifier.Error("提示", "请先导入PDF试卷");
+				MessageNotifier.Error("请先导入PDF试卷");
 				return;
 			}
 
@@ -484,7 +482,7 @@ namespace WelneVel.App.Modules.PDF
 		{
 			if (string.IsNullOrEmpty(this._pdfPath))
 			{
-				MessageNotifier.Error("提示", "请先导入PDF试卷");
+				MessageNotifier.Error("请先导入PDF试卷");
 				return;
 			}
 

@@ -9,12 +9,21 @@ namespace WelneVel.App.Modules.PDF
     public partial class PrintSelectWindow : Window
     {
         /// <summary>
-        /// The caller reads this after the dialog closes; nothing here sets it.
+        /// The caller reads this after the dialog closes: true when it was closed without a
+        /// choice. Otherwise the dialog result is true for high and false for low precision.
         /// </summary>
         public bool IsCancel { get; set; }
         public PrintSelectWindow()
         {
             InitializeComponent();
         }
+
+        private void High_Click(object sender, RoutedEventArgs e) => DialogResult = true;
+
+        private void Low_Click(object sender, RoutedEventArgs e) => DialogResult = false;
+
+        private void Cancel_Click(object sender, RoutedEventArgs e) => Close();
+
+        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e) => IsCancel = DialogResult == null;
     }
 }

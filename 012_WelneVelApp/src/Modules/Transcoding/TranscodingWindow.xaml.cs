@@ -12,7 +12,6 @@ using static WelneVel.CommonUtils.VikeInterface;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using IRCDemo;
 using TELNERIO.Device.Pen.Common;
 using Button = System.Windows.Controls.Button;
 using MessageBox = System.Windows.MessageBox;

@@ -9,7 +9,6 @@ using WelneVel.App.Modules.Edit.Model;
 using System.Windows.Controls.Primitives;
 using WelneVel.App.Modules.Edit.Model.Effect;
 using WelneVel.CommonUtils;
-using WelneVel.App.Modules.Edit.Model.Dress;
 using System.ComponentModel;
 using WelneVel.App.Modules.Edit.View;
 

@@ -14,7 +14,6 @@ using WelneVel.App.Modules.Edit.Model;
 using WelneVel.App.Modules.Edit.Model.Effect;
 using WelneVel.CommonUtils;
 using WelneVel.CommonUtils.Logger;
-using WelneVel.Transports.Model;
 using WelneVel.Windows.Data;
 
 namespace WelneVel.App.Modules.Edit.Converter

@@ -51,10 +51,10 @@ namespace WelneVel.App.Modules.Edit.Extensions
 		}
 
 		/// <summary>整除100，不被整除加100</summary>
-		public static int GetDivisibleInt(this int src, int divisor)
+		public static int GetDivisibleInt(this int src, int divisor = 100)
 		{
 			// E.g. src 250 with divisor 100 gives 100-50+250 = 300.
-			var num = divisor - (src % 100) + src;
+			var num = divisor - (src % divisor) + src;
 			return num;
 		}
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using WelneVel.App.Modules.Edit.ViewModel;
 using LiteDB;
 
 namespace WelneVel.App.Modules.Edit.Model {

@@ -1,5 +1,4 @@
 using WelneVel.App.Modules.Edit.Model.Effect;
-using WelneVel.App.Modules.Edit.ViewModel;
 using LiteDB;
 using System;
 

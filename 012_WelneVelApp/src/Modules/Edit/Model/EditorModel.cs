@@ -9,15 +9,12 @@ using System.Threading.Tasks;
 using LiteDB;
 using Newtonsoft.Json;
 using WelneVel.App.Common;
-using WelneVel.App.Modules.Edit.ExportVideo;
 using WelneVel.App.Modules.Edit.Extensions;
 using WelneVel.App.Modules.Edit.Model.Effect;
 using WelneVel.CommonUtils;
 using WelneVel.CommonUtils.Logger;
 using WelneVel.App.Controls;
-using WelneVel.App.Modules.Edit.Model.Enum;
 using WelneVel.App.Properties;
-using TELNERIO.Education.IntelligentClass.Communication.Data.Assistair;
 using TELNERIO.Toolkit.MathCompute;
 using TY.WPF.ToolKit.Imaging;
 using System.Drawing;
@@ -25,8 +22,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Collections;
 using System.Collections.Specialized;
-using TELNERIO.Device.Pen.Common.Extensions;
-using WelneVel.App.Modules.Edit.Input.CusControl;
 using System.Threading;
 using Color = System.Drawing.Color;
 using Mdeia = System.Windows.Media;
@@ -717,10 +712,10 @@ namespace WelneVel.App.Modules.Edit.Model
         }
 
         [BsonIgnore]
-        public WelneVel.App.Common.StackEx<OperateHistory> UndoStack { set; get; } = new StackEx<OperateHistory>();
+        public WelneVel.App.StackEx<OperateHistory> UndoStack { set; get; } = new StackEx<OperateHistory>();
 
         [BsonIgnore]
-        public WelneVel.App.Common.StackEx<OperateHistory> RedoStack { set; get; } = new StackEx<OperateHistory>();
+        public WelneVel.App.StackEx<OperateHistory> RedoStack { set; get; } = new StackEx<OperateHistory>();
 
         private ObservableCollection<LocalVideo> localVideoList = new ObservableCollection<LocalVideo>();
         /// <summary>

@@ -16,24 +16,14 @@ using System.Windows.Media.Effects;
 using TELNERIO.Toolkit.MathCompute;
 using TY.WPF.ToolKit;
 using WelneVel.App.Common;
-using WelneVel.App.Common.Media;
-using WelneVel.App.Common.Pen;
 using WelneVel.App.Controls;
-using WelneVel.App.DialogWindows;
 using WelneVel.App.Modules.Edit.Extensions;
 using WelneVel.App.Modules.Edit.Model;
 using WelneVel.App.Modules.Edit.Model.Effect;
-using WelneVel.App.Modules.Edit.Model.Transitions;
-using WelneVel.App.Modules.Present.RemoteCome;
-using WelneVel.App.Modules.Present.Service;
-using WelneVel.App.Modules.Present.ViewModel;
-using WelneVel.App.Thread;
-using WelneVel.App.Update;
 using WelneVel.CommonUtils;
 using StringExtensions = WelneVel.CommonUtils.StringExtensions;
 using Logger = WelneVel.CommonUtils.Logger;
 using WelneVel.CommonUtils.Async;
-using WelneVel.CommonUtils.Communication.Enums;
 
 namespace WelneVel.App.Modules.Edit.View
 {

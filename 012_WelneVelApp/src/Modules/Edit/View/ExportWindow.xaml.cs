@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TY.WPF.ToolKit;
 using WelneVel.App.Common;
-using WelneVel.App.Consts;
 using WelneVel.App.Controls;
 using WelneVel.App.Modules.Edit.Extensions;
 using WelneVel.App.Modules.Edit.Model;
@@ -607,7 +606,7 @@ namespace WelneVel.App.Modules.Edit.View
 		{
 			// Only MP4 exports can be uploaded. If the user is not logged in, the login dialog is
 			// shown first, and the upload continues only if a user is logged in afterwards.
-			if (EditorModel.ExportVideoType != ExportFormat.VIDEO_MP4)
+			if (EditorModel.ExportVideoType != ExportVideoType.MP4)
 			{
 				Singleton<InfoWindow>.Instance.InfoText = "只有导出格式为MP4才能上传";
 				Singleton<InfoWindow>.Instance.Owner = this;

@@ -1,4 +1,3 @@
-using IAWinFX.Lib;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -12,9 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
-using TY.SPIMS.COMSAVE.Common.Model;
 using WelneVel.App.Common;
-using WelneVel.App.Modules.Edit.Common;
 using WelneVel.App.Modules.Edit.Extensions;
 using WelneVel.App.Modules.Edit.Model;
 using WelneVel.CommonUtils;

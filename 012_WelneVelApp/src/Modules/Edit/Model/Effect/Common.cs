@@ -5,7 +5,8 @@ namespace WelneVel.App.Modules.Edit.Model.Effect
         None,
         Chartlet,
         Markup,
-        Character
+        Character,
+        Cursor
     }
 
     public enum EffectMarkupType
