@@ -35,7 +35,7 @@ namespace WelneVel.App.Common
             {
                 SetThreadExecutionState(state);
             }
-            catch (DllNotFoundException)
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
             {
                 // Not Windows: there is no execution state to set.
             }
