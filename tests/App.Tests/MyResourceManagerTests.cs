@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using WelneVel.App.Modules.User;
-using WelneVel.App.Services;
 using WelneVel.App.Tools.Controls.Resource;
 using Xunit;
 

@@ -5,7 +5,7 @@ using System.Net.Http;
 
 namespace WelneVel.App
 {
-    public static class App
+    public static partial class App
     {
         public static bool IsForceLogin { get; set; }
         public static HttpClient HttpClient { get; } = new HttpClient();

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using WelneVel.App.Modules.User;
-using WelneVel.App.Services;
 using WelneVel.App.Tools.Controls.Resource.Model;
 using Logger = WelneVel.CommonUtils.Logger;
 

@@ -1,4 +1,4 @@
-using WelneVel.App.Services;
+using WelneVel.App.Modules.User;
 
 namespace WelneVel.App.Tools.Controls.Resource
 {
