@@ -1,3 +1,4 @@
+using WelneVel.App.Modules.User;
 using WelneVel.App.Services;
 
 namespace WelneVel.App.Tools.Controls.Resource
