@@ -5,8 +5,7 @@ using System.Windows.Ink;
 namespace WelneVel.App.Controls.Drawing
 {
     /// <summary>
-    /// The ink canvas of the toolbar window (ToolWindow.xaml names it MultiInkCanvasEx): the board's
-    /// MultiInkCanvas over the desktop, showing page PageIndex (from 1) of StrokeList, the desk
+    /// The toolbar's ink over the desktop: shows page PageIndex (from 1) of StrokeList, the desk
     /// pages the toolbar adds and inserts, and writes into it.
     /// </summary>
     public class MultiInkCanvasEx : MultiInkCanvas
