@@ -4,20 +4,12 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using WelneVel.App.Modules.User;
 using WelneVel.App.Modules.User.Model;
 using WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Common
 {
-    /// <summary>
-    /// The failures an upload reports as its exception message.
-    /// </summary>
-    public enum UploadErrorType
-    {
-        云盘剩余空间不足,
-        未获取到云盘空间,
-    }
-
     public static class Upload
     {
         public static Task UploadAsync(TextBook textbook, Chapter chapter, string filePath, Action<double> progress, CancellationToken token)

@@ -2,6 +2,7 @@ using System;
 using LiteDB;
 using WelneVel.App.Common;
 using WelneVel.App.Modules.Edit.View;
+using WelneVel.CommonUtils;
 
 namespace WelneVel.App.Modules.Edit.Model
 {
