@@ -1,6 +1,7 @@
 // Stand-in for Unosquare.FFME.MediaElement (the FFmpeg-backed WPF media element), which needs the FFmpeg
-// libraries. A plain element that decodes nothing: it keeps the source, position and speed its caller sets,
-// and moves its MediaState on Play/Pause/Stop/Close; no frame is drawn and no media event is raised.
+// libraries. A plain element that decodes nothing: it keeps the source (bindable), position and speed its
+// caller sets, and moves its MediaState on Play/Pause/Stop/Close; no frame is drawn and no media event is
+// raised.
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -20,7 +21,15 @@ namespace Unosquare.FFME
         public event RoutedEventHandler MediaEnded;
         public event EventHandler AudioDeviceStopped;
 
-        public Uri Source { get; set; }
+        public static readonly DependencyProperty SourceProperty = DependencyProperty.Register(
+            nameof(Source), typeof(Uri), typeof(MediaElement),
+            new PropertyMetadata(null, (d, e) => ((MediaElement)d).MediaState = MediaState.Close));
+
+        public Uri Source
+        {
+            get => (Uri)GetValue(SourceProperty);
+            set => SetValue(SourceProperty, value);
+        }
         public TimeSpan Position { get; set; }
         public double SpeedRatio { get; set; } = 1;
         public MediaState MediaState { get; private set; } = MediaState.Close;
