@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel;
 using WelneVel.App.Controls;
-using WelneVel.App._Extensions;
 using WelneVel.App.Modules.Camera;
 using WelneVel.App.Modules.PPT;
 using WelneVel.App.Modules.Record.Model;
+using WelneVel.App._Extensions;
 using System.Threading.Tasks;
 using WelneVel.App.Common;
 using WelneVel.App.Tools;
