@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Data.Tests;
+using WelneVel.App;
 using WelneVel.App.Common;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Modules.User.Model;
@@ -132,6 +133,24 @@ namespace App.Tests
                 LockController.ClearErrorCount();
             }
             Assert.False(LockController.Instance.IsLocked);
+        }
+
+        [Fact]
+        public void TheSharedLoginIsReadBackAndCleared()
+        {
+            var user = new UserModel { UserId = "shared-1", UserName = "teacher", TrueName = "张老师" };
+            CommonLogin.SaveUser(user);
+            try
+            {
+                var shared = CommonLogin.GetUser();
+                Assert.Equal("shared-1", shared.UserId);
+                Assert.Equal("张老师", shared.TrueName);
+            }
+            finally
+            {
+                CommonLogin.DeleteUser();
+            }
+            Assert.Null(CommonLogin.GetUser());
         }
     }
 }
