@@ -67,6 +67,9 @@ namespace WelneVel.CommonUtils.Transitions
                 to.Wipe.Wipe(from, to, new Point(ActualWidth / 2, ActualHeight / 2), this);
             else
             {
+                // A slide left by a wipe may still hold that wipe's opacity.
+                to.BeginAnimation(OpacityProperty, null);
+                to.Opacity = 1;
                 Stack(to);
                 if (from != null)
                     from.Visibility = Visibility.Hidden;
