@@ -77,6 +77,37 @@ namespace App.Tests
         }
 
         [Fact]
+        public async Task A70LoginTakesTheTeachersSchoolAndRefusesANonTeacher()
+        {
+            using (var server = Server())
+            {
+                server.Routes["/teacher-assistant/api/platformParams/get"] =
+                    "{\"result\":\"000000\",\"data\":{\"aam\":{\"userDomain\":\"" + server.Url + "\"}}}";
+                server.Routes["/login7"] = "{\"code\":\"000000\",\"result\":{\"usessionid\":\"s7\",\"user\":{\"user_id\":\"u7\",\"name\":\"李老师\","
+                    + "\"user_top_org\":[{\"org_id\":\"o1\",\"org_name\":\"一中\",\"org_type\":\"2\",\"user_type\":\"1\"},{\"org_id\":\"o2\",\"org_name\":\"家长会\",\"org_type\":\"2\",\"user_type\":\"3\"}]}}}";
+                server.Routes["/account/api/user/platform"] = "{\"code\":\"000000\",\"result\":{\"platform_code\":\"330107\"}}";
+                server.Routes["/account/api/loginToken/create"] = "{\"code\":\"000000\",\"result\":{\"login_token\":\"lt7\"}}";
+                var platform = Platform(server.Url);
+                platform.PlatformVersion = "7";
+                platform.LoginUrl = server.Url + "/login7?accessToken=";
+
+                var user = await UserService.Instance.LoginAsync("teacher7", "secret", platform);
+
+                Assert.Equal("u7", user.UserId);
+                Assert.Equal("s7", user.SessionId);
+                Assert.Equal("o1", user.Orgaid);
+                Assert.Equal("一中", user.Organame);
+                Assert.Equal("330107", user.PlatformCode);
+                Assert.Equal("lt7", user.LoginToken);
+
+                server.Routes["/login7"] = "{\"code\":\"000000\",\"result\":{\"usessionid\":\"s8\",\"user\":{\"user_id\":\"u8\","
+                    + "\"user_top_org\":[{\"org_id\":\"o1\",\"org_type\":\"2\",\"user_type\":\"2\"}]}}}";
+                var refused = await Assert.ThrowsAsync<LoginException>(() => UserService.Instance.LoginAsync("student", "secret", platform));
+                Assert.Equal("000005", refused.Code);
+            }
+        }
+
+        [Fact]
         public async Task OfflineLoginUsesTheRememberedAccountWhenThePlatformIsUnreachable()
         {
             string url;
