@@ -14,8 +14,6 @@ namespace AForge.Video.DirectShow
 
     public class FilterInfo
     {
-        public FilterInfo(string monikerString) { MonikerString = monikerString; Name = monikerString; }
-
         public string Name { get; }
         public string MonikerString { get; }
     }
@@ -29,45 +27,34 @@ namespace AForge.Video.DirectShow
 
     public class VideoCapabilities
     {
-        public Size FrameSize { get; set; }
-        public int AverageFrameRate { get; set; }
+        public Size FrameSize { get; }
     }
 
     public enum CameraControlProperty
     {
-        Pan = 0,
-        Tilt,
-        Roll,
-        Zoom,
-        Exposure,
-        Iris,
-        Focus,
     }
 
-    [Flags]
     public enum CameraControlFlags
     {
-        None = 0x0,
-        Auto = 0x0001,
-        Manual = 0x0002,
     }
 
     public class VideoCaptureDevice : IVideoSource
     {
-        public VideoCaptureDevice(string deviceMoniker) { Source = deviceMoniker; }
+        private readonly string _moniker;
+
+        public VideoCaptureDevice(string deviceMoniker) { _moniker = deviceMoniker; }
 
         public event NewFrameEventHandler NewFrame;
         public event VideoSourceErrorEventHandler VideoSourceError;
         public event PlayingFinishedEventHandler PlayingFinished;
 
-        public string Source { get; }
         public VideoCapabilities[] VideoCapabilities { get; } = new VideoCapabilities[0];
         public VideoCapabilities VideoResolution { get; set; }
         public bool IsRunning => false;
 
         public void Start()
         {
-            VideoSourceError?.Invoke(this, new VideoSourceErrorEventArgs("no capture device: " + Source));
+            VideoSourceError?.Invoke(this, new VideoSourceErrorEventArgs("no capture device: " + _moniker));
             PlayingFinished?.Invoke(this, ReasonToFinishPlaying.DeviceLost);
         }
 

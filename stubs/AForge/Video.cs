@@ -13,10 +13,7 @@ namespace AForge.Video
 
     public enum ReasonToFinishPlaying
     {
-        EndOfStreamReached,
-        StoppedByUser,
         DeviceLost,
-        VideoSourceError,
     }
 
     public class NewFrameEventArgs : EventArgs
@@ -36,13 +33,10 @@ namespace AForge.Video
     public interface IVideoSource
     {
         event NewFrameEventHandler NewFrame;
-        event VideoSourceErrorEventHandler VideoSourceError;
-        event PlayingFinishedEventHandler PlayingFinished;
 
         bool IsRunning { get; }
 
         void Start();
         void SignalToStop();
-        void WaitForStop();
     }
 }

@@ -41,8 +41,6 @@ namespace CefSharp
 
     public class AddressChangedEventArgs : EventArgs
     {
-        public AddressChangedEventArgs(string address) { Address = address; }
-        public string Address { get; }
     }
 
     public class LoadingStateChangedEventArgs : EventArgs
@@ -54,7 +52,6 @@ namespace CefSharp
     public class JavascriptResponse
     {
         public bool Success { get; set; }
-        public string Message { get; set; }
         public object Result { get; set; }
     }
 }

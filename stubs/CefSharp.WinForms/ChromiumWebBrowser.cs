@@ -53,7 +53,7 @@ namespace CefSharp.WinForms
 
         public Task<JavascriptResponse> EvaluateScriptAsync(string script)
         {
-            return Task.FromResult(new JavascriptResponse { Success = false, Message = "no script is run here" });
+            return Task.FromResult(new JavascriptResponse { Success = false });
         }
 
         protected override void OnHandleCreated(EventArgs e)
@@ -70,7 +70,7 @@ namespace CefSharp.WinForms
         {
             history.Push(url);
             Address = url;
-            AddressChanged?.Invoke(this, new AddressChangedEventArgs(url));
+            AddressChanged?.Invoke(this, new AddressChangedEventArgs());
             LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(true));
             LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(false));
         }

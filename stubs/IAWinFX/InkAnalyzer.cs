@@ -11,14 +11,11 @@ namespace System.Windows.Ink
     [Flags]
     public enum AnalysisModes
     {
-        None = 0,
         AutomaticReconciliationEnabled = 0x2,
     }
 
     public enum StrokeType
     {
-        Unspecified,
-        Writing,
         Drawing,
     }
 
@@ -36,7 +33,6 @@ namespace System.Windows.Ink
 
     public class ContextNode
     {
-        public Guid Type { get; protected set; }
     }
 
     public class InkDrawingNode : ContextNode
