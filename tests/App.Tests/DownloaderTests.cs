@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Data.Tests;
 using WelneVel.Transports;
 using Xunit;
 
@@ -70,7 +71,7 @@ namespace App.Tests
         public void Download_saves_the_file_with_progress_to_100_and_completes()
         {
             var data = Payload(300000);
-            using (var server = new LoopbackServer(async c =>
+            using (var server = new FakeServer(async c =>
             {
                 c.Response.ContentLength64 = data.Length;
                 for (int i = 0; i < data.Length; i += 50000)
@@ -81,7 +82,7 @@ namespace App.Tests
             }))
             {
                 var events = new List<string>();
-                var task = Start(server.Url + "res/a.png", 0, out var path, events);
+                var task = Start(server.Url + "/res/a.png", 0, out var path, events);
                 WaitFor(events, "completed:Completed");
 
                 Assert.Equal(TaskState.Completed, task.State);
@@ -99,7 +100,7 @@ namespace App.Tests
         public void Without_a_length_the_expected_file_size_drives_progress()
         {
             var data = Payload(200000);
-            using (var server = new LoopbackServer(async c =>
+            using (var server = new FakeServer(async c =>
             {
                 c.Response.SendChunked = true;
                 await c.Response.OutputStream.WriteAsync(data, 0, 100000);
@@ -109,7 +110,7 @@ namespace App.Tests
             }))
             {
                 var events = new List<string>();
-                Start(server.Url + "a.png", data.Length, out var path, events);
+                Start(server.Url + "/a.png", data.Length, out var path, events);
                 WaitFor(events, "completed:Completed");
 
                 Assert.Contains("progress:50", events);
@@ -121,7 +122,7 @@ namespace App.Tests
         public void Cancel_stops_the_download_and_leaves_no_file()
         {
             var release = new ManualResetEventSlim();
-            using (var server = new LoopbackServer(async c =>
+            using (var server = new FakeServer(async c =>
             {
                 c.Response.ContentLength64 = 200000;
                 await c.Response.OutputStream.WriteAsync(new byte[100000], 0, 100000);
@@ -130,7 +131,7 @@ namespace App.Tests
             }))
             {
                 var events = new List<string>();
-                var task = Start(server.Url + "a.png", 0, out var path, events);
+                var task = Start(server.Url + "/a.png", 0, out var path, events);
                 WaitFor(events, "progress:50");
                 task.Cancel();
                 task.Cancel();
@@ -148,14 +149,10 @@ namespace App.Tests
         [Fact]
         public void A_server_error_fails_the_task_and_reports_it_to_every_listener()
         {
-            using (var server = new LoopbackServer(c =>
-            {
-                c.Response.StatusCode = 404;
-                return Task.CompletedTask;
-            }))
+            using (var server = new FakeServer())
             {
                 var events = new List<string>();
-                var task = Start(server.Url + "missing.png", 0, out var path, events);
+                var task = Start(server.Url + "/missing.png", 0, out var path, events);
                 WaitFor(events, "completed:Failed");
 
                 Assert.Equal(TaskState.Failed, task.State);

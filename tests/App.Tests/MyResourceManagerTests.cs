@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using Data.Tests;
 using Newtonsoft.Json.Linq;
 using WelneVel.App.Modules.User;
 using WelneVel.App.Tools.Controls.Resource;
@@ -19,19 +19,16 @@ namespace App.Tests
     {
         private const int Total = 45;
 
-        private static LoopbackServer Serve(List<JObject> requests, List<string> paths)
+        private static FakeServer Serve(List<JObject> requests)
         {
-            return new LoopbackServer(async c =>
+            return new FakeServer(async c =>
             {
                 string body;
                 using (var reader = new StreamReader(c.Request.InputStream))
                     body = await reader.ReadToEndAsync();
                 var request = JObject.Parse(body);
                 lock (requests)
-                {
                     requests.Add(request);
-                    paths.Add(c.Request.Url.AbsolutePath);
-                }
                 int page = (int)request["page"]["curPage"], size = (int)request["page"]["numPerPage"];
                 var list = Enumerable.Range((page - 1) * size + 1, Math.Max(0, Math.Min(size, Total - (page - 1) * size)))
                     .Select(i => new JObject(new JProperty("resId", "r" + i), new JProperty("productCode", "p" + i), new JProperty("title", "课件" + i), new JProperty("fileExt", "ppt")));
@@ -53,8 +50,7 @@ namespace App.Tests
         public void My_resources_come_a_page_at_a_time_with_the_page_counts()
         {
             var requests = new List<JObject>();
-            var paths = new List<string>();
-            using (var server = Serve(requests, paths))
+            using (var server = Serve(requests))
             {
                 HttpFunctions.ServerDomain = server.Url;
                 var first = MyResourceManager.GetMyResourceList(Query(1), out var firstInfo).ToList();
@@ -65,7 +61,7 @@ namespace App.Tests
                 Assert.Equal("课件41.ppt", last[0].FileName);
                 Assert.Equal(3, lastInfo.TotalPage);
                 Assert.Equal(Total, lastInfo.RecordCount);
-                Assert.Equal(new[] { "/res-course/cloud/cloudList", "/res-course/cloud/cloudList" }, paths);
+                Assert.Equal(new[] { "/res-course/cloud/cloudList", "/res-course/cloud/cloudList" }, server.Requests);
                 var sent = requests[1];
                 Assert.Equal("c7", (string)sent["query"]["chapterId"]);
                 Assert.Equal("2", (string)sent["query"]["classificationId"]);
@@ -80,13 +76,12 @@ namespace App.Tests
         public void Boutique_resources_come_from_their_own_list()
         {
             var requests = new List<JObject>();
-            var paths = new List<string>();
-            using (var server = Serve(requests, paths))
+            using (var server = Serve(requests))
             {
                 HttpFunctions.ServerDomain = server.Url;
                 var page = MyResourceManager.GetBoutiqueList(Query(2), out var info).ToList();
 
-                Assert.Equal("/res-course/cloud/courseBoutiqueList", paths.Single());
+                Assert.Equal("/res-course/cloud/courseBoutiqueList", server.Requests.Single());
                 Assert.Equal(Enumerable.Range(21, 20).Select(i => "p" + i), page.Select(r => r.ProductCode));
                 Assert.Equal(3, info.TotalPage);
             }
@@ -95,12 +90,9 @@ namespace App.Tests
         [Fact]
         public void A_failed_request_becomes_one_application_exception()
         {
-            using (var server = new LoopbackServer(c =>
+            using (var server = new FakeServer())
             {
-                c.Response.StatusCode = 500;
-                return Task.CompletedTask;
-            }))
-            {
+                server.Routes["/res-course/cloud/cloudList"] = null;
                 HttpFunctions.ServerDomain = server.Url;
                 PageInfoAgent info = null;
                 Assert.Throws<ApplicationException>(() => MyResourceManager.GetMyResourceList(Query(1), out info));

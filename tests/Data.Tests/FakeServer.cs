@@ -9,12 +9,14 @@ using System.Threading.Tasks;
 namespace Data.Tests
 {
     /// <summary>
-    /// Loopback HTTP server for the tests: answers each request path from Routes (missing path: 404,
-    /// null body: 500), after Delays[path] ms if set, and records the paths it was asked for.
+    /// Loopback HTTP server for the tests: records the paths it was asked for and answers each request
+    /// path from Routes (missing path: 404, null body: 500), after Delays[path] ms if set, or hands each
+    /// request to the given handler.
     /// </summary>
     public sealed class FakeServer : IDisposable
     {
         private readonly HttpListener listener = new HttpListener();
+        private readonly Func<HttpListenerContext, Task> handler;
 
         public ConcurrentDictionary<string, string> Routes { get; } = new ConcurrentDictionary<string, string>();
 
@@ -24,8 +26,13 @@ namespace Data.Tests
 
         public string Url { get; }
 
-        public FakeServer()
+        public FakeServer() : this(null)
         {
+        }
+
+        internal FakeServer(Func<HttpListenerContext, Task> handler)
+        {
+            this.handler = handler ?? AnswerAsync;
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -43,14 +50,19 @@ namespace Data.Tests
                 HttpListenerContext ctx;
                 try { ctx = await listener.GetContextAsync(); }
                 catch (Exception) { return; }
-                _ = Task.Run(() => AnswerAsync(ctx));
+                Requests.Enqueue(ctx.Request.Url.AbsolutePath);
+                _ = Task.Run(async () =>
+                {
+                    try { await handler(ctx); }
+                    catch (Exception) { }
+                    finally { try { ctx.Response.Close(); } catch (Exception) { } }
+                });
             }
         }
 
         private async Task AnswerAsync(HttpListenerContext ctx)
         {
             var path = ctx.Request.Url.AbsolutePath;
-            Requests.Enqueue(path);
             if (Delays.TryGetValue(path, out var delay)) await Task.Delay(delay);
             var found = Routes.TryGetValue(path, out var body);
             ctx.Response.StatusCode = !found ? 404 : body == null ? 500 : 200;
@@ -58,7 +70,6 @@ namespace Data.Tests
             ctx.Response.ContentType = "application/json";
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            ctx.Response.Close();
         }
 
         public void Dispose()
