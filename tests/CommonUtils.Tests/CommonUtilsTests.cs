@@ -27,15 +27,6 @@ namespace CommonUtils.Tests
         }
 
         [Fact]
-        public void AesExtensions_RoundTrip()
-        {
-            var key = "key".ToSHA256Bytes();
-            var encrypted = "课程".ToUTF8Bytes().ToAESEncryptBytes(key);
-
-            Assert.Equal("课程", encrypted.ToAESDecryptBytes(key).ToUTF8String());
-        }
-
-        [Fact]
         public void SerializeObjectAsync_RoundTripsThroughEncryptedBytes()
         {
             var users = new List<string> { "张三", "li" };

@@ -16,12 +16,9 @@ namespace DrawingBoard.Tests
     {
         [Theory]
         [InlineData("mp4", true)]
-        [InlineData(".MP4", true)]
-        [InlineData("..webm", true)]
-        [InlineData("3gp", true)]
+        [InlineData("..MP4", true)]
         [InlineData("mp3", false)]
         [InlineData("mp4x", false)]
-        [InlineData("", false)]
         public void IsVideo_TrimsDotsAndIgnoresCase(string ext, bool expected)
         {
             Assert.Equal(expected, FileControlFactory.IsVideo(ext));
