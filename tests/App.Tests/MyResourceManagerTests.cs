@@ -21,7 +21,7 @@ namespace App.Tests
 
         private static FakeServer Serve(List<JObject> requests)
         {
-            return new FakeServer(async c =>
+            var server = new FakeServer(async c =>
             {
                 string body;
                 using (var reader = new StreamReader(c.Request.InputStream))
@@ -39,6 +39,8 @@ namespace App.Tests
                 c.Response.ContentType = "application/json";
                 await c.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
             });
+            HttpFunctions.ServerDomain = server.Url;
+            return server;
         }
 
         private static ResourceQuery Query(int page)
@@ -52,7 +54,6 @@ namespace App.Tests
             var requests = new List<JObject>();
             using (var server = Serve(requests))
             {
-                HttpFunctions.ServerDomain = server.Url;
                 var first = MyResourceManager.GetMyResourceList(Query(1), out var firstInfo).ToList();
                 var last = MyResourceManager.GetMyResourceList(Query(3), out var lastInfo).ToList();
 
@@ -75,10 +76,8 @@ namespace App.Tests
         [Fact]
         public void Boutique_resources_come_from_their_own_list()
         {
-            var requests = new List<JObject>();
-            using (var server = Serve(requests))
+            using (var server = Serve(new List<JObject>()))
             {
-                HttpFunctions.ServerDomain = server.Url;
                 var page = MyResourceManager.GetBoutiqueList(Query(2), out var info).ToList();
 
                 Assert.Equal("/res-course/cloud/courseBoutiqueList", server.Requests.Single());
