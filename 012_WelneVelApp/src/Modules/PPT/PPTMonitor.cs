@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using PowerPoint;
+using WelneVel.CommonUtils;
 using WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.App.Modules.PPT
@@ -94,7 +95,7 @@ namespace WelneVel.App.Modules.PPT
                         break;
                     case PPTCmd.ExitPlay:
                         show.Exit();
-                        Instance.SetShow(null);
+                        Instance.SetShow(null, false);
                         break;
                 }
             }
@@ -104,7 +105,12 @@ namespace WelneVel.App.Modules.PPT
             }
         }
 
-        private void SetShow(SlideShow show)
+        /// <summary>
+        /// The toolbar and the main window follow the show through "PPT开始放映" and "PPT退出放映".
+        /// A show the app itself ends, or one that ends while the toolbar is open, brings no window
+        /// back.
+        /// </summary>
+        private void SetShow(SlideShow show, bool needActiveWindow = true)
         {
             if (show?.IsRunning != true)
             {
@@ -116,6 +122,10 @@ namespace WelneVel.App.Modules.PPT
             }
             _show = show;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(HasFullScreen)));
+            if (show != null)
+                GlobalEvent.FireEvent("PPT开始放映");
+            else
+                GlobalEvent.FireEvent("PPT退出放映", needActiveWindow && !Singleton<Tools.ToolWindow>.HasInstance);
         }
 
         [DllImport("user32.dll")]
