@@ -27,8 +27,6 @@ namespace WelneVel.App.MobileTerminal
     /// </summary>
     public class MobileTerminalManager : IDisposable
     {
-        private static readonly string[] imageExtensions = { ".jpg", ".jpeg", ".png", ".bmp", ".gif" };
-
         private readonly MobileTerminalServer terminalServer = new MobileTerminalServer();
         private readonly FileReceiver fileReceiver = new FileReceiver();
         private readonly RemoteAutoConnector remoteAutoConnector = new RemoteAutoConnector();
@@ -141,14 +139,9 @@ namespace WelneVel.App.MobileTerminal
 
         private void OnFileReceiveProgressUpdated(List<FileReceiveData> files)
         {
+            // The board places a finished file itself (pictures included), so it is not handed on
+            // again as image data.
             FileReceiveProgressUpdated?.Invoke(files);
-            // Once every file of the batch is complete, the pictures among them go to the board.
-            if (files.Count == 0 || files.Any(f => f.HasReceivedSize < f.TotalSize))
-                return;
-            var images = files.Where(f => imageExtensions.Contains(Path.GetExtension(f.LocalFilePath ?? "").ToLowerInvariant()) && File.Exists(f.LocalFilePath))
-                .Select(f => File.ReadAllBytes(f.LocalFilePath)).ToList();
-            if (images.Count > 0)
-                ImageFilesReceived?.Invoke(images);
         }
 
         private void Reply(NotifyClientOperType type, object content)
