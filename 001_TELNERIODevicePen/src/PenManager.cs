@@ -454,6 +454,7 @@ namespace TELNERIO.Device.Pen
                             if (DateTime.Now.Ticks - _previewTicks < 2000000 && Math.Abs(newX - _previewPoint.X) < 1 && Math.Abs(newY - _previewPoint.Y) < 1)
                             {
                                 MouseHelper.MouseUp();
+                                MouseDoubleClick?.Invoke();
                             }
                             _previewTicks = DateTime.Now.Ticks;
                             _previewPoint.X = newX;
