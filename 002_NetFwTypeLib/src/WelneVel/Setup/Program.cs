@@ -9,6 +9,7 @@ using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using WelneVel.CommonUtils;
 using Logger = WelneVel.CommonUtils.Logger;
+using StringExtensions = WelneVel.CommonUtils.StringExtensions;
 
 namespace WelneVel.Setup
 {

@@ -10,7 +10,7 @@ namespace IntelligentClass.Logger
     /// <summary>
     /// Base for log channels. Subclasses choose the level and the appenders.
     /// </summary>
-    internal abstract class Channel
+    public abstract class Channel
     {
         protected abstract Level GetLevel();
 

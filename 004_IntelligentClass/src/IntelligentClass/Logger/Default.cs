@@ -9,7 +9,7 @@ namespace IntelligentClass.Logger
     /// Default channel. It logs all levels to the rolling log file and to the console, with a color
     /// per level.
     /// </summary>
-    internal sealed class Default : Channel
+    public sealed class Default : Channel
     {
         protected override Level GetLevel() => Level.All;
 

@@ -18,7 +18,7 @@ namespace IntelligentClass.Logger
     /// Static logger per channel type. Each closed generic type runs its own static constructor, so
     /// each channel gets its own repository and appenders.
     /// </summary>
-    internal class Log<TChannel> where TChannel : Channel, new()
+    public class Log<TChannel> where TChannel : Channel, new()
     {
         private static readonly ILog logger;
 
@@ -92,6 +92,11 @@ namespace IntelligentClass.Logger
             logger.Warn(message);
         }
 
+        public static void Warning(object message)
+        {
+            logger.Warn(message);
+        }
+
         public static void Warn(object message, Exception exception)
         {
             logger.Warn(message, exception);
@@ -110,6 +115,16 @@ namespace IntelligentClass.Logger
         public static void Error(object message)
         {
             logger.Error(message);
+        }
+
+        public static void Error(string message, Exception exception)
+        {
+            logger.Error(message, exception);
+        }
+
+        public static void Error(string format, object arg0)
+        {
+            logger.Error(string.Format(format, arg0));
         }
 
         public static void Error(object message, Exception exception)
