@@ -42,8 +42,8 @@ namespace WelneVel.App.WhiteBoard
             // assignment throws.
             this.CourseInstance = Course.Instance;
             this.CourseInstance.RootPath = ManageFileFolder.ConfigAppPath.RootPath;
-            CourseInstance.CurrentBoard.BackgroundImagePath = "纯色4.png";
-            Course.Instance.BackgroundImagePath = "纯色4.png";
+            CourseInstance.CurrentBoard.BackgroundImagePath = "pack://application:,,,/WelneVel.App;Component/Images/Background/缩略图/纯色4.png";
+            Course.Instance.BackgroundImagePath = "pack://application:,,,/WelneVel.App;Component/Images/Background/缩略图/纯色4.png";
         }
 
         public Course CourseInstance
