@@ -19,6 +19,7 @@ namespace WelneVel.App.Tools
                 case EditingModeType.Ink:
                     return EditingModeType.Ink;
                 case EditingModeType.EraserEditing:
+                case EditingModeType.Eraser:
                 case EditingModeType.Erase:
                     return EditingModeType.Erase;
                 default:

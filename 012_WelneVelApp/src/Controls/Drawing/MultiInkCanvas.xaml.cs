@@ -1003,7 +1003,8 @@ namespace WelneVel.App.Controls.Drawing
                     obj.inkcanvas.EditingMode = InkCanvasEditingMode.Ink;
                     break;
                 case EditingModeType.Erase:
-                    if (obj.EraserType == EraseType.Eraser)
+                    // Smear, the course's start value, rubs out like the eraser.
+                    if (obj.EraserType == EraseType.Eraser || obj.EraserType == EraseType.Smear)
                     {
                         // Refreshing the cursor also updates EraserWidth and EraserHeight, but
                         // EraserShape keeps its previous size here.
