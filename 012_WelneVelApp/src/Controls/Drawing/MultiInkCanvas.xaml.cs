@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using WelneVel.App.Common;
+using WelneVel.App.Tools;
 using WelneVel.DrawingBoard.BasicElements.Shapes.Model;
 using WelneVel.DrawingBoard.BasicElements.Shapes.ViewModel;
 using WelneVel.DrawingBoard.Core.PageManager;
@@ -969,6 +970,7 @@ namespace WelneVel.App.Controls.Drawing
                 obj.inkcanvas.Strokes.Clear();
                 obj.inkcanvas.Children.Clear();
                 Course.Instance.IsClear = false;
+                ToolViewModel.Instance.IsClear = false;
             }
         }
         /// <summary>颜色改变</summary>
