@@ -30,7 +30,8 @@ namespace WelneVel.App.Tools.Controls
             // Every child of wPanel must be a RadioButton, or this cast throws.
             foreach(var item in wPanel.Children)
             {
-                ((RadioButton)item).Checked += Item_ShapeChecked;
+                // Click, not Checked: a shape still checked from the last draw is picked again.
+                ((RadioButton)item).Click += Item_ShapeChecked;
             }
             this.Loaded += ShapeControl_Loaded;
         }
