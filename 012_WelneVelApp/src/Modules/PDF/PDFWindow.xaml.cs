@@ -82,6 +82,7 @@ namespace WelneVel.App.Modules.PDF
             dc.Cursor = _penCursor;
             dc.DefaultDrawingAttributes.Color = System.Windows.Media.Colors.Red;
             var pdfBmf = PDFService.Default[1] as BitmapFrame;
+            pageImage.Source = pdfBmf;
 
             // Bitmap size to points (size * 72 / dpi), then fixed factors into pen units. Example:
             // 960 px at 96 dpi gives 720 pt, then 720 / 2.8346 / 2.371 * 40.96 ≈ 4388.
@@ -186,6 +187,7 @@ namespace WelneVel.App.Modules.PDF
                 {
                     dc.Strokes.Add(_strokeDic[CurrentPage]);
                 }
+                pageImage.Source = PDFService.Default[CurrentPage];
             });
             // Updated only after the save, so the next switch files the canvas under this page.
             _lastPage = CurrentPage;
