@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -26,10 +25,10 @@ namespace WelneVel.App.Modules.User
     public static class HttpFunctions
     {
         /// <summary>
-        /// appSettings "ServerDomain": when set, every built-in domain below is replaced by it
-        /// (a test or a private deployment points the client at its own server).
+        /// When set by code, every built-in domain below is replaced by it (a test or a library
+        /// caller points the client at its own server); no setting sets it.
         /// </summary>
-        public static string ServerDomain { get; set; } = ConfigurationManager.AppSettings["ServerDomain"];
+        public static string ServerDomain { get; set; }
 
         private static string Jxzs => ServerDomain ?? "https://assistant.gateway.eduplatform.example";
         private static string Zhkt => ServerDomain ?? "http://zhkt.gateway.eduplatform.example";

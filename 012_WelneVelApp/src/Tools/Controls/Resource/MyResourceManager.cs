@@ -33,7 +33,7 @@ namespace WelneVel.App.Tools.Controls.Resource
         }
 
         /// <summary>
-        /// The "ServerDomain" setting (HttpFunctions.ServerDomain), when set, replaces the
+        /// HttpFunctions.ServerDomain, when code sets it, replaces the
         /// configured domain; the configured address is read through a delegate, so App is only
         /// touched without it.
         /// </summary>
