@@ -136,7 +136,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public async Task SixWrongPasswordsLockTheLoginAndTheCountOutlivesARestart()
+        public async Task SixWrongPasswordsLockTheLoginAndTheCountIsKeptInTheCache()
         {
             LockController.ClearErrorCount();
             try

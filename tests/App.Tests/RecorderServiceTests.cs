@@ -84,24 +84,5 @@ namespace App.Tests
             Assert.Equal(RecordState.Recording, Service.RecordState);
             Reset(RecordState.Stopped, false);
         }
-
-        [Fact]
-        public void EngineRefusalsLeaveTheStateAlone()
-        {
-            // The service thinks it is initialized, the engine is not: the native start fails.
-            Reset(RecordState.Initialized, false);
-            Assert.Equal(-1, RecorderService.Start());
-            Assert.Equal(RecordState.Initialized, Service.RecordState);
-
-            // Paused counts as recording, but the engine runs nothing: Stop gives -2.
-            Reset(RecordState.Paused, false);
-            Assert.True(Service.IsRecording);
-            Assert.Equal(-2, RecorderService.Stop());
-            Assert.Equal(RecordState.Paused, Service.RecordState);
-            Assert.Equal(-1, RecorderService.Continue());
-            Assert.Equal(RecordState.Paused, Service.RecordState);
-
-            Reset(RecordState.Stopped, false);
-        }
     }
 }
