@@ -8,13 +8,13 @@ namespace App.Tests
     /// <summary>
     /// LiteDBW's configuration rows on LiteDB 5.
     /// </summary>
-    [Collection("part1")]
+    [Collection("app static state")]
     public class ConfigStoreTests
     {
         [Fact]
         public void ConfigValuesAreSavedReplacedAndReadBack()
         {
-            var path = Path.Combine(Path.GetTempPath(), "i6-config-" + System.Guid.NewGuid().ToString("N") + ".db");
+            var path = Path.Combine(Path.GetTempPath(), "config-store-" + System.Guid.NewGuid().ToString("N") + ".db");
             // InitAsync opens the machine-wide data file and reports failures in a WPF window, so
             // the test hands LiteDBW a repository on a temporary file opened the same way.
             using (var db = new LiteRepository($"Filename={path};Upgrade=true"))

@@ -13,7 +13,7 @@ namespace App.Tests
     public class DownloaderTests : IDisposable
     {
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "i8-dl-" + Guid.NewGuid().ToString("N"));
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "downloader-" + Guid.NewGuid().ToString("N"));
 
         public void Dispose()
         {

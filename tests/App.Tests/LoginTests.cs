@@ -15,7 +15,7 @@ namespace App.Tests
     /// Login through UserService and HttpFunctions against a loopback platform server
     /// (HttpFunctions.ServerDomain points every built-in domain at it).
     /// </summary>
-    [Collection("part1")]
+    [Collection("app static state")]
     public class LoginTests
     {
         private static LoginPlatform Platform(string url) => new LoginPlatform

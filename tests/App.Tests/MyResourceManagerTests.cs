@@ -11,10 +11,10 @@ using Xunit;
 namespace App.Tests
 {
     /// <summary>
-    /// The resource lists against a loopback service that pages 45 resources. In part 1's
-    /// collection, since HttpFunctions.ServerDomain is shared with its tests.
+    /// The resource lists against a loopback service that pages 45 resources. In the app static
+    /// state collection, since HttpFunctions.ServerDomain is shared with the login tests.
     /// </summary>
-    [Collection("part1")]
+    [Collection("app static state")]
     public class MyResourceManagerTests
     {
         private const int Total = 45;
