@@ -154,13 +154,13 @@ namespace WelneVel.App.Modules.User
                 }
                 Log.Info(TimeTool.IsRemoteTime ? "使用服务器时间" : "使用本地时间");
             }
-            // A restored count older than the window is dropped; LimitCount or more recent errors resume
+            // A restored count older than the window is dropped; six or more recent errors resume
             // the lock.
             if ((TimeTool.Now.Subtract(LastErrorTime)).TotalSeconds > LockSeconds)
             {
                 ClearErrorCount();
             }
-            else if (ErrorCount >= LimitCount)
+            else if (ErrorCount >= 6)
             {
                 _Start();
             }
