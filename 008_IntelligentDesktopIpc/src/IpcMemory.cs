@@ -94,10 +94,6 @@ namespace IntelligentDesktop.Ipc
 
         public static bool FireEvent(string command, byte[] msgBytes = null)
         {
-            if (msgBytes != null && msgBytes.Length > MaxMessageSize)
-            {
-                throw new Exception("发送数据长度不能超过1M");
-            }
             var id = Guid.NewGuid().ToString("N");
             var ms = new MemoryStream();
             ms.WriteString1(id);
@@ -105,6 +101,10 @@ namespace IntelligentDesktop.Ipc
             ms.WriteBytes4(msgBytes);
             
             var bytes = ms.ToArray();
+            if (bytes.Length > MaxMessageSize)
+            {
+                throw new Exception("发送数据长度不能超过1M");
+            }
             Log.Info(
                 $"发送数据 -> ID:{id}，协议：【{command}】{command.ToString()}，数据：{(msgBytes is null ? "空" : msgBytes.ToUTF8String())}");
             try

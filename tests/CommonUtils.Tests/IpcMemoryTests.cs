@@ -25,7 +25,7 @@ namespace CommonUtils.Tests
         [Fact]
         public void FireEvent_RefusesMessageOverOneMegabyte()
         {
-            Assert.Throws<Exception>(() => IpcMemory.FireEvent("test-big", new byte[1024 * 1024 + 1]));
+            Assert.Throws<Exception>(() => IpcMemory.FireEvent("test-big", new byte[1024 * 1024 - 8]));
         }
     }
 }
