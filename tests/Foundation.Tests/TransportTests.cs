@@ -87,6 +87,27 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void ShortTcp_ListenerStoppedAndStartedAgainReceives()
+        {
+            TcpClientListener listener = new TcpClientListener();
+            byte[] received = null;
+            listener.TcpDataReceived += (data, ep) => received = data;
+            listener.Start();
+            listener.Stop();
+            listener.Start();
+            try
+            {
+                Thread.Sleep(200); // Stop closes its listener on a thread of its own
+                Assert.True(TcpHelper.SendSyn(new byte[] { 7 }, new IPEndPoint(IPAddress.Loopback, listener.ListenerPort)));
+                Assert.True(Loopback.Wait(() => received != null));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void LongTcp_FramesArriveInOrderAndTheReceiverRepliesOnTheirConnection()
         {
             TcpReceiver receiver = new TcpReceiver(0);

@@ -322,13 +322,13 @@ namespace TELNERIO.Communication.Foundation.TCP
 
         /// </summary>
 
-        private void StopListener()
+        private void StopListener(TcpListener listener)
 
         {
 
 
 
-            if (tcpListener != null)
+            if (listener != null)
 
             {
 
@@ -336,13 +336,13 @@ namespace TELNERIO.Communication.Foundation.TCP
 
                 {
 
-                    tcpListener.Stop();
+                    listener.Stop();
 
                 }
 
                 catch { }
 
-                this.tcpListener = null;
+                Interlocked.CompareExchange(ref this.tcpListener, null, listener); // Start may have made a new one
 
             }
 
@@ -422,6 +422,7 @@ namespace TELNERIO.Communication.Foundation.TCP
 
 
                 //async
+                var listener = this.tcpListener;
 
 
 
@@ -429,7 +430,7 @@ namespace TELNERIO.Communication.Foundation.TCP
 
                 {
 
-                    this.StopListener();
+                    this.StopListener(listener);
 
                     return;
 
