@@ -1,12 +1,10 @@
+// Stand-in for the crash and usage telemetry service, which is not available here: events and
+// exceptions go to the log only.
 using System;
 using WelneVel.CommonUtils.Logger;
 
 namespace WelneVel.CommonUtils
 {
-    /// <summary>
-    /// Stand-in for the crash and usage telemetry service, which is not available here: events and
-    /// exceptions go to the log only.
-    /// </summary>
     public static class AppCenter
     {
         public static void Register(string appId)

@@ -1,3 +1,4 @@
+// Written in place of the Windows Firewall COM type library (NetFwTypeLib interop) that FirewallHelper calls.
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
