@@ -11,6 +11,7 @@ using Newtonsoft.Json.Linq;
 using WelneVel.App.Modules.Main;
 using WelneVel.App.Modules.User.Model;
 using WelneVel.App.Modules.User.Model.Config;
+using WelneVel.App.Modules.User.Model.Cos;
 using WelneVel.App.Modules.User.Model.Platform;
 using WelneVel.App.Modules.User.Model.User70;
 using WelneVel.CommonUtils;
@@ -36,7 +37,22 @@ namespace WelneVel.App.Modules.User
         private static string Kc => ServerDomain ?? "https://course.gateway.eduplatform.example";
         private static string Hdkt => ServerDomain ?? "https://hdcourse.eduplatform.example";
 
+        /// <summary>
+        /// Domains of the fetched configuration (App.AppUrls), replaced by ServerDomain when set;
+        /// read through a delegate, so App (WPF) is only touched without ServerDomain.
+        /// </summary>
+        private static string Configured(Func<string> configured) => ServerDomain ?? configured();
+
+        private static string JxzsCos => Configured(() => App.AppUrls?.UrlDomain?.JxzsCosDomain ?? App.PREFIX_JXZS);
+        private static string CosDownload => Configured(() => App.AppUrls?.UrlDomain?.CosDownloadUrl);
+        private static string CosPreview => Configured(() => App.AppUrls?.UrlDomain?.CosPreviewUrl);
+
         private static readonly HttpClient httpClient = new HttpClient(new DigitalBrainClientHandler()) { Timeout = TimeSpan.FromSeconds(20) };
+
+        /// <summary>
+        /// File uploads to the object store: no gateway signature, no time limit (the caller cancels).
+        /// </summary>
+        private static readonly HttpClient uploadClient = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
 
         #region 请求
 
@@ -405,6 +421,58 @@ namespace WelneVel.App.Modules.User
         public static async Task<bool> CreateNetDiskAsync(string userId, string url, CancellationToken token = default)
         {
             return (await PostAsync(url, new JObject(new JProperty("userId", userId)), token)).Value<string>("result") == "000000";
+        }
+
+        #endregion
+
+        #region 云盘上传（COS）
+
+        /// <summary>
+        /// 上传临时凭证
+        /// </summary>
+        public static async Task<STS> GetCosStsAsync(UserModel user, CancellationToken token = default)
+        {
+            return Check6(await PostAsync(JxzsCos.UrlCombine("/teacher-assistant/api/cos/getSts"), UserBody(user), token))["data"].ToObject<STS>();
+        }
+
+        /// <summary>
+        /// 对象地址：cosDownloadUrl 下的 filePath
+        /// </summary>
+        public static string CosFileUrl(string filePath) => CosDownload.UrlCombine(filePath);
+
+        /// <summary>
+        /// 视频在线预览地址：cosPreviewUrl 前缀加上返回的预览地址
+        /// </summary>
+        public static string CosPreviewUrl(string previewUrl) => CosPreview.UrlCombine(previewUrl);
+
+        /// <summary>
+        /// The file goes to the object store as a plain HTTP PUT carrying the temporary session
+        /// token (the store's own request signing is not done here).
+        /// </summary>
+        public static async Task PutCosFileAsync(string filePath, HttpContent content, STS sts, CancellationToken token)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Put, CosFileUrl(filePath)) { Content = content };
+            request.Headers.TryAddWithoutValidation("x-cos-security-token", sts.SessionToken);
+            (await uploadClient.SendAsync(request, token)).EnsureSuccessStatusCode();
+        }
+
+        /// <summary>
+        /// 上传完成：登记对象，返回门户的 fid、下载与预览地址
+        /// </summary>
+        public static async Task<FinishUploadCosResponse> FinishUploadCosAsync(FinishUploadCosRequest body, CancellationToken token = default)
+        {
+            return Check6(await PostAsync(JxzsCos.UrlCombine("/teacher-assistant/api/cos/finishUpload"), JObject.FromObject(body), token))["data"].ToObject<FinishUploadCosResponse>();
+        }
+
+        /// <summary>
+        /// 资源登记到所选章节（课程资源库）；“我的云盘”的文件夹登记到平台的 netdiskRes 地址
+        /// </summary>
+        public static async Task AddCosResourceAsync(UserModel user, KCCosUploadRequest body, bool toNetDisk, CancellationToken token = default)
+        {
+            var url = toNetDisk
+                ? user.LoginPlatform.PlatformParams.Cms.NetdiskRes + "?accessToken=" + user.AccessToken
+                : Kc.UrlCombine("/res-course/cloud/cosUpload");
+            Check6(await PostAsync(url, JObject.FromObject(body), token));
         }
 
         #endregion
