@@ -20,7 +20,7 @@ namespace App.Tests
     /// The editor's upload of an exported video (Upload.UploadAsync) against a loopback server that
     /// stands in for the platform services and the object store.
     /// </summary>
-    [Collection("part1")]
+    [Collection("app static state")]
     public class UploadTests
     {
         private static readonly TextBook Book = new TextBook { Id = "b1", TextbookId = "tb1", TextbookName = "数学七上", SubjectId = "s02", SubjectName = "数学" };
