@@ -136,6 +136,40 @@ namespace App.Tests
         }
 
         [Fact]
+        public async Task AnAccountWithoutAKeptPasswordIsSavedAndSignsInAgain()
+        {
+            using (var server = Server())
+            {
+                server.Routes["/teacher-assistant/api/platformParams/get"] =
+                    "{\"result\":\"000000\",\"data\":{\"aam\":{\"aam_url\":\"" + server.Url + "/aamif/rest\"},\"cms\":{},\"jxzs\":{}}}";
+                // As the login window stores a sign-in with 记住密码 unchecked.
+                var user = await UserService.Instance.LoginAsync("nokeep", "secret", Platform(server.Url));
+                user.Password = "";
+                user.IsRemember = false;
+                user.LoginName = "nokeep";
+                UserService.Instance.InsertUserAsync(user);
+                try
+                {
+                    UserService.Instance.LocalUsers.Clear();
+                    await UserService.Instance.LoadLocalUsersAsync();
+                    var saved = Assert.Single(UserService.Instance.LocalUsers, u => u.LoginName == "nokeep");
+                    Assert.Equal("", saved.Password);
+                    Assert.False(saved.IsRemember);
+
+                    var again = await UserService.Instance.LoginAsync(saved.LoginName, "secret", saved.LoginPlatform);
+                    again.Password = "";
+                    again.LoginName = saved.LoginName;
+                    UserService.Instance.InsertUserAsync(again);
+                    Assert.Equal("u1", again.UserId);
+                }
+                finally
+                {
+                    UserService.Instance.DeletUserAsync(user);
+                }
+            }
+        }
+
+        [Fact]
         public async Task SixWrongPasswordsLockTheLoginAndTheCountOutlivesARestart()
         {
             LockController.ClearErrorCount();

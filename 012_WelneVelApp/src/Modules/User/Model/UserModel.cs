@@ -202,8 +202,8 @@ namespace WelneVel.App.Modules.User.Model
         public string Base64EncryptPassword
         {
             // Password as UTF-8, AES-encrypted with UserService.AesKey, then Base64. It is null
-            // while Password is null.
-            get => Password?.ToUTF8Bytes().ToAESEncryptBytes(UserService.AesKey).ToBase64String();
+            // while Password is null or empty (ToUTF8Bytes gives null for an empty string).
+            get => Password?.ToUTF8Bytes()?.ToAESEncryptBytes(UserService.AesKey).ToBase64String();
             set
             {
                 if (string.Equals(Base64EncryptPassword, value, StringComparison.Ordinal))

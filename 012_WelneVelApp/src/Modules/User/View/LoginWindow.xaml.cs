@@ -25,7 +25,7 @@ namespace WelneVel.App.Modules.User.View
     /// <summary>
     /// LoginWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class LoginWindow : Window, INotifyPropertyChanged
+    public partial class LoginWindow : BaseWindow, INotifyPropertyChanged
     {
         /// <summary>
         /// Replaced at the start of every login attempt. Cancel and Close act only on the latest
@@ -446,6 +446,7 @@ namespace WelneVel.App.Modules.User.View
                     _cts?.Cancel();
                     // Under forced login, closing this window ends the application.
                     if (App.IsForceLogin) Application.Current.Shutdown();
+                    else Close();
                 });
             }
         }
