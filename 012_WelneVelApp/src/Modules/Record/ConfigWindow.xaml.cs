@@ -118,6 +118,14 @@ namespace WelneVel.App.Modules.Record
             this.StartCommand = new DelegateCommand(this.OnStartCommand);
             this.CustomAreaCommand = new DelegateCommand(this.OnCustomAreaCommand);
             this.DataContext = this;
+            // Choosing 自定义 in the list opens the area picker; the picker's result sets it while this window is hidden.
+            this.RecorderModel.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(AreaType) && this.RecorderModel.AreaType == AreaType.自定义 && this.IsVisible)
+                {
+                    this.OnCustomAreaCommand();
+                }
+            };
 
             Loaded += ConfigWindow_Loaded;
             Closing += ConfigWindow_Closing;
@@ -150,10 +158,14 @@ namespace WelneVel.App.Modules.Record
         {
             // The chosen rectangle is stored on the model, and RecorderService.Init reads it on
             // the next start.
+            this.RecorderModel.AreaType = AreaType.自定义;
             this.RecorderModel.RecordLeft = left;
             this.RecorderModel.RecordTop = top;
             this.RecorderModel.RecordWidth = width;
             this.RecorderModel.RecordHeight = height;
+            this.areaFrame.Margin = new Thickness(left - 2, top - 2, 0, 0);
+            this.areaFrame.Width = width + 4;
+            this.areaFrame.Height = height + 4;
             this.Show();
         }
 
