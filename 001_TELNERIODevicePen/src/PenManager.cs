@@ -162,14 +162,23 @@ namespace TELNERIO.Device.Pen
             _penPointThread = new Thread(new ThreadStart(HandlePenPoint));
             _penPointThread.Start();
 
-            _N2Pen = new N2Impl();
-            _N2Pen.Connected += new Action<IPen>(_Pen_Connected);
-            _N2Pen.Disconnected += new Action<IPen>(_Pen_Disconnected);
-            // Removing the handler before adding it keeps the handler count at one.
-            _N2Pen.PowerChanged -= new Action<bool, int>(_N2Pen_PowerChanged);
-            _N2Pen.PowerChanged += new Action<bool, int>(_N2Pen_PowerChanged);
-            _N2Pen.PasswordRequired += new Action(Pen_PasswordRequired);
-            _N2Pen.NewPenPoint += new Action<PenPointModel>(_N2Pen_NewPenPoints);
+            // N2 driver failures (its native PenCOMMCPP.dll missing) are swallowed so that the
+            // TelmeVex pen and the rest of start-up still work.
+            try
+            {
+                _N2Pen = new N2Impl();
+                _N2Pen.Connected += new Action<IPen>(_Pen_Connected);
+                _N2Pen.Disconnected += new Action<IPen>(_Pen_Disconnected);
+                // Removing the handler before adding it keeps the handler count at one.
+                _N2Pen.PowerChanged -= new Action<bool, int>(_N2Pen_PowerChanged);
+                _N2Pen.PowerChanged += new Action<bool, int>(_N2Pen_PowerChanged);
+                _N2Pen.PasswordRequired += new Action(Pen_PasswordRequired);
+                _N2Pen.NewPenPoint += new Action<PenPointModel>(_N2Pen_NewPenPoints);
+            }
+            catch (Exception)
+            {
+
+            }
 
             // TelmeVex driver failures are swallowed so that the N2 pen still works.
             try
