@@ -200,6 +200,12 @@ namespace WelneVel.App
             // The window is its own binding source, and the properties below raise PropertyChanged
             // for the XAML bindings.
             DataContext = this;
+            // Subscribed before App.OnStartup runs PenManager.Init, which raises Connected at once
+            // for a pen attached at start: that pen gets the licence check like a later one.
+            PenManager.Instance.Connected += Instance_Connected;
+            PenManager.Instance.Disconnected += Instance_Disconnected;
+            PenManager.Instance.NewCommand += Instance_NewCommand;
+            PenManager.Instance.MouseDoubleClick += Instance_MouseDoubleClick;
 
             Loaded += MainWindow_Loaded;
             this.Closing += MainWindow_Closing;
@@ -261,11 +267,6 @@ namespace WelneVel.App
         private async void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             MaskText = "加载中，请稍候…";
-
-            PenManager.Instance.Connected += Instance_Connected;
-            PenManager.Instance.Disconnected += Instance_Disconnected;
-            PenManager.Instance.NewCommand += Instance_NewCommand;
-            PenManager.Instance.MouseDoubleClick += Instance_MouseDoubleClick;
 
             try
             {
@@ -409,7 +410,7 @@ namespace WelneVel.App
                         // it is shown, so one press opens settings and a later press starts
                         // recording. When paused, recording resumes. While recording, this does
                         // nothing.
-                        case ECommandType.BeginRecord:
+                        case ECommandType.Start:
                             if (RecorderService.Instance.RecordState == RecordState.Stopped)
                             {
                                 if (Singleton<ConfigWindow>.HasInstance)
@@ -430,7 +431,7 @@ namespace WelneVel.App
                                 RecorderService.Continue();
                             }
                             break;
-                        case ECommandType.PauseRecord:
+                        case ECommandType.Pause:
                             if (RecorderService.Instance.RecordState == RecordState.Recording)
                             {
                                 RecorderService.Pause();
@@ -441,7 +442,7 @@ namespace WelneVel.App
                             break;
                         // In PPT mode, erasing and paging go through PPTMonitor. Other modes use
                         // the tool window's commands.
-                        case ECommandType.Eraser:
+                        case ECommandType.Erase:
                             if (toolWindow.Model.Type == ToolType.PPT)
                             {
                                 PPTMonitor.TurnEraser();
@@ -451,7 +452,7 @@ namespace WelneVel.App
                                 toolWindow.EraserCommand.Execute(null);
                             }
                             break;
-                        case ECommandType.PrePage:
+                        case ECommandType.PPTPrevious:
                             if (toolWindow.Model.Type == ToolType.PPT)
                             {
                                 PPTMonitor.TurnPrevious();
@@ -461,7 +462,7 @@ namespace WelneVel.App
                                 toolWindow.PagePreCommand.Execute(null);
                             }
                             break;
-                        case ECommandType.NextPage:
+                        case ECommandType.PPTNext:
                             if (toolWindow.Model.Type == ToolType.PPT)
                             {
                                 PPTMonitor.TurnNext();
@@ -480,40 +481,41 @@ namespace WelneVel.App
                         {
                             // Colour and thickness buttons select the pen tool before changing the
                             // pen model.
-                            case ECommandType.Choice:
+                            case ECommandType.Blue:
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenColor = (Color)ColorConverter.ConvertFromString("#007aff");
                                 break;
-                            case ECommandType.Read:
+                            case ECommandType.Red:
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenColor = (Color)ColorConverter.ConvertFromString("#ff1100");
                                 break;
-                            case ECommandType.Write:
+                            case ECommandType.Black:
+                            case ECommandType.Color_000000:
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenColor = Colors.Black;
                                 break;
-                            case ECommandType.thin:
+                            case ECommandType.Thin:
                                 toolWindow.PenCommand.Execute(null);
                                 // Thickness steps double: 2, 4, 8.
                                 Course.Instance.PModel.PenThickness = 2;
                                 break;
-                            case ECommandType.medium:
+                            case ECommandType.Middle:
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenThickness = 4;
                                 break;
-                            case ECommandType.thick:
+                            case ECommandType.Thick:
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenThickness = 8;
                                 break;
                             // Background buttons change only the board background and leave the
                             // current tool as it is.
-                            case ECommandType.whiteboard:
+                            case ECommandType.Bg_FFFFFF:
                                 Course.Instance.BackgroundImagePath = "pack://application:,,,/WelneVel.App;Component/Images/Background/缩略图/纯色3.png";
                                 break;
                             case ECommandType.grid:
                                 Course.Instance.BackgroundImagePath = "pack://application:,,,/WelneVel.App;Component/Images/Background/大图/16.png";
                                 break;
-                            case ECommandType.blackboard:
+                            case ECommandType.Bg_000000:
                                 Course.Instance.BackgroundImagePath = "pack://application:,,,/WelneVel.App;Component/Images/Background/缩略图/纯色1.png";
                                 break;
                             case ECommandType.Write_Yellow:
@@ -544,7 +546,7 @@ namespace WelneVel.App
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenColor = (Color)ColorConverter.ConvertFromString("#f5699a");
                                 break;
-                            case ECommandType.Write_White:
+                            case ECommandType.Color_FFFFFF:
                                 toolWindow.PenCommand.Execute(null);
                                 Course.Instance.PModel.PenColor = Colors.White;
                                 break;
