@@ -102,65 +102,13 @@ namespace TELNERIO.Device.Pen
         Erase,
         Pen,
         /// <summary>
-        /// 开始录制
-        /// </summary>
-        BeginRecord,
-        /// <summary>
-        /// 暂停录制
-        /// </summary>
-        PauseRecord,
-        /// <summary>
         /// 结束录制
         /// </summary>
         FinishRecord,
         /// <summary>
-        /// 橡皮擦
-        /// </summary>
-        Eraser,
-        /// <summary>
-        /// 上一页
-        /// </summary>
-        PrePage,
-        /// <summary>
-        /// 下一页
-        /// </summary>
-        NextPage,
-        /// <summary>
-        /// 画板：蓝色笔
-        /// </summary>
-        Choice,
-        /// <summary>
-        /// 画板：红色笔
-        /// </summary>
-        Read,
-        /// <summary>
-        /// 画板：黑色笔
-        /// </summary>
-        Write,
-        /// <summary>
-        /// 画板：细笔
-        /// </summary>
-        thin,
-        /// <summary>
-        /// 画板：中笔
-        /// </summary>
-        medium,
-        /// <summary>
-        /// 画板：粗笔
-        /// </summary>
-        thick,
-        /// <summary>
-        /// 画板：白板背景
-        /// </summary>
-        whiteboard,
-        /// <summary>
         /// 画板：格子背景
         /// </summary>
         grid,
-        /// <summary>
-        /// 画板：黑板背景
-        /// </summary>
-        blackboard,
         /// <summary>
         /// 画板：黄色笔
         /// </summary>
@@ -189,10 +137,6 @@ namespace TELNERIO.Device.Pen
         /// 画板：紫色笔
         /// </summary>
         Write_Purple,
-        /// <summary>
-        /// 画板：白色笔
-        /// </summary>
-        Write_White,
         /// <summary>
         /// 画板：灰色笔
         /// </summary>

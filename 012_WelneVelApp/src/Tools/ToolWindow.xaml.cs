@@ -518,6 +518,7 @@ namespace WelneVel.App.Tools
             if (whiteboard == null)
                 whiteboard = new BoardWindow(this);
             whiteboard.Show();
+            Model.Type = GlobalConstantCU.ToolType.PaintBoard;
             Model.IsDesk = false;
             Model.IsDrawing = false;
             PageManager.Course.Instance.IsDrawing = true;
@@ -652,10 +653,9 @@ namespace WelneVel.App.Tools
         public ICommand PPTWhiteBoardCommand { get; private set; }
         private void OnPPTWhiteBoard()
         {
-            // Type is set to Desk afterwards so that the side toolbar returns; the bottom PPT bar
-            // is only visible while Type is PPT.
+            // OnWhiteBoard leaves Type PPT for PaintBoard, so the side toolbar returns; the bottom
+            // PPT bar is only visible while Type is PPT.
             OnWhiteBoard();
-            Model.Type = GlobalConstantCU.ToolType.Desk;
         }
         public ICommand PPTDeskCommand { get; private set; }
         private void OnPPTDesk()
@@ -733,7 +733,6 @@ namespace WelneVel.App.Tools
         {
             PDFService.Default.HidePDFWindow();
             OnWhiteBoard();
-            Model.Type = GlobalConstantCU.ToolType.Desk;
         }
 
         public ICommand PDFDeskCommand { get; private set; }
@@ -799,6 +798,7 @@ namespace WelneVel.App.Tools
             if (whiteboard == null)
                 whiteboard = new BoardWindow(this);
             whiteboard.Show();
+            Model.Type = GlobalConstantCU.ToolType.PaintBoard;
             Model.IsDesk = false;
             Model.IsDrawing = false;
             PageManager.Course.Instance.EditingModeType = EditingModeType.MouseEditing;
