@@ -63,7 +63,15 @@ namespace CefSharp_course_codec
             {
                 workdir += Path.DirectorySeparatorChar;
             }
-            Directory.CreateDirectory(workdir);
+            try
+            {
+                Directory.CreateDirectory(workdir);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("工作目录无法创建：" + ex.Message);
+                return;
+            }
             usrchanged = text_username.Modified;
             pwdchanged = text_password.Modified;
             clicked_ok = true;
