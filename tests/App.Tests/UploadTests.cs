@@ -81,7 +81,7 @@ namespace App.Tests
                 Assert.StartsWith("/resource-tmp/u1/", put.path);
                 Assert.Equal("tok", put.token);
                 Assert.Equal(bytes, put.body);
-                Assert.Equal(100, progress.Last());
+                Assert.Equal(1, progress.Last());
 
                 Assert.Equal("/teacher-assistant/api/cos/finishUpload", got[2].path);
                 var finish = Json(got[2]);

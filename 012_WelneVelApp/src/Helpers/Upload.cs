@@ -88,7 +88,7 @@ namespace WelneVel.App.Common
         }
 
         /// <summary>
-        /// The file's bytes, reporting the share sent (0–100) and stopping on cancellation.
+        /// The file's bytes, reporting the share sent (0–1, as the upload bar expects) and stopping on cancellation.
         /// </summary>
         private sealed class ProgressContent : StreamContent
         {
@@ -112,7 +112,7 @@ namespace WelneVel.App.Common
                 {
                     await target.WriteAsync(buffer, 0, read, token);
                     sent += read;
-                    progress?.Invoke(sent * 100.0 / stream.Length);
+                    progress?.Invoke((double)sent / stream.Length);
                 }
             }
 
