@@ -644,6 +644,27 @@ namespace WelneVel.App.Modules.Edit.View
         }
 
         /// <summary>
+        /// A pick in one track becomes the editor's selected clip, which the timeline commands and
+        /// the right-click menu act on, and clears the picks in the other tracks.
+        /// </summary>
+        private void Track_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var track = sender as DraggableListBox;
+            if (track.SelectedItem == null)
+            {
+                return;
+            }
+            foreach (var other in new[] { videoListBox, effectListBox, audioListBox, musicListBox })
+            {
+                if (other != track)
+                {
+                    other.SelectedItem = null;
+                }
+            }
+            (this.DataContext as EditorCutPage).EditorModel.SelectedTimeModel = track.SelectedItem as BaseTimeModel;
+        }
+
+        /// <summary>
         /// 标记菜单点击点。
         /// </summary>
         private Point _menuMousePoint;
