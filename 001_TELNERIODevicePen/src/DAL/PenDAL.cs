@@ -76,7 +76,12 @@ namespace TELNERIO.Device.Pen.DAL
         {
             var penId = PenManager.Instance.CurrentPenId;
             var currentConfig = PenManager.Instance.CurrentPen.CurrentConfig;
-            var files = Directory.GetFiles(Path.Combine(RootFolder, penId), "*");
+            var penFolder = Path.Combine(RootFolder, penId);
+            if (!Directory.Exists(penFolder))
+            {
+                return;
+            }
+            var files = Directory.GetFiles(penFolder, "*");
             foreach (var file in files)
             {
                 var pageId = Convert.ToUInt64(Path.GetFileNameWithoutExtension(file));
