@@ -269,7 +269,10 @@ namespace TELNERIO.Device.Pen
         /// <param name="stroke"></param>
         public void SaveStroke(Stroke stroke)
         {
-            _saveQueue.Enqueue(stroke);
+            lock (_saveQueue)
+            {
+                _saveQueue.Enqueue(stroke);
+            }
         }
 
         /// <summary>
@@ -303,12 +306,15 @@ namespace TELNERIO.Device.Pen
             {
                 for (int i = 0; i < 10; i++)
                 {
-                    if (_saveQueue.Count > 0)
+                    lock (_saveQueue)
                     {
-                        Stroke stroke = _saveQueue.Dequeue();
-                        if (stroke != null)
+                        if (_saveQueue.Count > 0)
                         {
-                            strokeList.Add(stroke);
+                            Stroke stroke = _saveQueue.Dequeue();
+                            if (stroke != null)
+                            {
+                                strokeList.Add(stroke);
+                            }
                         }
                     }
                     Thread.Sleep(100);
@@ -316,10 +322,14 @@ namespace TELNERIO.Device.Pen
 
                 if (strokeList.Count > 0)
                 {
-                    // The batch is filed under the page of the last page-switch point, so
-                    // ResetPage clearing that point before this write throws here.
-                    PenDAL.Add(CurrentPenId, _previousPenPoint.PageId, strokeList);
-                    strokeList.Clear();
+                    // The batch is filed under the page of the last page-switch point; while no
+                    // such point is known, the strokes are kept for a later write.
+                    var previousPenPoint = _previousPenPoint;
+                    if (previousPenPoint != null)
+                    {
+                        PenDAL.Add(CurrentPenId, previousPenPoint.PageId, strokeList);
+                        strokeList.Clear();
+                    }
                 }
 
 
@@ -491,8 +501,8 @@ namespace TELNERIO.Device.Pen
             var ticks = DateTime.Now.Ticks;
             while (_isRunning)
             {
-                // Blocks until some pen is connected, so no points are taken while disconnected.
-                SpinWait.SpinUntil(() => IsConnected, int.MaxValue);
+                // Blocks until some pen is connected or the manager is closed, so no points are taken while disconnected.
+                SpinWait.SpinUntil(() => IsConnected || !_isRunning, int.MaxValue);
                 int count = 10; //一次最多可以处理sleep周期内接收到的最大点数的笔的点数
                 try
                 {
