@@ -384,20 +384,22 @@ namespace TELNERIO.MobileTerminal.ScreenMirror
         /// <returns></returns>
         private IntPtr GetMirrorToolbarWindow()
         {
-            // Toolbar is the child of the first CHWindow child of the mirror window; both searches
-            // spin without a timeout once a mirror window exists.
+            // Toolbar is the child of the first CHWindow child of the mirror window; each search
+            // is tried once and the caller retries within its own time budget.
             IntPtr mirrorHwnd = GetMirrorWindow();
             if (mirrorHwnd != IntPtr.Zero)
             {
                 IntPtr tmpWnd = IntPtr.Zero;
-                while ((IntPtr.Zero == tmpWnd))
+                if ((IntPtr.Zero == tmpWnd))
                 {
                     tmpWnd = User32WindowOperWrapper.FindWindowEx(mirrorHwnd, IntPtr.Zero, "CHWindow", "");
                     Thread.Sleep(2);
                 }
+                if (IntPtr.Zero == tmpWnd)
+                    return IntPtr.Zero;
                 //通过测试，应该查找第二层次的CHWindow
                 IntPtr toolbarHwnd = IntPtr.Zero;
-                while ((IntPtr.Zero == toolbarHwnd))
+                if ((IntPtr.Zero == toolbarHwnd))
                 {
                     toolbarHwnd = User32WindowOperWrapper.FindWindowEx(tmpWnd, IntPtr.Zero, "CHWindow", "");
                     Thread.Sleep(2);
