@@ -231,7 +231,8 @@ namespace TELNERIO.Communication.Foundation.RequestResponse
 
                 //解析
 
-                if (responseData != null && responseData.Length > lengthOfResponseDataHeader)
+                if (responseData != null && responseData.Length > lengthOfResponseDataHeader
+                    && responseIPEp != null && responseIPEp.Equals(this.respondorEp))
 
                 {
 
