@@ -135,6 +135,26 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void LongTcp_SenderConnectsToAHostGivenByName()
+        {
+            TcpReceiver receiver = new TcpReceiver(0);
+            byte[] received = null;
+            receiver.TcpDataReceived += (token, prefix, data, ep) => received = data;
+            receiver.StartReceive();
+            try
+            {
+                using (LongTcpSender sender = new LongTcpSender("localhost", receiver.LocalEndPoint.Port))
+                    Assert.True(sender.Send(new byte[] { 4, 2 }));
+                Assert.True(Loopback.Wait(() => received != null));
+                Assert.Equal(new byte[] { 4, 2 }, received);
+            }
+            finally
+            {
+                receiver.StopReceive();
+            }
+        }
+
+        [Fact]
         public void LongTcp_SendDataFramesTheReplyWithPrefixAndLength()
         {
             TcpReceiver receiver = new TcpReceiver(2);

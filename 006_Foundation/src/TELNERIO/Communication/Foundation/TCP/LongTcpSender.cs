@@ -65,8 +65,8 @@ namespace TELNERIO.Communication.Foundation.TCP
         /// </param>
         public LongTcpSender(string destinationHostname, int destinationHostPort)
         {
-            this.destinationHostEp = new IPEndPoint(IPAddress.Parse(destinationHostname), destinationHostPort);
-            this.tcpSender = new TcpClient(this.destinationHostEp.Address.ToString(), this.destinationHostEp.Port);
+            this.tcpSender = new TcpClient(destinationHostname, destinationHostPort);
+            this.destinationHostEp = (IPEndPoint)this.tcpSender.Client.RemoteEndPoint;
         }
 
         #endregion	构造FUN
