@@ -8,6 +8,7 @@ using TELNERIO.Communication.Foundation.Common;
 using TELNERIO.Communication.Foundation.CustomPipe;
 using TELNERIO.Communication.Foundation.RequestResponse;
 using TELNERIO.Communication.Foundation.TCP;
+using TELNERIO.Communication.Foundation.UDP;
 using TELNERIO.Communication.Foundation.UdpMulticast;
 using Xunit;
 
@@ -63,6 +64,21 @@ namespace Foundation.Tests
                     Assert.True(sender.Send(payload, 10000));
                 Assert.True(Loopback.Wait(() => received != null));
                 Assert.Equal(payload, received);
+            }
+        }
+
+        [Fact]
+        public void ReliableUdp_EveryHandlerOfTheReceiverGetsTheData()
+        {
+            using (ReliableUnicastReceiver receiver = new ReliableUnicastReceiver())
+            using (ReliableUnicastSender sender = new ReliableUnicastSender())
+            {
+                int calls = 0;
+                receiver.DataReceived += (data, ep) => Interlocked.Increment(ref calls);
+                receiver.DataReceived += (data, ep) => Interlocked.Increment(ref calls);
+
+                Assert.True(sender.Send(new byte[] { 1, 2 }, Loopback.To(receiver.LocalEndPoint), 10000));
+                Assert.True(Loopback.Wait(() => calls == 2));
             }
         }
 

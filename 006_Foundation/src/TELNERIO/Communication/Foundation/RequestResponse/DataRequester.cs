@@ -312,7 +312,15 @@ namespace TELNERIO.Communication.Foundation.RequestResponse
 
             {
 
-                formUpdatedEvent.BeginInvoke(responseData, null, null);
+                System.Threading.ThreadPool.QueueUserWorkItem(state =>
+                {
+                    try
+                    {
+                        formUpdatedEvent(responseData);
+                    }
+                    catch
+                    { }
+                });
 
             }
 

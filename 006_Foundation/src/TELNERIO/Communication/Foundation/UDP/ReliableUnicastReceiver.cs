@@ -173,7 +173,16 @@ namespace TELNERIO.Communication.Foundation.UDP
         {
             if (this.DataReceived != null && data != null && data.Length > 0 && remoteEp != null)
             {
-                this.DataReceived.BeginInvoke(data, remoteEp, null, null);
+                Action<byte[], IPEndPoint> handler = this.DataReceived;
+                System.Threading.ThreadPool.QueueUserWorkItem(state =>
+                {
+                    try
+                    {
+                        handler(data, remoteEp);
+                    }
+                    catch
+                    { }
+                });
             }
         }
 

@@ -249,7 +249,15 @@ namespace TELNERIO.Communication.Foundation.UdpMulticast
                 var sendAction = this.MulticastDataReceived;
                 if (sendAction != null)
                 {
-                    sendAction.BeginInvoke(data, senderPoint, null, null);
+                    ThreadPool.QueueUserWorkItem(state =>
+                    {
+                        try
+                        {
+                            sendAction(data, senderPoint);
+                        }
+                        catch
+                        { }
+                    });
                 }
             }
         }
