@@ -83,6 +83,24 @@ namespace Foundation.Tests
         }
 
         [Fact]
+        public void ReliableUdp_ABlockThatTimedOutIsNotSentAgain()
+        {
+            using (UdpClient silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (ReliableUnicastSender sender = new ReliableUnicastSender())
+            {
+                Assert.False(sender.Send(new byte[] { 1 }, (IPEndPoint)silent.Client.LocalEndPoint, 100));
+                Thread.Sleep(100);
+                while (silent.Available > 0)
+                {
+                    IPEndPoint from = null;
+                    silent.Receive(ref from);
+                }
+                Thread.Sleep(300);
+                Assert.Equal(0, silent.Available);
+            }
+        }
+
+        [Fact]
         public void ShortTcp_ListenerRaisesEverythingTheHelperSentOnOneConnection()
         {
             TcpClientListener listener = new TcpClientListener();

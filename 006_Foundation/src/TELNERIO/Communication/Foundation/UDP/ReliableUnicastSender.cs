@@ -232,6 +232,11 @@ namespace TELNERIO.Communication.Foundation.UDP
                     }
                 }
 
+                if (!result)
+                {
+                    this.toSendDataBuffer.Remove(blockId);
+                }
+
                 ++this.sequenceNumberOfBlock;
             }
 
