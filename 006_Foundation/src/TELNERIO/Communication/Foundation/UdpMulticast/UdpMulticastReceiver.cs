@@ -179,6 +179,11 @@ namespace TELNERIO.Communication.Foundation.UdpMulticast
                                             OnMulticastDataReceived(recvData, recvAddr);
                                         }
                                     }
+                                    catch (ObjectDisposedException)
+                                    {
+                                        // 套接字已关闭，退出本线程
+                                        break;
+                                    }
                                     catch
                                     { }
                                 }
