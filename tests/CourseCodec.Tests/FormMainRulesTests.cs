@@ -52,6 +52,18 @@ namespace CourseCodec.Tests
         }
 
         [Fact]
+        public void Start_skips_a_config_line_without_a_value_and_a_work_folder_that_is_gone()
+        {
+            form.m_workdir = dir + Path.DirectorySeparatorChar;
+            File.WriteAllLines(form.m_confn, new[] { "bitrate", "workdir=" + Path.Combine(dir, "gone"), "username=t@example.com" });
+
+            Call("InitSettings");
+
+            Assert.Equal("t@example.com", form.username);
+            Assert.Equal(dir + Path.DirectorySeparatorChar, form.m_workdir);
+        }
+
+        [Fact]
         public void A_bitrate_outside_the_four_choices_falls_back_to_32k()
         {
             File.WriteAllLines(form.m_confn, new[] { "bitrate=96k" });

@@ -161,11 +161,16 @@ namespace CefSharp_course_codec
             }
             else
             {
-                StreamReader sr = new StreamReader(m_confn);
+                using (StreamReader sr = new StreamReader(m_confn))
+                {
                 string line;
                 while ((line = sr.ReadLine()) != null)
                 {
                     List<string> vals =  new List<string>(line.Split('='));
+                    if (vals.Count < 2)
+                    {
+                        continue;
+                    }
                     if (vals[0] == "username")
                     {
                         username = vals[1];
@@ -187,11 +192,15 @@ namespace CefSharp_course_codec
                     }
                     else if (vals[0] == "workdir")
                     {
-                        m_workdir = vals[1];
-                        Directory.SetCurrentDirectory(m_workdir);
+                        if (Directory.Exists(vals[1]))
+                        {
+                            m_workdir = vals[1];
+                            Directory.SetCurrentDirectory(m_workdir);
+                        }
                     }
                 }
                 sr.Close();
+                }
             }
             WriteLog("get User: " + username + ":" + password_md5 + ":" + m_workdir);
         }
