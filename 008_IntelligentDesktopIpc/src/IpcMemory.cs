@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using IntelligentDesktop.Ipc.MemoryFileImpl;
 using WelneVel.CommonUtils.Logger;
@@ -92,6 +93,21 @@ namespace IntelligentDesktop.Ipc
 
         private MemoryFileManager _memoryFileManager = new MemoryFileManager("IntelligentDesktop", MaxMessageSize);
 
+        private static readonly List<object> _closureTargets = new List<object>();
+
+        private static WeakReference _CreateReference(object target)
+        {
+            if (target != null && target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+            {
+                lock (_closureTargets)
+                {
+                    _closureTargets.Add(target);
+                }
+            }
+
+            return new WeakReference(target);
+        }
+
         public static bool FireEvent(string command, byte[] msgBytes = null)
         {
             var id = Guid.NewGuid().ToString("N");
@@ -132,7 +148,7 @@ namespace IntelligentDesktop.Ipc
                 observerDic.TryAdd(command,
                     new List<(WeakReference target, MethodInfo method)>()
                     {
-                        (new WeakReference(action.Target), action.Method)
+                        (_CreateReference(action.Target), action.Method)
                     });
             }
             else
@@ -148,7 +164,7 @@ namespace IntelligentDesktop.Ipc
                         return;
                     }
 
-                    observerList.Add((new WeakReference(action.Target), action.Method));
+                    observerList.Add((_CreateReference(action.Target), action.Method));
                 }
             }
         }

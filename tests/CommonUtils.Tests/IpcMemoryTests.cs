@@ -23,6 +23,24 @@ namespace CommonUtils.Tests
         }
 
         [Fact]
+        public async Task FireEvent_ReachesAClosureHandlerAfterAGarbageCollection()
+        {
+            var received = new TaskCompletionSource<byte[]>();
+            Subscribe("test-closure", received);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.True(IpcMemory.FireEvent("test-closure", Encoding.UTF8.GetBytes("退出")));
+
+            Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(TimeSpan.FromSeconds(10))));
+        }
+
+        private static void Subscribe(string command, TaskCompletionSource<byte[]> received)
+        {
+            IpcMemory.On(command, bytes => received.TrySetResult(bytes));
+        }
+
+        [Fact]
         public void FireEvent_RefusesMessageOverOneMegabyte()
         {
             Assert.Throws<Exception>(() => IpcMemory.FireEvent("test-big", new byte[1024 * 1024 - 8]));
