@@ -54,7 +54,7 @@ namespace IntelligentDesktop.Ipc.MemoryFileImpl
                     // Read the prev count
                     readerCount = accessor.ReadInt32(0);
                     // Dec the count
-                    readerCount--;
+                    if (readerCount > 0) readerCount--;
                     // Write the result
                     accessor.Write(0, readerCount);
                 }
