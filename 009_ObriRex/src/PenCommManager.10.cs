@@ -434,7 +434,7 @@ namespace ObriRex
 			}
 			// Seconds are a 32-bit little-endian value in bytes 9..12. Bytes 13..14 add
 			// milliseconds, so timeLong is in ms.
-			long sec = ((long)((int)lpData[9] & 255) + (long)(((int)lpData[10] & 255) << 8) + (((int)lpData[11] & 255) << 16) + (((int)lpData[12] & 255) << 24));
+			long sec = ((long)((int)lpData[9] & 255) + (long)(((int)lpData[10] & 255) << 8) + (((int)lpData[11] & 255) << 16) + ((long)((int)lpData[12] & 255) << 24));
 			dot.timeLong = sec * 1000L + (long)((int)lpData[13] & 255) + (long)(((int)lpData[14] & 255) << 8);
 			// Formats 0 and 2 merge the tile into absolute x/y and clear the ids. Format 2 then
 			// re-cuts the page into 315-by-309 tiles, 52 per row. For example, x=700 and y=400
@@ -756,7 +756,7 @@ namespace ObriRex
 			{
 				return;
 			}
-			long sec = ((long)((int)lpData[13] & 255) + (long)(((int)lpData[14] & 255) << 8) + (((int)lpData[15] & 255) << 16) + (((int)lpData[16] & 255) << 24));
+			long sec = ((long)((int)lpData[13] & 255) + (long)(((int)lpData[14] & 255) << 8) + (((int)lpData[15] & 255) << 16) + ((long)((int)lpData[16] & 255) << 24));
 			dot.timeLong = sec * 1000L + (long)((int)lpData[17] & 255) + (long)(((int)lpData[18] & 255) << 8);
 			if (!this.gbFirstDown && dot.force > 0)
 			{

@@ -25,9 +25,9 @@ namespace ObriRex
                 return;
 
             // The timestamp is a little-endian 32-bit value in bytes 9 to 12, multiplied by 1000,
-            // plus a little-endian 16-bit value in bytes 13 and 14. The product is computed in int
-            // arithmetic before it is stored, so large values wrap.
-            dot.timeLong = ((((lpData[9] & byte.MaxValue) + ((lpData[10] & byte.MaxValue) << 8)) + ((lpData[11] & byte.MaxValue) << 16)) + ((lpData[12] & byte.MaxValue) << 24)) * 1000 + (lpData[13] & byte.MaxValue) + ((lpData[14] & byte.MaxValue) << 8);
+            // plus a little-endian 16-bit value in bytes 13 and 14. The product is computed in long
+            // arithmetic from the unsigned value, so large values do not wrap.
+            dot.timeLong = (long)(uint)((((lpData[9] & byte.MaxValue) + ((lpData[10] & byte.MaxValue) << 8)) + ((lpData[11] & byte.MaxValue) << 16)) + ((lpData[12] & byte.MaxValue) << 24)) * 1000L + (lpData[13] & byte.MaxValue) + ((lpData[14] & byte.MaxValue) << 8);
 
             float flyX;
             float flyY;
@@ -258,15 +258,15 @@ namespace ObriRex
             // stroke the application sees is closed.
             if (gPenState == 1 && gPrePenState == 2)
             {
-                gLastMoveDot.type = DotType.PEN_UP;
-                gLastMoveDot.force = 0;
+                gPreDot.type = DotType.PEN_UP;
+                gPreDot.force = 0;
 
-                gbFirstDown = false;
+                gbFirstDown = true;
                 gbPrePtExist = false;
                 gbPreDistanceExist = false;
                 gbPreAngleExist = false;
 
-                cb.onReceiveDot(gLastMoveDot, slen);
+                cb.onReceiveDot(gPreDot, slen);
             }
 
             // The pen-state bookkeeping below runs only when a dot has actually been reported.

@@ -156,9 +156,8 @@ namespace ObriRex
                             // stroke counts as the up point.
                             gOPenUpPtNo = 0;
 
-                            // Little-endian seconds. Byte 9 is shifted 24 as an int, so values of
-                            // 0x80 and up come out negative.
-                            timestamp = (long)lpData[6] + (long)((lpData[7]) << 8) + ((lpData[8]) << 16) + ((lpData[9]) << 24);
+                            // Little-endian seconds.
+                            timestamp = (long)lpData[6] + (long)((lpData[7]) << 8) + ((lpData[8]) << 16) + ((long)(lpData[9]) << 24);
                             time_from = Convert.ToDateTime("2010-1-1");
                             time_from = time_from.AddSeconds((double)timestamp);
                             // Stroke time is kept in milliseconds; each move packet adds its byte
