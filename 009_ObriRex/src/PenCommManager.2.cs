@@ -21,7 +21,7 @@ namespace ObriRex
                     switch (lpData[1] & 0xff)
                     {
                         case 0x01:
-                            bDotEntered = true;
+                            bDotEntered = false;
 
                             if ((lpData[2] & 0xf0) == 0x60)
                             {
@@ -72,12 +72,13 @@ namespace ObriRex
                     {
                         if ((lpData[1] & 0xff) == 0x01)
                         {
-                            bDotEntered = true;
+                            bDotEntered = false;
                             // The move offsets are relative to the base set by the first 0xFE
                             // packet, not to the previous move. Bit 0x04 gives the sign and the
                             // magnitude is 8 bits, up to 255.
                             if ((lpData[2] & 0xf0) == 0x60)
                             {
+                                bDotEntered = true;
                                 // just calculate the delta coordinate
                                 if ((lpData[2] & 0x04) == 0x04)
                                     gAbsXM = gAbsX + ((lpData[2] & 0x03) << 6) + ((lpData[3] & 0xfc) >> 2);//x2
@@ -119,6 +120,7 @@ namespace ObriRex
                             }
                             else if ((lpData[2] & 0xf0) == 0x70)
                             {
+                                bDotEntered = true;
                                 PenID = (byte)lpData[9];//penno
                                 ForceInt16 = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xfc) >> 2));//f
                                 TimeInt16 = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xff));//t

@@ -982,7 +982,9 @@ namespace ObriRex
                                 break;
                             }
                     default:
-                        break;
+                        // A packet of a layout not decoded here (0x4X, 0x8X or any other) sets no
+                        // status and carries no dot, so nothing is sent for it.
+                        return;
                 }
                 // While the first dots are still buffered, nothing is sent for the current dot. It
                 // is already held in gFirstDots.

@@ -443,7 +443,9 @@ namespace ObriRex
                         break;
 
                     default:
-                        break;
+                        // A packet of a layout not decoded here (type 1, type 2 or any other)
+                        // sets no status and carries no dot, so nothing is built for it.
+                        return;
                 }
 
                 // gTimeLong is split into seconds and milliseconds. For example, 1234567 gives 567

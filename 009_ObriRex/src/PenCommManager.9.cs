@@ -94,7 +94,7 @@ namespace ObriRex
 				switch (g_DataByte[1] & 0xFF)
 				{
 				case 1:
-					hasDot = true;
+					hasDot = false;
 					switch (g_DataByte[2] & 0xF0)
 					{
 					case 96:
@@ -137,10 +137,10 @@ namespace ObriRex
 			case 252:
 				if ((g_DataByte[1] & 0xFF) == 1)
 				{
-					hasDot = true;
 					switch (g_DataByte[2] & 0xF0)
 					{
 					case 96:
+						hasDot = true;
 						// Bit 2 of byte 2 is the sign. The magnitude is 8 bits (0..255) measured
 						// from the anchor X.
 						if ((g_DataByte[2] & 4) == 4)
@@ -168,6 +168,7 @@ namespace ObriRex
 						xor_check = g_DataByte[9];
 						break;
 					case 112:
+						hasDot = true;
 						xor_check = g_DataByte[9];
 						angle = (ushort)(((g_DataByte[6] & 7) << 6) + ((g_DataByte[7] & 0xFC) >> 2));
 						force = (ushort)(((g_DataByte[7] & 3) << 8) + (g_DataByte[8] & 0xFF));

@@ -1147,10 +1147,9 @@ namespace ObriRex
                             break;
 
                         case 1: // first data
-                            bOK = true;
+                            bOK = false;
                             // Only the high nibble 0x60 layout is decoded. The 0x40, 0x80 and 0xA0
-                            // branches leave bOK true without touching the position, so the
-                            // previously stored gAbsXM/gAbsYM are reported again.
+                            // branches leave the position alone and report nothing.
                             if ((lpData[2] & 0xf0) == 0x60)
                             {
 								// version 4.0 & wireless
@@ -1208,9 +1207,10 @@ namespace ObriRex
                 case 0xfc: // Usual data
                     if ((lpData[1] & 0xff) == 1)
                     {
-                        bOK = true;
+                        bOK = false;
                         if ((lpData[2] & 0xf0) == 0x60)
                         {
+                            bOK = true;
 							
                             // The pressure is a 10-bit value (0 to 1023) taken from the low 2 bits
                             // of byte 7 and all of byte 8. A value of zero means the tip has been

@@ -55,8 +55,13 @@ namespace ObriRex.Tests
 
         Dot[] LiveStroke(params int[] dxs)
         {
+            return LiveStroke(Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }, dxs));
+        }
+
+        Dot[] LiveStroke(byte[][] packets)
+        {
             Assert.True(manager.Open());
-            PenLink.Feed(0xf0, Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }, dxs));
+            PenLink.Feed(0xf0, packets);
             Assert.True(pen.PenUp.Wait(Wait));
             lock (pen.Dots)
             {
@@ -105,6 +110,16 @@ namespace ObriRex.Tests
         public void LiveDotReports_ReachOnReceiveDot()
         {
             AssertLine(LiveStroke(Line));
+        }
+
+        [Fact]
+        public void LiveDotReports_PacketOfAnUnreadLayoutLeavesTheStrokeWhole()
+        {
+            byte[][] packets = Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }, Line);
+            // A 0x4X point packet in the middle of the line.
+            byte[] other = { 0xfc, 1, 0x40, 0, 0, 0, 0, 0, 0, 6 };
+
+            AssertLine(LiveStroke(packets.Take(5).Concat(new[] { other }).Concat(packets.Skip(5)).ToArray()));
         }
 
         [Theory]
