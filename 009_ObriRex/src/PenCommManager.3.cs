@@ -166,6 +166,7 @@ namespace ObriRex
                     }
                     this.gFirstOfflineDots[1].angle = bestAngle;
                     this.gbFirst3DotsChecked = true;
+                    return;
                 }
                 else
                 {
@@ -238,7 +239,7 @@ namespace ObriRex
                     this.gbFirst3DotsChecked = true;
                 }
                 // The traces are read before the shift below, so indices 1–3 here mean the same
-                // points as 0–2 after it. This overrides the traces set in the branch above.
+                // points as 0–2 after it. These are the traces for the snapped path.
                 this.gOSPtCnt = 3;
                 if (this.gbFirstOfflineDotsUp)
                 {
@@ -358,6 +359,9 @@ namespace ObriRex
                     this.gOSPtX[2] = this.gOSPtX[3];
                     this.gOSPtY[2] = this.gOSPtY[3];
                     this.gOSPtCnt = 3;
+                    this.gFirstOfflineDots[1].angle = bestAngle;
+                    this.gbFirst3DotsChecked = true;
+                    return;
                 }
                 else
                 {

@@ -40,6 +40,8 @@ namespace ObriRex.Tests
 
         static readonly int[] Line = { 2, 4, 6, 8, 10 };
 
+        static readonly byte[] LiveDown = { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 };
+
         // The line: down, four moves and the lift, each on the page with x + 2 and y + 1.
         static void AssertLine(Dot[] dots)
         {
@@ -55,7 +57,7 @@ namespace ObriRex.Tests
 
         Dot[] LiveStroke(params int[] dxs)
         {
-            return LiveStroke(Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }, dxs));
+            return LiveStroke(Stroke(1, LiveDown, dxs));
         }
 
         Dot[] LiveStroke(byte[][] packets)
@@ -115,11 +117,25 @@ namespace ObriRex.Tests
         [Fact]
         public void LiveDotReports_PacketOfAnUnreadLayoutLeavesTheStrokeWhole()
         {
-            byte[][] packets = Stroke(1, new byte[] { 0xfe, 2, 0, 1, 44, 1, 0, 0, 0, 0 }, Line);
+            byte[][] packets = Stroke(1, LiveDown, Line);
             // A 0x4X point packet in the middle of the line.
             byte[] other = { 0xfc, 1, 0x40, 0, 0, 0, 0, 0, 0, 6 };
 
             AssertLine(LiveStroke(packets.Take(5).Concat(new[] { other }).Concat(packets.Skip(5)).ToArray()));
+        }
+
+        [Fact]
+        public void LiveDotReports_StrokeTurningBackGoesOnToItsLift()
+        {
+            // Straight up from the anchor, back down past it and on; the down dot counts as flown off.
+            int[] dys = { 10, 20, 5, -5, -15, -25, -35 };
+            byte[][] packets = new[] { PenLink.Anchor(1, 67, 9, 37, 1000, 2000, 64), LiveDown }
+                .Concat(dys.Select((dy, i) => PenLink.Move(0, dy, 64, i < dys.Length - 1 ? 300 : 0, (byte)(i + 2)))).ToArray();
+
+            Dot[] dots = LiveStroke(packets);
+
+            Assert.Equal(dys.Select(dy => 2000 + dy), dots.Select(d => d.y));
+            Assert.Equal(DotType.PEN_UP, dots.Last().type);
         }
 
         [Theory]

@@ -39,11 +39,12 @@ namespace ObriRex.Tests
                 (byte)((pid >> 4 & 3) << 6 | y >> 6 & 0x3f), (byte)((y & 0x3f) << 2) };
         }
 
-        // A point offset from the anchor, with its force and counter.
+        // A point offset from the anchor (either way), with its force and counter.
         public static byte[] Move(int dx, int dy, int fx, int force, byte counter)
         {
-            return new byte[] { 0xfc, 1, (byte)(0xa4 | dx >> 6 & 3), (byte)((dx & 0x3f) << 2 | fx >> 5 & 3),
-                (byte)((fx & 0x1f) << 3 | 4 | dy >> 6 & 3), (byte)((dy & 0x3f) << 2), 0,
+            int ax = System.Math.Abs(dx), ay = System.Math.Abs(dy);
+            return new byte[] { 0xfc, 1, (byte)(0xa0 | (dx < 0 ? 0 : 4) | ax >> 6 & 3), (byte)((ax & 0x3f) << 2 | fx >> 5 & 3),
+                (byte)((fx & 0x1f) << 3 | (dy < 0 ? 0 : 4) | ay >> 6 & 3), (byte)((ay & 0x3f) << 2), 0,
                 (byte)(force >> 8 & 3), (byte)force, counter };
         }
 
