@@ -198,6 +198,12 @@ namespace ObriRex
                     {
                         gbFirstOfflineDotsFly[0] = true;
                         gFirstOfflineDots[1].angle = tmpAngle;
+                        gFirstPtIndex = 1;
+                        gOSPtX[0] = gOSPtX[1];
+                        gOSPtY[0] = gOSPtY[1];
+                        gOSPtX[1] = gOSPtX[2];
+                        gOSPtY[1] = gOSPtY[2];
+                        gOSPtCnt = 2;
                     }
                     else
                     {

@@ -181,14 +181,19 @@ namespace ObriRex
                     {
                         this.gbFirstDotsFly[0] = true;
                         this.gFirstDots[1].angle = gFirstAngle;
+                        this.gFirstPtIndex = 1;
+                        this.gSPtX[0] = this.gSPtX[1];
+                        this.gSPtY[0] = this.gSPtY[1];
+                        this.gSPtX[1] = this.gSPtX[2];
+                        this.gSPtY[1] = this.gSPtY[2];
+                        gSPtCnt = 2;
                     }
                     else
                     {
                         this.gFirstDots[0].angle = gFirstAngle;
                     }
 
-                    // Gives the start angle to the first dot that is not marked. This branch
-                    // returns early, so gSPtCnt and gSPt* are left unchanged here.
+                    // Gives the start angle to the first dot that is not marked.
                     for (i = 0; i < 3; i++)
                     {
                         if (this.gbFirstDotsFly[i] == false)
