@@ -853,7 +853,7 @@ namespace ObriRex
                                     }
                                     // Same reason as in the Move case. The current dot goes out
                                     // through the final record block, not through the buffer.
-                                    gbFirstDotsFly[3] = true;
+                                    gbFirstDotsFly[gPtPos] = true;
                                     if (gbDebug1) {
                                     	cb.onReceiveDotTest("UP FirstDotsCnt=" + gFirstDotsCnt);
                                 	}

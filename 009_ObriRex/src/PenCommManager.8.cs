@@ -973,7 +973,7 @@ namespace ObriRex
                                 CheckFirstOfflinePtValidate_SplitData_4P();
                             }
 
-                            gbFirstOfflineDotsFly[3] = true;
+                            gbFirstOfflineDotsFly[gPtPos] = true;
 
                             if (gbDebug1 == true)
                             {
