@@ -95,14 +95,13 @@ namespace ObriRex
                     g_InputByte[i] = 0;
                 }
                 g_InputByte[1] = 0xcf;
-                g_InputByte[2] = (byte)(strData.Length + 2);
+                g_InputByte[2] = (byte)(bytes.Length + 2);
                 g_InputByte[3] = 0xa2;
-                g_InputByte[4] = (byte)(strData.Length);
+                g_InputByte[4] = (byte)(bytes.Length);
 
-                // The loop is bounded by the character count but copies from the encoded bytes.
-                // With a multi-byte code page the byte array can be longer or shorter than the
-                // string, so the declared length and the copied bytes may not match.
-                for (int i = 0; i < strData.Length; i++)
+                // The declared length and the loop both use the encoded byte count, so every
+                // byte of a multi-byte name is copied.
+                for (int i = 0; i < bytes.Length; i++)
                 {
                     g_InputByte[5 + i] = bytes[i];
 				}

@@ -85,6 +85,19 @@ namespace ObriRex.Tests
         }
 
         [Fact]
+        public void Command_NameOfMultiByteCharactersIsSentWhole()
+        {
+            Assert.True(manager.Open());
+            string name = "\u6211\u7684\u7b14";
+            byte[] bytes = System.Text.Encoding.Default.GetBytes(name);
+
+            manager.SetPenLocalName(name);
+
+            Assert.Equal(new byte[] { 0, 0xcf, (byte)(bytes.Length + 2), 0xa2, (byte)bytes.Length }.Concat(bytes),
+                HidLink.Written[0].Take(5 + bytes.Length));
+        }
+
+        [Fact]
         public void Command_OutOfRangeOrNoDevice_WritesNothing()
         {
             manager.GetBatteryPower();
