@@ -59,6 +59,7 @@ namespace ObriRex {
     public Boolean UnBind() {
         isRunRead	= false ;
         isRunWrite = false ;
+        Clean();
         Console.WriteLine("[PenCommRaw] disconnected ");
         return true;
     }
@@ -73,6 +74,7 @@ namespace ObriRex {
         tWrite = new Thread(new ThreadStart(WriteRun));
         tWrite.Name = "tWrite by Bind()";
         tWrite.IsBackground	= true;
+        isRunWrite = true;
         tWrite.Start();
     
     }
@@ -112,14 +114,14 @@ namespace ObriRex {
     }
     public void Write(byte[] mbyte) {
 
-        // isRunWrite only becomes true once WriteRun has built its stream, so writes issued right
-        // after Bind can be dropped.
+        // isRunWrite becomes true before the write thread starts, so writes issued right
+        // after Bind are queued.
         if (!isRunWrite) {
             Console.WriteLine("[PenCommRaw] Write Thread is not alive.");
             return;
         }
 		
-        writeQueue.Enqueue(mbyte);
+        lock (writeQueue) { writeQueue.Enqueue(mbyte); }
         lock (lockHandleWrite) { lockHandleWrite.Set(); }
     }
     void WriteRun() {
@@ -139,9 +141,10 @@ namespace ObriRex {
         // Holding the stream's own write check alongside the flag lets the loop end when either
         // the stream refuses writes or a stop has been requested.
         while (stream.CanWrite && isRunWrite) {
-            while (writeQueue.Count > 0)
+            while (true)
             {
-                byte[] b = writeQueue.Dequeue();
+                byte[] b;
+                lock (writeQueue) { if (writeQueue.Count == 0) break; b = writeQueue.Dequeue(); }
                 if ((b!=null) && (b.Length > 0))
                 {
                     try {
