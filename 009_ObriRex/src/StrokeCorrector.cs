@@ -93,7 +93,7 @@ namespace ObriRex
 		}
 
 		static bool is_invalidate_angle(double lhs, double rhs, double threshold){
-		   return Math.Abs(lhs - rhs) > threshold;
+		   return Math.Min(Math.Abs(lhs - rhs), 2 * Math.PI - Math.Abs(lhs - rhs)) > threshold;
 		}
 
 		/// <summary>

@@ -151,6 +151,20 @@ namespace ObriRex.Tests
             Assert.Equal(DotType.PEN_UP, dots.Last().type);
         }
 
+        [Fact]
+        public void LiveDotReports_LeftwardStrokeKeepsItsDownDot()
+        {
+            // A long first step (the counter skips five) then steps of 10, y going up and down by one.
+            byte[][] packets = new[] { PenLink.Anchor(1, 67, 9, 37, 1000, 2000, 64), LiveDown,
+                PenLink.Move(-60, 2, 64, 300, 7), PenLink.Move(-70, 1, 64, 300, 8), PenLink.Move(-80, 2, 64, 300, 9),
+                PenLink.Move(-90, 1, 64, 300, 10), PenLink.Move(-100, 2, 64, 0, 11) };
+
+            Dot[] dots = LiveStroke(packets);
+
+            Assert.Equal(new[] { 1000, 940, 930, 920, 910, 900 }, dots.Select(d => d.x));
+            Assert.Equal(DotType.PEN_DOWN, dots[0].type);
+        }
+
         [Theory]
         [InlineData(new[] { 60, 62, 64, 66, 68, 70 }, 1060, 1070)] // the down dot flew off: the stroke starts at the next
         [InlineData(new[] { 2, 4, 6, 8, 200, 12, 14, 16, 18 }, 1000, 1018)] // one dot jumps 190 ahead
