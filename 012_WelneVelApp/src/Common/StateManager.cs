@@ -40,6 +40,8 @@ namespace WelneVel.App.Common
         {
             // GoToElementState looks up states defined on the element itself, not in a control
             // template. The true argument plays transitions.
+            if (e.NewValue == null)
+                return;
             VisualStateManager.GoToElementState(sender as FrameworkElement, e.NewValue.ToString(), true);
         }
     }
