@@ -1008,11 +1008,12 @@ namespace WelneVel.App.Controls.Drawing
                     // Smear, the course's start value, rubs out like the eraser.
                     if (obj.EraserType == EraseType.Eraser || obj.EraserType == EraseType.Smear)
                     {
-                        // Refreshing the cursor also updates EraserWidth and EraserHeight, but
-                        // EraserShape keeps its previous size here.
+                        // Refreshing the cursor also updates EraserWidth and EraserHeight, and
+                        // EraserShape is rebuilt to match.
                         Uri resourceUri = new Uri(obj.SetEraserImageByScreenWidth(SystemParameters.PrimaryScreenWidth), UriKind.RelativeOrAbsolute);
                         obj.Cursor = new Cursor(Application.GetResourceStream(resourceUri).Stream);
                         obj.inkcanvas.EditingMode = InkCanvasEditingMode.EraseByPoint;
+                        obj.inkcanvas.EraserShape = new RectangleStylusShape(obj.EraserWidth, obj.EraserHeight);
                     }
                     else if (obj.EraserType == EraseType.Stroke)
                     {
@@ -1107,8 +1108,7 @@ namespace WelneVel.App.Controls.Drawing
                     Uri resourceUri = new Uri(obj.SetEraserImageByScreenWidth(SystemParameters.PrimaryScreenWidth), UriKind.RelativeOrAbsolute);
                     obj.Cursor = new Cursor(Application.GetResourceStream(resourceUri).Stream);
                     obj.inkcanvas.EditingMode = InkCanvasEditingMode.EraseByPoint;
-                    // Applies the resized eraser shape, unlike the Erase branch of
-                    // EditingModeType.
+                    // Applies the resized eraser shape.
                     obj.inkcanvas.EraserShape = new RectangleStylusShape(obj.EraserWidth, obj.EraserHeight);
                     break;
                 case EraseType.Stroke:
