@@ -133,7 +133,7 @@ namespace WelneVel.App.Controls.Drawing
             if (this.IsErasing&& TouchDeviceList.ContainsKey(touchDeviceId))
             {
                 var device = TouchDeviceList[touchDeviceId];
-                Point newLocation = device.GetTouchPoint(this.uiElement).Position;
+                Point newLocation = device.GetTouchPoint(this.inkCanvas).Position;
                 // Each move adds one point, and the hit tester raises StrokeHit for strokes the
                 // eraser shape crosses along its path.
                 this.incrementalStrokeHitTester.AddPoints(new[] { newLocation });
@@ -261,7 +261,7 @@ namespace WelneVel.App.Controls.Drawing
                     // With no pieces left, the stroke is cut with an EraserShape-sized rectangle
                     // centred on the stylus. With 120 × 180 at (300, 400), the rectangle spans
                     // (240, 310) to (360, 490).
-                    Point point = Stylus.CurrentStylusDevice.GetPosition(this.uiElement);
+                    Point point = Stylus.CurrentStylusDevice.GetPosition(this.inkCanvas);
                     StrokeCollection sc = e.HitStroke.GetEraseResult(new Rect()
                     {
                         X = point.X - this.inkCanvas.EraserShape.Width / 2,
