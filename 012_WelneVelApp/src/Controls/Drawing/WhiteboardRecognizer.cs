@@ -96,14 +96,19 @@ namespace WelneVel.App.Controls.Drawing
             try
             {
                 this._inkAnalyzer.AddStrokes(strokeCollection, this.ChsLanguageId);
-
-                //设置当前笔划为图形
-                this._inkAnalyzer.SetStrokesType(strokeCollection, StrokeType.Drawing);
-
-                if (this._inkAnalyzer.Analyze().Successful)
+                try
                 {
-                    // The result is read before the strokes are taken out of the analyzer.
-                    shapeAtom = this._internalAnalyzer(this._inkAnalyzer);
+                    //设置当前笔划为图形
+                    this._inkAnalyzer.SetStrokesType(strokeCollection, StrokeType.Drawing);
+
+                    if (this._inkAnalyzer.Analyze().Successful)
+                    {
+                        // The result is read before the strokes are taken out of the analyzer.
+                        shapeAtom = this._internalAnalyzer(this._inkAnalyzer);
+                    }
+                }
+                finally
+                {
                     this._inkAnalyzer.RemoveStrokes(strokeCollection);
                 }
             }
