@@ -58,7 +58,7 @@ namespace WelneVel.App.Controls
         typeof(MessageNotifier).GetField(nameof(notifierDispatcher), BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.SetField).SetValue(null, Dispatcher.CurrentDispatcher);
         Dispatcher.Run();
       })
-      { Name = "Notifier" };
+      { Name = "Notifier", IsBackground = true };
       // WPF windows need an STA thread.
       notifierThread.SetApartmentState(ApartmentState.STA);
       notifierThread.Start();
