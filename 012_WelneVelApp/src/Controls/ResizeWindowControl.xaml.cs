@@ -68,6 +68,7 @@ namespace WelneVel.App.Controls
         private void ResizeWindowControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (Window.GetWindow(this) == null) return;
+            if (!IsMaximizedShowTaskbar) return;
             _AddHook();
         }
 
