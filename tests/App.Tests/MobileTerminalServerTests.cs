@@ -72,6 +72,67 @@ namespace App.Tests
         }
 
         [Fact]
+        public void ALengthHeaderSentInTwoPiecesStillFramesTheCommand()
+        {
+            using (var server = new MobileTerminalServer())
+            {
+                var started = new ManualResetEventSlim();
+                var commands = new BlockingCollection<string>();
+                server.ControllStarted += _ => started.Set();
+                server.ControlCommandReceived += data => commands.Add(Encoding.UTF8.GetString(data));
+                server.Start();
+
+                using (var phone = Phone("127.0.0.2", server.LocalEp.Port))
+                {
+                    Assert.True(started.Wait(5000));
+                    var body = Encoding.UTF8.GetBytes("{\"command\":1600}");
+                    var header = BitConverter.GetBytes(body.Length);
+                    phone.Client.Send(header, 0, 2, SocketFlags.None);
+                    Thread.Sleep(200);
+                    phone.Client.Send(header, 2, 2, SocketFlags.None);
+                    phone.Client.Send(body);
+
+                    Assert.True(commands.TryTake(out var command, 5000));
+                    Assert.Equal("{\"command\":1600}", command);
+                }
+            }
+        }
+
+        [Fact]
+        public void AControllerThatReconnectsFromTheSameAddressKeepsControl()
+        {
+            using (var server = new MobileTerminalServer())
+            {
+                var started = new BlockingCollection<bool>();
+                var commands = new BlockingCollection<string>();
+                var stopped = new ManualResetEventSlim();
+                server.ControllStarted += isNew => started.Add(isNew);
+                server.ControlCommandReceived += data => commands.Add(Encoding.UTF8.GetString(data));
+                server.ControllStopped += () => stopped.Set();
+                server.Start();
+                var port = server.LocalEp.Port;
+
+                using (var first = Phone("127.0.0.2", port))
+                {
+                    Assert.True(started.TryTake(out var isNew, 5000));
+                    Assert.True(isNew);
+                    Thread.Sleep(200); // the server is now waiting for the first connection's data
+
+                    using (var second = Phone("127.0.0.2", port))
+                    {
+                        Assert.True(started.TryTake(out isNew, 5000));
+                        Assert.False(isNew);
+
+                        Send(second, Encoding.UTF8.GetBytes("{\"command\":1600}"));
+                        Assert.True(commands.TryTake(out var command, 5000));
+                        Assert.Equal("{\"command\":1600}", command);
+                        Assert.False(stopped.IsSet);
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public void AServerThatForbidsEntryRefusesTheController()
         {
             using (var server = new MobileTerminalServer { IsAllowEntry = false })

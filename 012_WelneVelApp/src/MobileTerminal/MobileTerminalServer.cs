@@ -197,6 +197,16 @@ namespace WelneVel.App.MobileTerminal
                                     //接收4字节(Int32类型)的长度头
                                     byte[] bufferHeader = new byte[4];
                                     int fetchLength = client.Client.Receive(bufferHeader, 0, 4, SocketFlags.None);
+                                    while (fetchLength > 0 && fetchLength < 4)
+                                    {
+                                        int more = client.Client.Receive(bufferHeader, fetchLength, 4 - fetchLength, SocketFlags.None);
+                                        if (more <= 0)
+                                        {
+                                            fetchLength = more;
+                                            break;
+                                        }
+                                        fetchLength += more;
+                                    }
 
                                     if (fetchLength == 0)
                                     {
@@ -290,17 +300,17 @@ namespace WelneVel.App.MobileTerminal
                                     {
                                         MobileTerminalLogHelper.WriteError(string.Format("移动终端控制过程中,接收数据失败:{0},错误码:{1}", ex.Message, ex.ErrorCode));
                                     }
-                                    ProcessStopControl();
+                                    ProcessStopControlIfCurrent(client);
                                 }
                                 catch (OutOfMemoryException ex)
                                 {
                                     MobileTerminalLogHelper.WriteError(string.Format("移动终端控制过程中,接收数据失败:{0},tcpPackageLength:{1}", ex.ToString(), tcpPackageLength));
-                                    ProcessStopControl();
+                                    ProcessStopControlIfCurrent(client);
                                 }
                                 catch (Exception ex)
                                 {
                                     MobileTerminalLogHelper.WriteError(string.Format("移动终端控制过程中,接收数据失败:{0}", ex.ToString()));
-                                    ProcessStopControl();
+                                    ProcessStopControlIfCurrent(client);
                                 }
                             }
                         }
@@ -398,6 +408,20 @@ namespace WelneVel.App.MobileTerminal
                     this.currentControlStatusInfo.EncryptMode = EncryptMode.RawData;
 
                     this.OnControllStopped();
+                }
+            }
+        }
+
+        /// <summary>
+        /// 仅当指定客户端仍为当前控制者时断开控制
+        /// </summary>
+        private void ProcessStopControlIfCurrent(TcpClient client)
+        {
+            lock (this.updateControlStatusLock)
+            {
+                if (ReferenceEquals(client, this.currentControlStatusInfo.ControllerTcpClient))
+                {
+                    ProcessStopControl();
                 }
             }
         }
