@@ -688,7 +688,7 @@ namespace WelneVel.App.Modules.Edit.Controls
                         {
                             hOffset = EditableAreaRect.Left - modelLeft - tempWidth;
                         }
-                        if (modelLeft + hOffset - 0.33 * modelWidth > EditableAreaRect.Right)
+                        if (modelLeft + hOffset + 0.33 * modelWidth > EditableAreaRect.Right)
                         {
                             hOffset = EditableAreaRect.Right - modelLeft - 0.33 * modelWidth;
                         }
