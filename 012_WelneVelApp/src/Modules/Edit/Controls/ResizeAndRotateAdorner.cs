@@ -280,8 +280,8 @@ namespace WelneVel.App.Modules.Edit.Controls
         }
 
         /// <summary>
-        /// Builds one blue 4-unit handle. The direction sets its alignment and its initial Tag.
-        /// ArrangeOverride later overwrites the Tag to match the current rotation.
+        /// Builds one blue 4-unit handle. The direction sets its alignment and its Tag, which
+        /// keeps that direction through rotation; ArrangeOverride only remaps the cursor.
         /// </summary>
         private Thumb CreateResizeThumb(ResizeDirectionType initResizeDirectionType, Cursor cursor,
             BindingBase toVisibilityBinding)
@@ -368,9 +368,13 @@ namespace WelneVel.App.Modules.Edit.Controls
                 if (double.IsNaN(containRotateButtonsRectangle.Height))
                     containRotateButtonsRectangle.Height = containRotateButtonsRectangle.RenderSize.Height;
 
-                // The Tag holds the direction for the side the handle currently occupies,
-                // refreshed in ArrangeOverride. This switch therefore follows rotation rather than
-                // the field the handle was created as.
+                double oldWidth = adornedElement.Width;
+                double oldHeight = adornedElement.Height;
+                double oldLeft = Canvas.GetLeft(adornedElement);
+                double oldTop = Canvas.GetTop(adornedElement);
+
+                // The Tag holds the handle's own direction in the element's unrotated frame, the
+                // same frame the deltas arrive in, since the adorner turns with the element.
                 switch ((ResizeDirectionType)(s as Thumb).Tag)
                 {
                     case ResizeDirectionType.TopLeft:
@@ -516,6 +520,28 @@ namespace WelneVel.App.Modules.Edit.Controls
                     default:
                         break;
                 }
+                // The switch moved Left and Top in the unrotated frame. When rotated, the canvas
+                // position is recomputed so the opposite side stays fixed on screen.
+                double shiftX = Canvas.GetLeft(adornedElement) - oldLeft;
+                double shiftY = Canvas.GetTop(adornedElement) - oldTop;
+                double changeW = adornedElement.Width - oldWidth;
+                double changeH = adornedElement.Height - oldHeight;
+                double rotation = (adornedElement.LayoutTransform as RotateTransform).Angle % 360;
+                if (rotation == 90)
+                {
+                    Canvas.SetLeft(adornedElement, oldLeft - changeH - shiftY);
+                    Canvas.SetTop(adornedElement, oldTop + shiftX);
+                }
+                else if (rotation == 180)
+                {
+                    Canvas.SetLeft(adornedElement, oldLeft - changeW - shiftX);
+                    Canvas.SetTop(adornedElement, oldTop - changeH - shiftY);
+                }
+                else if (rotation == 270)
+                {
+                    Canvas.SetLeft(adornedElement, oldLeft + shiftY);
+                    Canvas.SetTop(adornedElement, oldTop - changeW - shiftX);
+                }
                 // Marked handled so the DragDelta does not bubble further up the tree.
                 e.Handled = true;
             };
@@ -628,7 +654,7 @@ namespace WelneVel.App.Modules.Edit.Controls
 
         /// <summary>
         /// Lays out every part relative to the element's top-left corner using its unrotated
-        /// RenderSize. It then refreshes handle Tags and cursors for the current angle, and returns
+        /// RenderSize. It then refreshes handle cursors for the current angle, and returns
         /// finalSize unchanged.
         /// </summary>
         protected override Size ArrangeOverride(Size finalSize)
@@ -706,10 +732,10 @@ namespace WelneVel.App.Modules.Edit.Controls
             dragThumb.Arrange(new Rect(thumbSizeMargin, thumbSizeMargin, AdornedElement.RenderSize.Width - 2 * thumbSizeMargin,
                 AdornedElement.RenderSize.Height - 2 * thumbSizeMargin));
 
-            // Handle positions are fixed in the element's unrotated space, so after each turn the
-            // Tag is remapped to the side the handle now sits on. The resize handler reads the Tag
-            // at drag time. For example, after one 90-degree click the handle built as top-left
-            // sits at top right and resizes as TopRight. The click handlers only produce 0, 90,
+            // Handle positions are fixed in the element's unrotated space and turn with it, so each
+            // Tag keeps the handle's own direction while the cursor is remapped to the side the
+            // handle now sits on. For example, after one 90-degree click the handle built as
+            // top-left sits at top right and shows the top-right cursor. The click handlers only produce 0, 90,
             // 180 or 270. Any other angle matches no branch and keeps the previous mapping.
             double angle = ((AdornedElement as FrameworkElement).LayoutTransform as RotateTransform).Angle;
             if (angle % 360 == 0)
@@ -753,28 +779,28 @@ namespace WelneVel.App.Modules.Edit.Controls
                 // example, the top-middle handle now sits on the right edge and shows
                 // ResizeLeftCursor.
                 topLeftResizeThumb.Cursor = CustomCursors.ResizeTopRightCursor;
-                topLeftResizeThumb.Tag = ResizeDirectionType.TopRight;
+                topLeftResizeThumb.Tag = ResizeDirectionType.TopLeft;
 
                 topMiddleResizeThumb.Cursor = CustomCursors.ResizeLeftCursor;
-                topMiddleResizeThumb.Tag = ResizeDirectionType.RightMiddle;
+                topMiddleResizeThumb.Tag = ResizeDirectionType.TopMiddle;
 
                 topRightResizeThumb.Cursor = CustomCursors.ResizeTopLeftCursor;
-                topRightResizeThumb.Tag = ResizeDirectionType.BottomRight;
+                topRightResizeThumb.Tag = ResizeDirectionType.TopRight;
 
                 middleRightResizeThumb.Cursor = CustomCursors.ResizeTopCursor;
-                middleRightResizeThumb.Tag = ResizeDirectionType.BottomMiddle;
+                middleRightResizeThumb.Tag = ResizeDirectionType.RightMiddle;
 
                 bottomRightResizeThumb.Cursor = CustomCursors.ResizeTopRightCursor;
-                bottomRightResizeThumb.Tag = ResizeDirectionType.BottomLeft;
+                bottomRightResizeThumb.Tag = ResizeDirectionType.BottomRight;
 
                 bottomMiddleResizeThumb.Cursor = CustomCursors.ResizeLeftCursor;
-                bottomMiddleResizeThumb.Tag = ResizeDirectionType.LeftMiddle;
+                bottomMiddleResizeThumb.Tag = ResizeDirectionType.BottomMiddle;
 
                 bottomLeftResizeThumb.Cursor = CustomCursors.ResizeTopLeftCursor;
-                bottomLeftResizeThumb.Tag = ResizeDirectionType.TopLeft;
+                bottomLeftResizeThumb.Tag = ResizeDirectionType.BottomLeft;
 
                 middleLeftResizeThumb.Cursor = CustomCursors.ResizeTopCursor;
-                middleLeftResizeThumb.Tag = ResizeDirectionType.TopMiddle;
+                middleLeftResizeThumb.Tag = ResizeDirectionType.LeftMiddle;
 
                 topLeftRotateButton.Cursor = CustomCursors.RotateTopRightCursor;
                 topMiddleRotateButton.Cursor = CustomCursors.RotateRightCursor;
@@ -788,30 +814,30 @@ namespace WelneVel.App.Modules.Edit.Controls
             else if (angle % 360 == 180)
             {
                 // Opposite handles share a cursor, so at 180 degrees every cursor equals its
-                // 0-degree one. Only the Tags swap to the opposite side.
+                // 0-degree one. The Tags keep their own directions.
                 topLeftResizeThumb.Cursor = CustomCursors.ResizeTopLeftCursor;
-                topLeftResizeThumb.Tag = ResizeDirectionType.BottomRight;
+                topLeftResizeThumb.Tag = ResizeDirectionType.TopLeft;
 
                 topMiddleResizeThumb.Cursor = CustomCursors.ResizeTopCursor;
-                topMiddleResizeThumb.Tag = ResizeDirectionType.BottomMiddle;
+                topMiddleResizeThumb.Tag = ResizeDirectionType.TopMiddle;
 
                 topRightResizeThumb.Cursor = CustomCursors.ResizeTopRightCursor;
-                topRightResizeThumb.Tag = ResizeDirectionType.BottomLeft;
+                topRightResizeThumb.Tag = ResizeDirectionType.TopRight;
 
                 middleRightResizeThumb.Cursor = CustomCursors.ResizeLeftCursor;
-                middleRightResizeThumb.Tag = ResizeDirectionType.LeftMiddle;
+                middleRightResizeThumb.Tag = ResizeDirectionType.RightMiddle;
 
                 bottomRightResizeThumb.Cursor = CustomCursors.ResizeTopLeftCursor;
-                bottomRightResizeThumb.Tag = ResizeDirectionType.TopLeft;
+                bottomRightResizeThumb.Tag = ResizeDirectionType.BottomRight;
 
                 bottomMiddleResizeThumb.Cursor = CustomCursors.ResizeTopCursor;
-                bottomMiddleResizeThumb.Tag = ResizeDirectionType.TopMiddle;
+                bottomMiddleResizeThumb.Tag = ResizeDirectionType.BottomMiddle;
 
                 bottomLeftResizeThumb.Cursor = CustomCursors.ResizeTopRightCursor;
-                bottomLeftResizeThumb.Tag = ResizeDirectionType.TopRight;
+                bottomLeftResizeThumb.Tag = ResizeDirectionType.BottomLeft;
 
                 middleLeftResizeThumb.Cursor = CustomCursors.ResizeLeftCursor;
-                middleLeftResizeThumb.Tag = ResizeDirectionType.RightMiddle;
+                middleLeftResizeThumb.Tag = ResizeDirectionType.LeftMiddle;
 
                 topLeftRotateButton.Cursor = CustomCursors.RotateBottomRightCursor;
                 topMiddleRotateButton.Cursor = CustomCursors.RotateBottomCursor;
@@ -825,28 +851,28 @@ namespace WelneVel.App.Modules.Edit.Controls
             else if (angle % 360 == 270)
             {
                 topLeftResizeThumb.Cursor = CustomCursors.ResizeTopRightCursor;
-                topLeftResizeThumb.Tag = ResizeDirectionType.BottomLeft;
+                topLeftResizeThumb.Tag = ResizeDirectionType.TopLeft;
 
                 topMiddleResizeThumb.Cursor = CustomCursors.ResizeLeftCursor;
-                topMiddleResizeThumb.Tag = ResizeDirectionType.LeftMiddle;
+                topMiddleResizeThumb.Tag = ResizeDirectionType.TopMiddle;
 
                 topRightResizeThumb.Cursor = CustomCursors.ResizeTopLeftCursor;
-                topRightResizeThumb.Tag = ResizeDirectionType.TopLeft;
+                topRightResizeThumb.Tag = ResizeDirectionType.TopRight;
 
                 middleRightResizeThumb.Cursor = CustomCursors.ResizeTopCursor;
-                middleRightResizeThumb.Tag = ResizeDirectionType.TopMiddle;
+                middleRightResizeThumb.Tag = ResizeDirectionType.RightMiddle;
 
                 bottomRightResizeThumb.Cursor = CustomCursors.ResizeTopRightCursor;
-                bottomRightResizeThumb.Tag = ResizeDirectionType.TopRight;
+                bottomRightResizeThumb.Tag = ResizeDirectionType.BottomRight;
 
                 bottomMiddleResizeThumb.Cursor = CustomCursors.ResizeLeftCursor;
-                bottomMiddleResizeThumb.Tag = ResizeDirectionType.RightMiddle;
+                bottomMiddleResizeThumb.Tag = ResizeDirectionType.BottomMiddle;
 
                 bottomLeftResizeThumb.Cursor = CustomCursors.ResizeTopLeftCursor;
-                bottomLeftResizeThumb.Tag = ResizeDirectionType.BottomRight;
+                bottomLeftResizeThumb.Tag = ResizeDirectionType.BottomLeft;
 
                 middleLeftResizeThumb.Cursor = CustomCursors.ResizeTopCursor;
-                middleLeftResizeThumb.Tag = ResizeDirectionType.BottomMiddle;
+                middleLeftResizeThumb.Tag = ResizeDirectionType.LeftMiddle;
 
                 topLeftRotateButton.Cursor = CustomCursors.RotateBottomLeftCursor;
                 topMiddleRotateButton.Cursor = CustomCursors.RotateLeftCursor;
