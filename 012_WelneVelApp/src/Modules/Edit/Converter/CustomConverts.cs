@@ -245,7 +245,7 @@ namespace WelneVel.App.Modules.Edit.Converter
             // becomes 0.46 and then "46%".
             if (value != null)
             {
-                return Math.Round((double)value, 2) * 100 + "%";
+                return Math.Round(Math.Round((double)value, 2) * 100) + "%";
             }
             return "0%";
         }
