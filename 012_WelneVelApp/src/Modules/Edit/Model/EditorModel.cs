@@ -2227,7 +2227,8 @@ namespace WelneVel.App.Modules.Edit.Model
                         return;
                     }
                     // This fills the music track from its current end to the end of the video
-                    // track with copies of the selection, then adds one shortened tail copy.
+                    // track with copies of the selection, then adds one shortened tail copy for
+                    // any remainder.
                     // Example: music ends at 10,000, video at 35,000, AxisDuration 10,000. That
                     // gives copies at 10,000 and 20,000 and a tail at 30,000 whose Duration is
                     // 5,000 / SpeedRatio.
@@ -2245,11 +2246,14 @@ namespace WelneVel.App.Modules.Edit.Model
                     }
 
                     var tempRemainDuration = remainDuration % model.AxisDuration;
-                    var tailCopy = model.BsonDeepClone();
-                    tailCopy.StartPosition = currentAxis;
-                    tailCopy.Duration = tempRemainDuration / model.SpeedRatio;
-                    CutMusicList.Add(tailCopy);
-                    operationHistories.Add(tailCopy);
+                    if (tempRemainDuration > 0)
+                    {
+                        var tailCopy = model.BsonDeepClone();
+                        tailCopy.StartPosition = currentAxis;
+                        tailCopy.Duration = tempRemainDuration / model.SpeedRatio;
+                        CutMusicList.Add(tailCopy);
+                        operationHistories.Add(tailCopy);
+                    }
                     // The whole fill is one history entry, so a single undo removes every copy.
                     UndoStack.Push(new OperateHistory(TrackType.音乐) { OperateType = OperateType.音乐自动填充, AddedList = operationHistories });
                   
