@@ -750,7 +750,7 @@ namespace WelneVel.App.Modules.Edit.View
 
                         //检查左边元素
                         var leftAudioElement =
-                            baseTimeModelListOrdered?.FirstOrDefault(c => c.StartPosition < baseTimeModel.StartPosition);
+                            baseTimeModelListOrdered?.LastOrDefault(c => c.StartPosition < baseTimeModel.StartPosition);
 
                         if (leftAudioElement != null)
                         {
@@ -761,7 +761,7 @@ namespace WelneVel.App.Modules.Edit.View
                                                         baseTimeModel.StartPosition;
                                 baseTimeModel.StartPosition += offsetPosition;
 
-                                baseTimeModel.Duration = (baseTimeModel.Duration - offsetPosition) /
+                                baseTimeModel.Duration = baseTimeModel.Duration - offsetPosition /
                                                          baseTimeModel.SpeedRatio;
                             }
                         }
