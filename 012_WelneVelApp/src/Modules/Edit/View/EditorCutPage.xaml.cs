@@ -822,20 +822,31 @@ namespace WelneVel.App.Modules.Edit.View
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 GlobalEvent.FireEvent("设置加载状态", "正在打开文件…");
-                var files = (string[])e.Data.GetData(DataFormats.FileDrop);
-                // Only the first dropped file is imported, and the rest are ignored. Grid_DragOver
-                // likewise judges only the first file.
-                var file = files.GetValue(0).ToString();
+                try
+                {
+                    var files = (string[])e.Data.GetData(DataFormats.FileDrop);
+                    // Only the first dropped file is imported, and the rest are ignored. Grid_DragOver
+                    // likewise judges only the first file.
+                    var file = files.GetValue(0).ToString();
 
-                if (VideoModelExtension.IsAudio(file))
-                {
-                    await EditorModel.ImportAudioAsync(file);
+                    if (VideoModelExtension.IsAudio(file))
+                    {
+                        await EditorModel.ImportAudioAsync(file);
+                    }
+                    else
+                    {
+                        await EditorModel.ImportVideoAsync(file);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    await EditorModel.ImportVideoAsync(file);
+                    Logger.Log.Error(ex.ToString());
+                    AppCenter.TrackException(ex, "导入文件失败");
                 }
-                GlobalEvent.FireEvent<string>("设置加载状态", null);
+                finally
+                {
+                    GlobalEvent.FireEvent<string>("设置加载状态", null);
+                }
             }
         }
 
