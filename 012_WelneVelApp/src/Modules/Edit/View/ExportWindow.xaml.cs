@@ -655,7 +655,7 @@ namespace WelneVel.App.Modules.Edit.View
 				if (e.Message == UploadErrorType.云盘剩余空间不足.ToString() || e.Message == UploadErrorType.未获取到云盘空间.ToString())
 				{
 					Log.Info($"上传失败：{e.Message}");
-					if (Singleton<InfoWindow>.HasInstance) return;
+					if (Singleton<InfoWindow>.HasInstance) { CurrentState = VisualState.上传失败; return; }
 					Singleton<InfoWindow>.Instance.InfoText = "云盘空间不足，请清理空间或者购买更大存储";
 					if(e.Message == UploadErrorType.未获取到云盘空间.ToString()) Singleton<InfoWindow>.Instance.InfoText = "获取云盘空间失败";
 					Singleton<InfoWindow>.Instance.Owner = this;
