@@ -87,6 +87,7 @@ namespace WelneVel.App.Modules.Edit.View
                 StrokeDashArray = new DoubleCollection(){2,4},
                 StrokeThickness = 1.5,
             };
+            AddVisualChild(this._child);
         }
 
         //属性修改
