@@ -38,7 +38,7 @@ namespace WelneVel.App.Modules.Edit.View
                     return;
                 }
                 // The old value is captured before assignment so _prevSliderValue holds the value
-                // being replaced. _DoSpeedRatio restores it when the user declines the change.
+                // being replaced. A declined change resets the slider from the clip's SpeedRatio.
                 var oldValue = SliderValue;
                 _sliderValue = value;
                 OnPropertyChanged("SliderValueStr");
@@ -87,7 +87,7 @@ namespace WelneVel.App.Modules.Edit.View
             get
             {
                 TimeSpan ts = TimeSpan.FromMilliseconds(Duration);
-                return ts.TotalSeconds.ToString("00") + "." + ts.ToString("ss");
+                return Math.Floor(ts.TotalSeconds).ToString("00") + "." + ts.ToString("ff");
             }
         
             set
@@ -347,7 +347,8 @@ namespace WelneVel.App.Modules.Edit.View
                 {
                     // Declining reverts only the slider. The model, the other clips and the undo
                     // stack are untouched, and no 调速 event fires.
-                    SliderValue = this._prevSliderValue;
+                    var rate = 1 / _currentBaseTimeModel.SpeedRatio;
+                    SliderValue = rate <= 1 ? (rate - 1d / 8) * 8 / 7 : 1 + ((rate - 1) / 7);
                     return;
                 }
 
