@@ -287,7 +287,7 @@ namespace WelneVel.App.Modules.Edit.View
             // the control is constructed.
             if (_editorModel == null)
             {
-                _editorModel = (this.DataContext as EditorCutPage).EditorModel;
+                _editorModel = (this.DataContext as EditorCutPage)?.EditorModel;
             }
 
             if (_editorModel == null)
