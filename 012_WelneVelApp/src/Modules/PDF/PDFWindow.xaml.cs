@@ -138,10 +138,10 @@ namespace WelneVel.App.Modules.PDF
 
         private void OnTurnErase()
         {
-            // With editing mode None the canvas neither inks nor erases; the next pen write
+            // With editing mode EraseByPoint the canvas erases instead of inking; the next pen write
             // switches back to ink.
             dc.Cursor = new Cursor(App.GetResourceStream(new Uri("../../Images/PDF/eraser.cur", UriKind.RelativeOrAbsolute)).Stream);
-            dc.EditingMode = InkCanvasEditingMode.None;
+            dc.EditingMode = InkCanvasEditingMode.EraseByPoint;
         }
 
         private void OnTurnPen()
