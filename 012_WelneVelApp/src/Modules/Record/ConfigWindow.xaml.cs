@@ -189,6 +189,7 @@ namespace WelneVel.App.Modules.Record
                 await Task.Delay(1000);
                 if (this._token.IsCancellationRequested)
                 {
+                    GlobalEvent.FireEvent("倒计时隐藏工具栏", false);
                     return;
                 }
                 this.CountDown--;
@@ -201,6 +202,7 @@ namespace WelneVel.App.Modules.Record
             await Task.Delay(300);
             if (this._token.IsCancellationRequested)
             {
+                GlobalEvent.FireEvent("倒计时隐藏工具栏", false);
                 return;
             }
 
@@ -212,6 +214,7 @@ namespace WelneVel.App.Modules.Record
             {
                 this.CurrentState = VisualState.配置;
                 MessageNotifier.Error($"初始化录制出错，返回码：{ret}");
+                GlobalEvent.FireEvent("倒计时隐藏工具栏", false);
                 return;
             }
             
@@ -220,6 +223,7 @@ namespace WelneVel.App.Modules.Record
             {
                 this.CurrentState = VisualState.配置;
                 MessageNotifier.Error($"开始录制出错，返回码：{ret}");
+                GlobalEvent.FireEvent("倒计时隐藏工具栏", false);
                 return;
             }
 
