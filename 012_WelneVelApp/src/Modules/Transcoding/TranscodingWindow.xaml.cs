@@ -227,7 +227,7 @@ namespace WelneVel.App.Modules.Transcoding
                 }
             }
             this.TranscodingState = TranscodingState.转换中;
-            _cts = new CancellationTokenSource();
+            var cts = _cts = new CancellationTokenSource();
 
             var ntype = -1;
             var progress = 0;
@@ -291,7 +291,7 @@ namespace WelneVel.App.Modules.Transcoding
 
             // On cancel nothing is set here, because CancelTranscodingCommand has already returned
             // the state to the config view.
-            if (_cts.IsCancellationRequested)
+            if (cts.IsCancellationRequested)
             {
                     
             }
