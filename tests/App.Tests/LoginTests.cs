@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Data.Tests;
+using Newtonsoft.Json;
 using WelneVel.App;
 using WelneVel.App.Common;
 using WelneVel.App.Modules.User;
@@ -167,6 +168,15 @@ namespace App.Tests
                     UserService.Instance.DeletUserAsync(user);
                 }
             }
+        }
+
+        [Fact]
+        public void APasswordSavedOnlyEncryptedIsReadBack()
+        {
+            var encrypted = new UserModel { Password = "secret" }.Base64EncryptPassword;
+            var json = "{\"loginName\":\"teacher\",\"Base64EncryptPassword\":\"" + encrypted + "\",\"isRemember\":true}";
+
+            Assert.Equal("secret", JsonConvert.DeserializeObject<UserModel>(json).Password);
         }
 
         [Fact]

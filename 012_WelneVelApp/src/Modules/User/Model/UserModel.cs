@@ -211,7 +211,7 @@ namespace WelneVel.App.Modules.User.Model
                     return;
                 }
 
-                value.ToBase64Bytes().ToAESDecryptBytes(UserService.AesKey).ToUTF8String();
+                Password = value.ToBase64Bytes().ToAESDecryptBytes(UserService.AesKey).ToUTF8String();
 
                 OnPropertyChanged(nameof(Base64EncryptPassword));
             }
@@ -620,6 +620,11 @@ namespace WelneVel.App.Modules.User.Model
             {
                 // Folders under "0" become children of a single synthetic root node.
                 var chapters = await HttpFunctions.GetCMSFolderAsync(this, "0");
+                if (!ReferenceEquals(newValue, SelectedTextbook))
+                {
+                    return;
+                }
+
                 var chaptersTree = new ObservableCollection<Chapter>()
                                        {
                                            new Chapter()
@@ -641,11 +646,30 @@ namespace WelneVel.App.Modules.User.Model
             }
             else
             {
-                // The flat list comes first because the tree is generated from it.
-                var chapterList = await UserService.Instance.GetChaptersByBookAsync(SelectedTextbook);
-                SelectedChapterList = new ObservableCollection<Chapter>(chapterList);
-                var chapters = await UserService.Instance.GenTreeForChaptersAsync(chapterList);
-                SelectedChapterTreeData = new ObservableCollection<Chapter>(chapters);
+                try
+                {
+                    // The flat list comes first because the tree is generated from it.
+                    var book = SelectedTextbook;
+                    var chapterList = await UserService.Instance.GetChaptersByBookAsync(book);
+                    if (!ReferenceEquals(book, SelectedTextbook))
+                    {
+                        return;
+                    }
+
+                    SelectedChapterList = new ObservableCollection<Chapter>(chapterList);
+                    var chapters = await UserService.Instance.GenTreeForChaptersAsync(chapterList);
+                    if (!ReferenceEquals(book, SelectedTextbook))
+                    {
+                        return;
+                    }
+
+                    SelectedChapterTreeData = new ObservableCollection<Chapter>(chapters);
+                }
+                catch (Exception ex)
+                {
+                    Log.Warning("获取章节操作失败：" + ex);
+                    return;
+                }
             }
 
             // Selects the first root node, or null if the tree is empty.
