@@ -105,6 +105,10 @@ namespace App.Tests
                     + "\"user_top_org\":[{\"org_id\":\"o1\",\"org_type\":\"2\",\"user_type\":\"2\"}]}}}";
                 var refused = await Assert.ThrowsAsync<LoginException>(() => UserService.Instance.LoginAsync("student", "secret", platform));
                 Assert.Equal("000005", refused.Code);
+
+                server.Routes["/login7"] = "{\"code\":\"000000\",\"result\":{\"usessionid\":\"s9\",\"user\":{\"user_id\":\"u9\"}}}";
+                var noSchool = await Assert.ThrowsAsync<LoginException>(() => UserService.Instance.LoginAsync("noschool", "secret", platform));
+                Assert.Equal("000020", noSchool.Code);
             }
         }
 

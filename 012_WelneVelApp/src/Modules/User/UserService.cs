@@ -200,7 +200,7 @@ namespace WelneVel.App.Modules.User
                     ? await HttpFunctions.EncryptLogin7Async(userName, encryPassword, platform, tokenAccess, token)
                     : await HttpFunctions.GetUser7Async(userName, encryPassword, platform, tokenAccess, token);
 
-                if (user.User7.UserTopOrgList?.Count(o => o.OrgType == "2" || o.OrgType == "1") == 0)
+                if ((user.User7.UserTopOrgList?.Count(o => o.OrgType == "2" || o.OrgType == "1") ?? 0) == 0)
                     throw new LoginException("000020", "您尚未加入学校（或机构），非认证用户禁止登录。");
 
                 var orgs = user.User7.UserTopOrgList.FindAll(o => (o.OrgType == "2" || o.OrgType == "1") && o.UserType == "1");
