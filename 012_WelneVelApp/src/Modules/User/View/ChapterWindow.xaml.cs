@@ -89,8 +89,11 @@ namespace WelneVel.App.Modules.User.View
             if (user?.SelectedTextbook == null)
             {
                 if (Singleton<InfoWindow>.HasInstance) return;
-                await user?.LoadTextBookAsync();
-                user.SelectedTextbook = user.TextBookList.FirstOrDefault();
+                if (user != null)
+                {
+                    await user.LoadTextBookAsync();
+                    user.SelectedTextbook = user.TextBookList.FirstOrDefault();
+                }
                 if (user?.SelectedTextbook == null)
                 {
                     Singleton<InfoWindow>.Instance.Owner = this;
