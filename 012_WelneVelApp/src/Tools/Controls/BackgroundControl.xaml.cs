@@ -431,7 +431,8 @@ namespace WelneVel.App.Tools.Controls
         private void sboardLeftBegin(double formX, double toX, double time)
         {
             sboard = sboard = CeaterAnimation_Xmove(wrapPanelPages, formX, toX, time, 0);
-            sboard.Completed += sboardLeft_Completed;
+            Storyboard started = sboard;
+            sboard.Completed += (s, ev) => { if (started == sboard) sboardLeft_Completed(s, ev); };
             sboard.Begin();
         }
         /// <summary>
@@ -443,7 +444,8 @@ namespace WelneVel.App.Tools.Controls
         private void sboardRightBegin(double formX, double toX, double time)
         {
             sboard = sboard = CeaterAnimation_Xmove(wrapPanelPages, formX, toX, time, 0);
-            sboard.Completed += sboardRight_Completed;
+            Storyboard started = sboard;
+            sboard.Completed += (s, ev) => { if (started == sboard) sboardRight_Completed(s, ev); };
             sboard.Begin();
         }
 
