@@ -714,8 +714,10 @@ namespace WelneVel.App.Tools.Controls.Resource
             {
                 textbookSelectView = new TextbookSelectView();
             }
-            // A handler is attached on every call, and each close path detaches only its own
-            // event.
+            // Handlers are detached before attaching, so each stays attached once; each close
+            // path detaches only its own event.
+            this.textbookSelectView.OnCloseNotify -= View_OnCloseNotify;
+            this.textbookSelectView.OnOkNotify -= View_OnOkNotify;
             this.textbookSelectView.OnCloseNotify += View_OnCloseNotify;
             this.textbookSelectView.OnOkNotify += View_OnOkNotify;
             this.TextBookSettingContent = textbookSelectView;
