@@ -511,7 +511,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 // FileExt is held without a leading dot, hence the trim. The match is
                 // case-sensitive: a ProductName of "a.ppt" with FileExt "ppt" gives Title
                 // unchanged, while "PPT" gives "Title.PPT".
-                if (Path.GetExtension(this.ProductName).Trim('.') == FileExt)
+                if ((Path.GetExtension(this.ProductName) ?? string.Empty).Trim('.') == FileExt)
                     return Title;
                 // The extension is appended only when the product name does not already end with
                 // it.
