@@ -394,13 +394,13 @@ namespace WelneVel.App.Tools.Controls.Resource
                 Directory.CreateDirectory(ConfigAppPath.MyResourcePath);
             }
             var resourceModels = list.OfType<EduCloudResourceModel>().ToArray();
-            // These three maps are replaced on every insert, so downloads started by an earlier
-            // insert lose their entries: their progress, failure cleanup and placeholder lookups
-            // then find nothing. cacheResourceDic is not reset, so CancelAllDownload still reaches
+            // These three maps are created on the first insert and kept, so downloads started by
+            // an earlier insert keep their progress, failure cleanup and placeholder lookups.
+            // cacheResourceDic is not reset either, so CancelAllDownload still reaches
             // those earlier downloads.
-            dicFileModels = new Dictionary<string, FileModel>();
-            dicFileBoards = new Dictionary<string, CourseBoard>();
-            dicUploadingItems = new Dictionary<string, DesignerItem>();
+            dicFileModels = dicFileModels ?? new Dictionary<string, FileModel>();
+            dicFileBoards = dicFileBoards ?? new Dictionary<string, CourseBoard>();
+            dicUploadingItems = dicUploadingItems ?? new Dictionary<string, DesignerItem>();
             foreach (var resource in resourceModels)
             {
                 // The folder name joins product code and modify time, so a resource modified on
