@@ -224,6 +224,7 @@ namespace WelneVel.App.Tools.Controls.Resource
             if (SelectedChapter != null && Param_classification != null && Param_resType != null && Param_orderBy != null)
             {
                 UserModel userInfo = UserService.Instance.CurrentUser;
+                var version = ++this.queryVersion;
                 try
                 {
                     IndicaterIsBusy_res = true;
@@ -239,6 +240,11 @@ namespace WelneVel.App.Tools.Controls.Resource
                     AsyncHelper.DoAsync(() => MyResourceManager.GetBoutiqueList(ResourceQuery.CreateMyResourceQuery(userInfo.UserId, userInfo.SessionId, userInfo.PlatformCode, userInfo.LoginPlatform.LoginPlatformCode, SelectedChapter.ChapterId, Param_classification.Id, Param_resType.Id, "", Param_orderBy.Id, PageIndex, PageSize), out pageInfo).ToList(),
                         e =>
                         {
+                            // A response from an older query is dropped once a newer query has started.
+                            if (version != this.queryVersion)
+                            {
+                                return;
+                            }
                             //非错误，则为成功获取到数据
                             if (e.Error == null && pageInfo != null)
                             {
@@ -576,5 +582,6 @@ namespace WelneVel.App.Tools.Controls.Resource
         }
 
         public bool isFirstTime = true;
+        private int queryVersion;
     }
 }

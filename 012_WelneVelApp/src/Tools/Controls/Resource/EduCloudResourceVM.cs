@@ -213,6 +213,7 @@ namespace WelneVel.App.Tools.Controls.Resource
         /// resources. If loading throws, the flag stays true and the next call tries again.
         /// </summary>
         public bool isFirstTime = true;
+        private int queryVersion;
         public void LoadData()
         {
             try
@@ -322,6 +323,7 @@ namespace WelneVel.App.Tools.Controls.Resource
             {
                 _query = this.queryNotLogin;
             }
+            var version = ++this.queryVersion;
             try
             {
                 // Flags are reset and the list cleared before the request, so stale results are
@@ -339,6 +341,11 @@ namespace WelneVel.App.Tools.Controls.Resource
                     return CloudResManager.Instance.GetEduCloudResList(SelectedChapter.ChapterId, Param_classification.Id, Param_resType.Id, Param_orderBy.Id, _query, PageIndex, PageSize, out _pageInfo);
                 }, (e) =>
                 {
+                    // A response from an older query is dropped once a newer query has started.
+                    if (version != this.queryVersion)
+                    {
+                        return;
+                    }
                     if (e.Error == null && _pageInfo != null)
                     {
                         //必须要先设置总页数量

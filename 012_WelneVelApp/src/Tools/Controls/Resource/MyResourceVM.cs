@@ -28,6 +28,7 @@ namespace WelneVel.App.Tools.Controls.Resource
         public Dictionary<string, ResourceModel> cacheResourceDic = new Dictionary<string, ResourceModel>();
         private ObservableCollection<ResourceModel> sourceItems = new ObservableCollection<ResourceModel>();
         public bool isFirstTime = true;
+        private int queryVersion;
 
         private Chapter selectedChapter;
         public override Chapter SelectedChapter
@@ -206,6 +207,7 @@ namespace WelneVel.App.Tools.Controls.Resource
                 return;
             }
             var userInfo = UserService.Instance.CurrentUser;
+            var version = ++this.queryVersion;
             try
             {
                 this.IndicaterIsBusy_res = true;
@@ -221,6 +223,11 @@ namespace WelneVel.App.Tools.Controls.Resource
                     return MyResourceManager.GetMyResourceList(ResourceQuery.CreateMyResourceQuery(userInfo.UserId, userInfo.SessionId, userInfo.PlatformCode, userInfo.LoginPlatform.LoginPlatformCode, this.SelectedChapter.ChapterId, this.Param_classification.Id, this.Param_resType.Id, "", this.Param_orderBy.Id, this.PageIndex, this.PageSize), out pageInfo).ToList();
                 }, e =>
                 {
+                    // A response from an older query is dropped once a newer query has started.
+                    if (version != this.queryVersion)
+                    {
+                        return;
+                    }
                     // pageInfo is filled by the out parameter on the background call and is only
                     // read here, after that call has finished.
                     if (e.Error == null && pageInfo != null)
