@@ -413,6 +413,7 @@ namespace WelneVel.App.Tools.Controls.Resource
 
                             this.Dispatcher.BeginInvoke((Action)(() =>
                             {
+                                tbTip.Text = "";
                                 cbVolume.SelectedIndex = 0;
                             }));
                         }
@@ -455,7 +456,7 @@ namespace WelneVel.App.Tools.Controls.Resource
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             // Any tip from an empty or failed load makes OK close the dialog instead of
-            // confirming. Nothing in this class clears tbTip, so this holds from then on.
+            // confirming. A later successful volume load clears tbTip.
             if (tbTip.Text.Trim() != "")
             {
                 if (OnCloseNotify != null)
