@@ -942,14 +942,14 @@ namespace WelneVel.App.Tools
         }
 
         /// <summary>
-        /// Converts the shot rectangle from WPF units to screen pixels. scale is
-        /// VirtualScreen.Width in pixels divided by PrimaryScreenWidth in device-independent units.
+        /// Converts the shot rectangle from WPF units to screen pixels. scale is the primary
+        /// screen width in pixels divided by PrimaryScreenWidth in device-independent units.
         /// Example: one 1920-pixel screen at 150% gives 1920 / 1280 = 1.5, so a shot at (100, 50)
         /// sized 200×100 is cut at (150, 75) sized 300×150.
         /// </summary>
         public void SaveImageByTool(ScreenShotModel sm, string imagePath)
         {
-            double scale = (double)System.Windows.Forms.SystemInformation.VirtualScreen.Width / SystemParameters.PrimaryScreenWidth;//缩放比例
+            double scale = (double)System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / SystemParameters.PrimaryScreenWidth;//缩放比例
 
             if (sm != null && sm.ShotWidth > 0 && sm.ShotHeight > 0)
             {
