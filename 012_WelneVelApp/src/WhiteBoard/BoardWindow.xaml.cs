@@ -48,8 +48,8 @@ namespace WelneVel.App.WhiteBoard
         public bool IsOpenByJXB_PPt = false;
 
         /// <summary>
-        /// Field initializers run before the constructor body, so this holds the board that was
-        /// current before InitBoard may add the first page. Later page changes do not update it.
+        /// Set to the current board when a transfer starts, so the placeholder and the resource go
+        /// to the page shown at that time.
         /// </summary>
         CourseBoard currentFileBoard = Course.Instance.CurrentBoard;
 
@@ -124,6 +124,7 @@ namespace WelneVel.App.WhiteBoard
                         var toolWindow = Singleton<ToolWindow>.Instance;
                         toolWindow.WhiteBoardCommand.Execute(null);
                         this.Activate();
+                        currentFileBoard = Course.Instance.CurrentBoard;
 
                         #region
 
@@ -411,13 +412,13 @@ namespace WelneVel.App.WhiteBoard
             Course.Instance.BoardList.Insert(Course.Instance.BoardIndex, mBoard);
             Course.Instance.BoardIndex++;
 
-            if (Course.Instance.BoardIndex < Course.Instance.BoardList.Count() - 1)
+            if (Course.Instance.BoardIndex < Course.Instance.BoardList.Count())
             {
                 // Pages after the inserted one are renumbered to their new 1-based positions.
-                for (int i = Course.Instance.BoardIndex + 1; i < Course.Instance.BoardList.Count(); i++)
+                for (int i = Course.Instance.BoardIndex; i < Course.Instance.BoardList.Count(); i++)
                 {
                     Course.Instance.BoardList[i].ThumbnailsNumber = (i + 1).ToString();
-                    Course.Instance.BoardList[i - 1].PageName = "page_" + Course.Instance.BoardList[i].ThumbnailsNumber;
+                    Course.Instance.BoardList[i].PageName = "page_" + Course.Instance.BoardList[i].ThumbnailsNumber;
                 }
             }
 
