@@ -501,9 +501,8 @@ namespace WelneVel.DrawingBoard.BasicElements.FileControls
                 return null;
             }
             newName = mFileName + mExt;
-            // Video files are not copied into the resource folder: source stays the original path,
-            // yet ResourceName still gets the cleaned unique name, so the saved reference names a
-            // file that was never written there.
+            // Video files are copied into the resource folder too, but source stays the original
+            // path; ResourceName gets the cleaned unique name of the copy.
             if(!IsVideo(mExt.Trim(new char[]{'.'})))
             {
                 File.Copy(source, resourcePath + "\\" + mFileName + mExt, true); 
@@ -511,6 +510,7 @@ namespace WelneVel.DrawingBoard.BasicElements.FileControls
             }
             else
             {
+                File.Copy(source, resourcePath + "\\" + newName, true);
                 source = path;
             }
             UserControl uc = SelectDisplayer(source, ref itemType);
