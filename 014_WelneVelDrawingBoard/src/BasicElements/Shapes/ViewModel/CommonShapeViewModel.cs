@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
+using System.Globalization;
 using WelneVel.DrawingBoard.Core;
 using WelneVel.DrawingBoard.Model.Shape;
 
@@ -109,7 +110,7 @@ namespace WelneVel.DrawingBoard.BasicElements.Shapes.ViewModel
                     string dataString = "M ";
                     foreach (var item in hotPoints)
                     {
-                        dataString += item.ToString() + " ";
+                        dataString += item.ToString(CultureInfo.InvariantCulture) + " ";
                     }
                     dataString += "Z";
                     ShapeModel.ShapeGraph = Geometry.Parse(dataString);
