@@ -177,7 +177,9 @@ namespace WelneVel.DrawingBoard.BasicElements.Shapes.ViewModel
             };
             // The radius is d²/(2|dx|) between the shifted ends. For (0,0) and (10,0) it is
             // 100/10/2 = 5, a half circle. For (0,0) and (10,10) it is 200/10/2 = 10.
-            size_ellout.Height = ((point1.Y - point2.Y) * (point1.Y - point2.Y) + (point1.X - point2.X) * (point1.X - point2.X)) / System.Math.Abs(point1.X - point2.X) / 2;
+            // With equal X the radius is unbounded, so the size stays 0 and a straight line is drawn.
+            if (point1.X != point2.X)
+                size_ellout.Height = ((point1.Y - point2.Y) * (point1.Y - point2.Y) + (point1.X - point2.X) * (point1.X - point2.X)) / System.Math.Abs(point1.X - point2.X) / 2;
             size_ellout.Width = size_ellout.Height;
             // Equal width and height give a circular arc. It is the small, clockwise arc, so the
             // side it bulges toward depends on which end is point1.
