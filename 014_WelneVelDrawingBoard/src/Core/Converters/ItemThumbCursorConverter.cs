@@ -20,7 +20,6 @@ namespace WelneVel.DrawingBoard.Core.Converters
             Cursor cursorResult = Cursors.SizeNS;
             if (value != null)
             {
-                value = 0;
                 int angle = 0;
                 if (int.TryParse(value.ToString(), out angle))
                 {
