@@ -40,6 +40,9 @@ namespace ObriRex.Tests
         public void UnBind_EndsTheConnection()
         {
             Assert.True(raw.Bind());
+            // The stop is for a connection whose read thread is already reading.
+            Assert.True(SpinWait.SpinUntil(() => raw.isAlive, 5000));
+            Thread.Sleep(200);
 
             raw.UnBind();
 
