@@ -34,8 +34,7 @@ namespace WelneVel.App.Common
                 // Any method other than GET, including PUT or DELETE, is sent as a POST.
                 if (method == HttpMethod.Get)
                 {
-                    var value = await _httpClient.GetAsync<RequestResult<TResult>>(requestUri, _DeserializeCallback<TResult>, token);
-                    return value;
+                    return await _httpClient.GetAsync<RequestResult<TResult>>(requestUri, _DeserializeCallback<TResult>, token);
                 }
 
                 return await _httpClient.PostAsync<RequestResult<TResult>>(requestUri, new StringContent(content, Encoding.UTF8, "application/json"), _DeserializeCallback<TResult>, token);

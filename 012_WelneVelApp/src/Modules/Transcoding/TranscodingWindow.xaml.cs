@@ -317,10 +317,8 @@ namespace WelneVel.App.Modules.Transcoding
             ConfirmWindow window = Singleton<ConfirmWindow>.Instance;
             window.ConfirmText = "是否终止转换？";
             window.Owner = this;
-            bool? flag = window.ShowDialog();
-            bool flag2 = true;
             // Only an explicit true continues. False or null leaves the conversion running.
-            if (flag.GetValueOrDefault() != flag2 || flag == null)
+            if (window.ShowDialog() != true)
             {
                 return;
             }

@@ -40,7 +40,7 @@ namespace WelneVel.DrawingBoard.Core.Converters
                     // flag is true when there is no link yet. With parameter "0", an empty link
                     // shows the add-link button. Any other parameter shows its button only once a
                     // link exists, so at most one of the pair is visible.
-                    bool flag = string.IsNullOrEmpty(str) ? true : false;
+                    bool flag = string.IsNullOrEmpty(str);
                     if (parameter.ToString() == "0")   //parameter = 0为链接按钮
                     {
                         return flag ? Visibility.Visible : Visibility.Collapsed;

@@ -54,8 +54,7 @@ namespace WelneVel.App.Modules.Edit.Extensions
 		public static int GetDivisibleInt(this int src, int divisor = 100)
 		{
 			// E.g. src 250 with divisor 100 gives 100-50+250 = 300.
-			var num = divisor - (src % divisor) + src;
-			return num;
+			return divisor - (src % divisor) + src;
 		}
 
 		/// <summary>根据高度获取16:9宽度</summary>
