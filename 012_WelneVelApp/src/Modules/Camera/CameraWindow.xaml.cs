@@ -648,7 +648,7 @@ namespace WelneVel.App.Modules.Camera
                 };
 
                 // Start runs only when Init returns 0.
-                if (RecorderService.Init(recorderModel) == 0)
+                if (RecorderService.Init(recorderModel) == GlobalConstantCU.RESULT_SUCCESS)
                 {
                     RecorderService.Start();
                 }

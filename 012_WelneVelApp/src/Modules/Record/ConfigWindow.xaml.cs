@@ -210,7 +210,7 @@ namespace WelneVel.App.Modules.Record
             var ret = RecorderService.Init(this.RecorderModel);
             // A non-zero code returns the window to the config state and shows the code to the
             // user.
-            if (ret != 0)
+            if (ret != GlobalConstantCU.RESULT_SUCCESS)
             {
                 this.CurrentState = VisualState.配置;
                 MessageNotifier.Error($"初始化录制出错，返回码：{ret}");
@@ -219,7 +219,7 @@ namespace WelneVel.App.Modules.Record
             }
             
             ret = RecorderService.Start();
-            if (ret != 0)
+            if (ret != GlobalConstantCU.RESULT_SUCCESS)
             {
                 this.CurrentState = VisualState.配置;
                 MessageNotifier.Error($"开始录制出错，返回码：{ret}");
