@@ -37,17 +37,17 @@ namespace WelneVel.DrawingBoard.Core.Converters
                 // Only these six kinds can carry a link. Every other kind hides both buttons.
                 if (kind == DesignerItemType.TextEditor || kind == DesignerItemType.Image || kind == DesignerItemType.PlateContent || kind == DesignerItemType.Shape || kind == DesignerItemType.PlateImage || kind == DesignerItemType.Eduelement)
                 {
-                    // flag is true when there is no link yet. With parameter "0", an empty link
+                    // noLink is true when there is no link yet. With parameter "0", an empty link
                     // shows the add-link button. Any other parameter shows its button only once a
                     // link exists, so at most one of the pair is visible.
-                    bool flag = string.IsNullOrEmpty(str);
+                    bool noLink = string.IsNullOrEmpty(str);
                     if (parameter.ToString() == "0")   //parameter = 0为链接按钮
                     {
-                        return flag ? Visibility.Visible : Visibility.Collapsed;
+                        return noLink ? Visibility.Visible : Visibility.Collapsed;
                     }
                     else
                     {
-                        return flag ? Visibility.Collapsed : Visibility.Visible;
+                        return noLink ? Visibility.Collapsed : Visibility.Visible;
                     }
                 }
             }

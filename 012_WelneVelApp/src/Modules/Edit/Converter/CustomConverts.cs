@@ -380,10 +380,10 @@ namespace WelneVel.App.Modules.Edit.Converter
 
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            int val2 = 0;
+            int number = 0;
             if (value == null)
             {
-                return val2;
+                return number;
             }
             var str = value.ToString();
             if (!string.IsNullOrWhiteSpace(str))
@@ -391,9 +391,9 @@ namespace WelneVel.App.Modules.Edit.Converter
                 // Every non-digit is stripped before parsing, so "-12" gives 12 and "1a2" gives
                 // 12. Empty text, or digits beyond int range, give 0.
                 str = System.Text.RegularExpressions.Regex.Replace(str, "[^0-9]+", "");
-                int.TryParse(str, out val2);
+                int.TryParse(str, out number);
             }
-            return val2;
+            return number;
         }
     }
 

@@ -1066,9 +1066,9 @@ namespace WelneVel.App.Modules.User.Model
                 do
                 {
                     comparand = propertyChangedEventHandler;
-                    var value2 = (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
+                    var newValue = (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
                     propertyChangedEventHandler =
-                        Interlocked.CompareExchange(ref _propertyChanged, value2, comparand);
+                        Interlocked.CompareExchange(ref _propertyChanged, newValue, comparand);
                 }
                 while (propertyChangedEventHandler != comparand);
             }
@@ -1079,9 +1079,9 @@ namespace WelneVel.App.Modules.User.Model
                 do
                 {
                     comparand = propertyChangedEventHandler;
-                    var value2 = (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
+                    var newValue = (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
                     propertyChangedEventHandler =
-                        Interlocked.CompareExchange(ref _propertyChanged, value2, comparand);
+                        Interlocked.CompareExchange(ref _propertyChanged, newValue, comparand);
                 }
                 while (propertyChangedEventHandler != comparand);
             }
