@@ -8,9 +8,7 @@ using System.Threading;
 using TELNERIO.Communication.Foundation.UDP;
 using TELNERIO.Communication.Foundation.Logger;
 
-namespace TELNERIO.
-
-    Communication.Foundation.CustomPipe
+namespace TELNERIO.Communication.Foundation.CustomPipe
 {
 
     /// <summary>

@@ -5,9 +5,7 @@ using System.Reflection;
 
 
 
-namespace
-
-    TELNERIO.Communication.Foundation.Logger
+namespace TELNERIO.Communication.Foundation.Logger
 {
     /// <summary>
     /// 系统日志
