@@ -175,7 +175,7 @@ namespace TELNERIO.Communication.Foundation.TCP
             byte[] sendData = new byte[headLength + data.Length];
 
             // 填充数据长度 - 索引0 ~ 3
-            Array.Copy(BitConverter.GetBytes(data.Length), 0, sendData, 0, 4);
+            Array.Copy(BitConverter.GetBytes(data.Length), 0, sendData, 0, headLength);
 
             // 填充数据
             Array.Copy(data, 0, sendData, headLength, data.Length);
