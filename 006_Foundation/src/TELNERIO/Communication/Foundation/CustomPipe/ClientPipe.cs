@@ -205,12 +205,12 @@ namespace TELNERIO.Communication.Foundation.CustomPipe
         {
             bool
 
-                retna = false;
+                result = false;
             cmdExeResultData = null;
             //参数判断
 
             if (cmdData == null || cmdData.Length == 0)
-                return retna;
+                return result;
 
             //为每一个要发送的命令添加命令ID添加到包头
             var
@@ -230,7 +230,7 @@ namespace TELNERIO.Communication.Foundation.CustomPipe
             //发送命令
             if (cmdSender.Send(reqCmdData, cmdReceiveEp, 30000) == false)
             {
-                return retna;
+                return result;
 
             }
 
@@ -258,13 +258,13 @@ namespace TELNERIO.Communication.Foundation.CustomPipe
                 //命令执行成功
                 cmdExeResultData = exeResult;
                 //操作成功   
-                retna = true;
+                result = true;
                 break;
 
 
 
             }
-            return retna;
+            return result;
         }
 
 
