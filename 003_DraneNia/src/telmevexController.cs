@@ -353,7 +353,7 @@ namespace DraneNia
                 // A reserved value of 0 means removal; any other value means arrival. uPid comes
                 // from the first two payload bytes in machine byte order, for example bytes
                 // 0x34,0x12 give 0x1234 on a little-endian host.
-                Boolean bRemove = (0 == report.reserved) ? true : false;
+                Boolean bRemove = (0 == report.reserved);
                 UInt16 uPid = BitConverter.ToUInt16(report.payload, 0);
                 deviceChangeEvt(bRemove, uPid);
                 return;
@@ -550,7 +550,7 @@ namespace DraneNia
                 case ROBOT_NEBULA_TYPE.ROBOT_DEVICE_CHANGE:
                     {
                         if (deviceChangeEvt == null) return;
-                        Boolean bRemove = (0 == the_result.reserved) ? true : false;
+                        Boolean bRemove = (0 == the_result.reserved);
                         UInt16 uPid = BitConverter.ToUInt16(the_result.payload, 0);
                         deviceChangeEvt(bRemove, uPid);
                         break;
@@ -842,7 +842,7 @@ namespace DraneNia
                 case ROBOT_NEBULA_TYPE.ROBOT_DEVICE_CHANGE:
                     {
                         if (deviceChangeEvt == null) return;
-                        Boolean bRemove = (0 == report.reserved) ? true : false;
+                        Boolean bRemove = (0 == report.reserved);
                         UInt16 uPid = BitConverter.ToUInt16(report.payload, 0);
                         deviceChangeEvt(bRemove, uPid);
                         break;

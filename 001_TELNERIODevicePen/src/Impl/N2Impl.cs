@@ -520,7 +520,7 @@ namespace TELNERIO.Device.Pen.Impl
             Action<bool, int> powerChanged = PowerChanged;
             if (powerChanged != null)
             {
-                powerChanged(isCharging == 1 ? true : false, battery);
+                powerChanged(isCharging == 1, battery);
             }
         }
 

@@ -265,7 +265,7 @@ namespace TELNERIO.Education.IntelligentClass.Communication.Data.Heartbeat
             lock (innerSynlock)
             {
                 var student = AllStudents.FirstOrDefault(s=>s.StudentId.Equals(studentId));
-                return student == null ? false : true;
+                return student != null;
             }
         }
 
