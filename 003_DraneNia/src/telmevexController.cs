@@ -893,8 +893,7 @@ namespace DraneNia
             {
                 sb.AppendFormat("{0:x2}", bVal);
             }
-            String strValue = sb.ToString();
-            return strValue;
+            return sb.ToString();
         }
 
 

@@ -198,8 +198,7 @@ namespace TELNERIO.Education.IntelligentClass.Communication.Data.Heartbeat
                 // AssociatedTerminalId, so they always agree.
                 lock (innerSynlock)
                 {
-                    var count = AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatedTerminalId));
-                    return count;
+                    return AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatedTerminalId));
                 }
             }
         }
@@ -218,8 +217,7 @@ namespace TELNERIO.Education.IntelligentClass.Communication.Data.Heartbeat
                 // CountOfStudentQuotaInPenUse.
                 lock (innerSynlock)
                 {
-                    var count = AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatePenId));
-                    return count;
+                    return AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatePenId));
                 }
             }
         }
@@ -280,8 +278,7 @@ namespace TELNERIO.Education.IntelligentClass.Communication.Data.Heartbeat
             {
                 lock (innerSynlock)
                 {
-                    var count = AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatedTerminalId));
-                    return count;
+                    return AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatedTerminalId));
                 }
             }
         }
@@ -297,8 +294,7 @@ namespace TELNERIO.Education.IntelligentClass.Communication.Data.Heartbeat
             {
                 lock (innerSynlock)
                 {
-                    var count = AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatePenId));
-                    return count;
+                    return AllStudents.Count(s => !string.IsNullOrWhiteSpace(s.AssociatePenId));
                 }
             }
         }

@@ -546,8 +546,7 @@ namespace IntelligentClass.CommonData
             if (json.Value<string>("result") == "000000")
             {
                 var userinfo = json.Value<JObject>("userinfo");
-                var classList = userinfo.Value<JArray>("teachesubjectlist")?.ToObject<List<TeachingInfo>>();
-                return classList;
+                return userinfo.Value<JArray>("teachesubjectlist")?.ToObject<List<TeachingInfo>>();
             }
             else
             {
@@ -709,8 +708,7 @@ namespace IntelligentClass.CommonData
             var json = JObject.Parse(reqStr);
             if (json.Value<string>("code") == "000000")
             {
-                var userorg = json.Value<JObject>("result").Value<JArray>("user_org").ToObject<List<User7Org>>();
-                return userorg;
+                return json.Value<JObject>("result").Value<JArray>("user_org").ToObject<List<User7Org>>();
             }
             else
             {
