@@ -389,21 +389,13 @@ namespace TELNERIO.MobileTerminal.ScreenMirror
             IntPtr mirrorHwnd = GetMirrorWindow();
             if (mirrorHwnd != IntPtr.Zero)
             {
-                IntPtr tmpWnd = IntPtr.Zero;
-                if ((IntPtr.Zero == tmpWnd))
-                {
-                    tmpWnd = User32WindowOperWrapper.FindWindowEx(mirrorHwnd, IntPtr.Zero, "CHWindow", "");
-                    Thread.Sleep(2);
-                }
+                IntPtr tmpWnd = User32WindowOperWrapper.FindWindowEx(mirrorHwnd, IntPtr.Zero, "CHWindow", "");
+                Thread.Sleep(2);
                 if (IntPtr.Zero == tmpWnd)
                     return IntPtr.Zero;
                 //通过测试，应该查找第二层次的CHWindow
-                IntPtr toolbarHwnd = IntPtr.Zero;
-                if ((IntPtr.Zero == toolbarHwnd))
-                {
-                    toolbarHwnd = User32WindowOperWrapper.FindWindowEx(tmpWnd, IntPtr.Zero, "CHWindow", "");
-                    Thread.Sleep(2);
-                }
+                IntPtr toolbarHwnd = User32WindowOperWrapper.FindWindowEx(tmpWnd, IntPtr.Zero, "CHWindow", "");
+                Thread.Sleep(2);
                 return toolbarHwnd;
             }
             return IntPtr.Zero;
