@@ -2,7 +2,7 @@ namespace WelneVel.Properties
 {
     using System.Drawing;
 
-    // The images the form designer uses. The logo art is not in the first commit: a blank white image of its
+    // The images the form designer uses. The logo art is not in the project: a blank white image of its
     // size stands in for it.
     internal class Resources
     {
