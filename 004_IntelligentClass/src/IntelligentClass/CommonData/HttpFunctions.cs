@@ -452,8 +452,8 @@ namespace IntelligentClass.CommonData
                 new JProperty("end", 1000));
             try
             {
-                var resultStr2 = await Main.HttpClient.PostAsync<string>(realStuQueryUrl, json.ToString(), token);
-                var result = JObject.Parse(resultStr2);
+                var resultStr = await Main.HttpClient.PostAsync<string>(realStuQueryUrl, json.ToString(), token);
+                var result = JObject.Parse(resultStr);
                 // A reply without "userinfo" throws, and the error is logged below.
                 var resUserInfo = result.GetValue("userinfo").ToObject<List<Student>>();
                 foreach (var item in resUserInfo)

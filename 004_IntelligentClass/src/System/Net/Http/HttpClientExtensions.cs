@@ -315,8 +315,8 @@ namespace System.Net.Http
                     try
                     {
                         var obj = JObject.Parse(result as string);
-                        if ((obj.TryGetValue("result", out var value) && value.ToString() != "000000")
-                            || (obj.TryGetValue("code", out var value2) && value2.ToString() != "000000")
+                        if ((obj.TryGetValue("result", out var resultValue) && resultValue.ToString() != "000000")
+                            || (obj.TryGetValue("code", out var codeValue) && codeValue.ToString() != "000000")
                            )
                         {
                             IntelligentClass.Logger.Log<IntelligentClass.Logger.Default>.Error($"{requestMessage.Method.Method.ToUpper()} {requestMessage.RequestUri}  {requestContent}\r\n Response:{obj?.ToString()}\r\n");
@@ -335,8 +335,8 @@ namespace System.Net.Http
             }
             catch (Exception ex)
             {
-                var response1 = (typeof(T) == typeof(string)) ? (result as string) : ((typeof(T) == typeof(byte[]) && result != null) ? Encoding.UTF8.GetString(result as byte[]) : null);
-                IntelligentClass.Logger.Log<IntelligentClass.Logger.Default>.Error($"{requestMessage.Method.Method.ToUpper()} {requestMessage.RequestUri}  {requestContent}\r\n Response:{response1}\r\n{ex}");
+                var responseText = (typeof(T) == typeof(string)) ? (result as string) : ((typeof(T) == typeof(byte[]) && result != null) ? Encoding.UTF8.GetString(result as byte[]) : null);
+                IntelligentClass.Logger.Log<IntelligentClass.Logger.Default>.Error($"{requestMessage.Method.Method.ToUpper()} {requestMessage.RequestUri}  {requestContent}\r\n Response:{responseText}\r\n{ex}");
                 //继续抛出异常给后续处理程序捕获；如使用： http.GetAsync(url).GetResult();  调用端会继续收到Exception
                 throw;
             }
