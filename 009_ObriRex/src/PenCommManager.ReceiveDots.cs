@@ -15,7 +15,7 @@ namespace ObriRex
 			{
 				gSplitBuffer[gSplitIndex][i] = lpData[i];
 			}
-			if (gSplitIndex < 4095)
+			if (gSplitIndex < RING_SIZE - 1)
 			{
 				gSplitIndex++;
 			}
@@ -63,7 +63,7 @@ namespace ObriRex
 				{
 					// The writer has wrapped, so this drains to the end of the ring and then
 					// continues from slot 0.
-					for (i = gSProcessIndex + 1; i < 4096; i++)
+					for (i = gSProcessIndex + 1; i < RING_SIZE; i++)
 					{
 						SplitData(gSplitBuffer[i]);
 					}
@@ -97,7 +97,7 @@ namespace ObriRex
 					hasDot = false;
 					switch (g_DataByte[2] & 0xF0)
 					{
-					case 96:
+					case Constants.Flag6X:
 						// X is 14 bits: the low 6 bits of byte 4, then all of byte 5. Example:
 						// 0x01 and 0x10 give 272.
 						gAbsX = ((g_DataByte[4] & 0x3F) << 8) + (g_DataByte[5] & 0xFF);
@@ -115,10 +115,10 @@ namespace ObriRex
 						// downstream.
 						hasDot = false;
 						break;
-					case 64:
-					case 128:
+					case Constants.Flag4X:
+					case Constants.Flag8X:
 						break;
-					case 160:
+					case Constants.FlagAX:
 						break;
 					}
 					break;
@@ -139,7 +139,7 @@ namespace ObriRex
 				{
 					switch (g_DataByte[2] & 0xF0)
 					{
-					case 96:
+					case Constants.Flag6X:
 						hasDot = true;
 						// Bit 2 of byte 2 is the sign. The magnitude is 8 bits (0..255) measured
 						// from the anchor X.
@@ -167,7 +167,7 @@ namespace ObriRex
 						force = (ushort)(((g_DataByte[7] & 3) << 8) + (g_DataByte[8] & 0xFF));
 						xor_check = g_DataByte[9];
 						break;
-					case 112:
+					case Constants.Flag7X:
 						hasDot = true;
 						xor_check = g_DataByte[9];
 						angle = (ushort)(((g_DataByte[6] & 7) << 6) + ((g_DataByte[7] & 0xFC) >> 2));
@@ -187,10 +187,10 @@ namespace ObriRex
 							gAbsfy = 0;
 						}
 						break;
-					case 64:
-					case 128:
+					case Constants.Flag4X:
+					case Constants.Flag8X:
 						break;
-					case 160:
+					case Constants.FlagAX:
 						break;
 					}
 				}
@@ -283,7 +283,7 @@ namespace ObriRex
 			{
 				gDotBuffer[gReceiveIndex][i] = lpData[i];
 			}
-			if (gReceiveIndex < 4095)
+			if (gReceiveIndex < RING_SIZE - 1)
 			{
 				gReceiveIndex++;
 			}
@@ -308,11 +308,11 @@ namespace ObriRex
 		/// </summary>
 		private void PenToApp_GetStrokeData_OID4(byte[] lpData)
 		{
-			for (int i = 0; i < 21; i++)
+			for (int i = 0; i < RECORD_LENGTH; i++)
 			{
 				gDotBuffer[gReceiveIndex][i] = lpData[i];
 			}
-			if (gReceiveIndex < 4095)
+			if (gReceiveIndex < RING_SIZE - 1)
 			{
 				gReceiveIndex++;
 			}
@@ -394,7 +394,7 @@ namespace ObriRex
 				}
 				else
 				{
-					for (i = gProcessIndex + 1; i < 4096; i++)
+					for (i = gProcessIndex + 1; i < RING_SIZE; i++)
 					{
 						ProcessDots(gDotBuffer[i]);
 					}
@@ -429,7 +429,7 @@ namespace ObriRex
 				}
 				else
 				{
-					for (i = gProcessIndex + 1; i < 4096; i++)
+					for (i = gProcessIndex + 1; i < RING_SIZE; i++)
 					{
 						ProcessDots_OID4(gDotBuffer[i]);
 					}

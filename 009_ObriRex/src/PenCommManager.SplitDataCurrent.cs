@@ -23,7 +23,7 @@ namespace ObriRex
                         case 0x01:
                             bDotEntered = false;
 
-                            if ((lpData[2] & 0xf0) == 0x60)
+                            if ((lpData[2] & 0xf0) == Constants.Flag6X)
                             {
                                 gAbsX = ((lpData[4] & 0x3f) << 8) + (lpData[5] & 0xff);//x1
                                 gAbsfx = (lpData[6] & 0xfe) >> 1;
@@ -42,11 +42,11 @@ namespace ObriRex
                                 // force and time.
                                 bDotEntered = false;
                             }
-                            else if ((lpData[2] & 0xf0) == 0x40)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag4X)
                             { }
-                            else if ((lpData[2] & 0xf0) == 0x80)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag8X)
                             { }
-                            else if ((lpData[2] & 0xf0) == 0xA0)
+                            else if ((lpData[2] & 0xf0) == Constants.FlagAX)
                             {
                                 //Empty packet
                             }
@@ -76,7 +76,7 @@ namespace ObriRex
                             // The move offsets are relative to the base set by the first 0xFE
                             // packet, not to the previous move. Bit 0x04 gives the sign and the
                             // magnitude is 8 bits, up to 255.
-                            if ((lpData[2] & 0xf0) == 0x60)
+                            if ((lpData[2] & 0xf0) == Constants.Flag6X)
                             {
                                 bDotEntered = true;
                                 // just calculate the delta coordinate
@@ -118,7 +118,7 @@ namespace ObriRex
                                 else
                                     stype = "Pen Move";
                             }
-                            else if ((lpData[2] & 0xf0) == 0x70)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag7X)
                             {
                                 bDotEntered = true;
                                 PenID = (byte)lpData[9];//penno
@@ -149,15 +149,15 @@ namespace ObriRex
                                         bDotEntered = false;
                                 }
                             }
-                            else if ((lpData[2] & 0xf0) == 0x40)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag4X)
                             {
                                 //Empty packet
                             }
-                            else if ((lpData[2] & 0xf0) == 0x80)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag8X)
                             {
                                 //Empty packet
                             }
-                            else if((lpData[2] & 0xf0) == 0xA0)
+                            else if((lpData[2] & 0xf0) == Constants.FlagAX)
                             {
                                 //Empty packet
                             }

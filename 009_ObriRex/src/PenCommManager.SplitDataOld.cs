@@ -47,7 +47,7 @@ namespace ObriRex
 
                             // The high nibble of byte 2 selects the code type. Types 1 and 2 leave
                             // all state unchanged, and start packets never build a record.
-                            if ((lpData[2] & 0xf0) == 0x60)//type3
+                            if ((lpData[2] & 0xf0) == Constants.Flag6X)//type3
                             {
                                 gAbsX = ((lpData[4] & 0x3f) << 8) + (lpData[5] & 0xff);
                                 gAbsfx = (lpData[6] & 0xfe) >> 1;
@@ -58,13 +58,13 @@ namespace ObriRex
                                 gAbsYM = gAbsY;
                                 lbBuild = false;
                             }
-                            else if ((lpData[2] & 0xf0) == 0x40)//type1
+                            else if ((lpData[2] & 0xf0) == Constants.Flag4X)//type1
                             {
                             }
-                            else if ((lpData[2] & 0xf0) == 0x80)//type2
+                            else if ((lpData[2] & 0xf0) == Constants.Flag8X)//type2
                             {
                             }
-                            else if ((lpData[2] & 0xf0) == 0xa0)//type4
+                            else if ((lpData[2] & 0xf0) == Constants.FlagAX)//type4
                             {
                                 // Type 4 holds 23-bit raw coordinates, from which the sheet, OID,
                                 // BID and PID fields are cut below.
@@ -164,7 +164,7 @@ namespace ObriRex
                     // added even when the point is later dropped.
                     gTimeLong = gTimeLong + (0xff & lpData[1]);
 
-                    if ((lpData[2] & 0xf0) == 0x60)
+                    if ((lpData[2] & 0xf0) == Constants.Flag6X)
                     { //position add & delta
                         // Bit 2 is the sign and the magnitude is 8 bits (0..255). The offset is
                         // taken from gAbsX of the start point, not from the previous move. For
@@ -226,7 +226,7 @@ namespace ObriRex
                             ls_message = "Pen Move";
                         }
                     }
-                    else if ((lpData[2] & 0xf0) == 0x70)
+                    else if ((lpData[2] & 0xf0) == Constants.Flag7X)
                     {
                         li_PageNumber = lpData[9];
                         li_Flag = (ushort)(((lpData[6] & 7) << 6) + ((lpData[7] & 0xfc) >> 2));
@@ -264,11 +264,11 @@ namespace ObriRex
 
 
                     }
-                    else if ((lpData[2] & 0xf0) == 0x40 || (lpData[2] & 0xf0) == 0x80)
+                    else if ((lpData[2] & 0xf0) == Constants.Flag4X || (lpData[2] & 0xf0) == Constants.Flag8X)
                     {
                         //do nothing
                     }
-                    else if ((lpData[2] & 0xf0) == 0xa0)
+                    else if ((lpData[2] & 0xf0) == Constants.FlagAX)
                     {
                         if ((lpData[2] & 4) == 4)
                         {
@@ -328,7 +328,7 @@ namespace ObriRex
                             ls_message = "Pen Move";
                         }
                     }
-                    else if ((lpData[2] & 0xf0) == 0xb0)
+                    else if ((lpData[2] & 0xf0) == Constants.FlagBX)
                     {
                         //lpData[1] Time-stamp, delta ms
                         li_PageNumber = lpData[9];

@@ -42,7 +42,7 @@ namespace ObriRex
                             bCorrect = true; //if you have any bad read part
                             gOfflineColorIndex = (lpData[1] & 0xf0) >> 4;
 
-                            if ((lpData[2] & 0xf0) == 0x60)//ABS_XYF
+                            if ((lpData[2] & 0xf0) == Constants.Flag6X)//ABS_XYF
                             {
                                 // X whole part is 14 bits (bytes 4 and 5); the fraction in byte 6
                                 // is 7 bits, that is 0..127 in units of 1/128.
@@ -60,13 +60,13 @@ namespace ObriRex
 
                                 bCorrect = false; //if you have any bad read part
                             }
-                            else if ((lpData[2] & 0xf0) == 0x40)//ABS_SIDBID_0
+                            else if ((lpData[2] & 0xf0) == Constants.Flag4X)//ABS_SIDBID_0
                             {
                             }
-                            else if ((lpData[2] & 0xf0) == 0x80)//ABS_SIDBID_1
+                            else if ((lpData[2] & 0xf0) == Constants.Flag8X)//ABS_SIDBID_1
                             {
                             }
-                            else if ((lpData[2] & 0xf0) == 0xa0)
+                            else if ((lpData[2] & 0xf0) == Constants.FlagAX)
                             {
                                 // Full 23-bit code words are stored; the fields below are sliced
                                 // out of the same bytes.
@@ -171,7 +171,7 @@ namespace ObriRex
                             bCorrect = true; //if you have any bad read part
                             gOfflineTimeLong += lpData[1] & 0xff;
 
-                            if ((lpData[2] & 0xf0) == 0x60)//ABS_XYF
+                            if ((lpData[2] & 0xf0) == Constants.Flag6X)//ABS_XYF
                             {
                                 if ((lpData[2] & 0x4) == 0x4)
                                 {
@@ -231,7 +231,7 @@ namespace ObriRex
                                     PenStatus = "Pen Move";
                                 }
                             }
-                            else if ((lpData[2] & 0xf0) == 0x70)///ABS_1XYF: 
+                            else if ((lpData[2] & 0xf0) == Constants.Flag7X)///ABS_1XYF: 
                             {
                                 // This form carries no position, only angle, force and counter,
                                 // and it is accepted only with zero force.
@@ -271,7 +271,7 @@ namespace ObriRex
                                 }
                                 
                             }
-                            else if ((lpData[2] & 0xf0) == 0xa0)
+                            else if ((lpData[2] & 0xf0) == Constants.FlagAX)
                             {
                                 if ((lpData[2] & 0x4) == 0x4)
                                 {
@@ -333,7 +333,7 @@ namespace ObriRex
                                     PenStatus = "Pen Move";
                                 }
                             }
-                            else if ((lpData[2] & 0xf0) == 0xb0)
+                            else if ((lpData[2] & 0xf0) == Constants.FlagBX)
                             {
                                 count = lpData[9];
                                 angle = (ushort)(((lpData[6] & 0x7) << 6) + ((lpData[7] & 0xfc) >> 2));

@@ -912,7 +912,7 @@ namespace ObriRex
 
         private void PenToApp_EndOfTransferOfflineData(byte Status)
         {
-            byte[] tmpByte = new byte[65];
+            byte[] tmpByte = new byte[OFFLINE_RECORD_LENGTH];
             if (Status == 0)
             {
                 cb.onEndOfDownloadOfflineData(true);
@@ -926,7 +926,7 @@ namespace ObriRex
                 cb.onReceiveDotTest("Offline Data Count = " + gOfflineDataCount.ToString());
                 for (int j = 0; j < gOfflineDataCount; j++)
                 {
-                    for (int i = 0; i < 65; i++)
+                    for (int i = 0; i < OFFLINE_RECORD_LENGTH; i++)
                     {
                         tmpByte[i] = gOfflineDataByte1[j, i];
                     }
@@ -944,8 +944,8 @@ namespace ObriRex
 
         private void PenToApp_EndOfTransferOfflineData_old(byte Status)
         {
-            byte[] tmpByte = new byte[65];
-            byte[] tmp2Byte = new byte[65];
+            byte[] tmpByte = new byte[OFFLINE_RECORD_LENGTH];
+            byte[] tmp2Byte = new byte[OFFLINE_RECORD_LENGTH];
             if (Status == 0)
             {
                 cb.onEndOfDownloadOfflineData(true);
@@ -955,7 +955,7 @@ namespace ObriRex
 
                 for (int j = 0; j < gOfflineDataCount; j++)
                 {
-                    for (int i = 0; i < 65; i++)
+                    for (int i = 0; i < OFFLINE_RECORD_LENGTH; i++)
                     {
                         tmpByte[i] = gOfflineDataByte1[j, i];
                     }
@@ -968,7 +968,7 @@ namespace ObriRex
 					// while j is 0.
 					if (gbOAddPrePtBack)
 					{
-						for (int i = 0; i < 65; i++)
+						for (int i = 0; i < OFFLINE_RECORD_LENGTH; i++)
                         {
                             tmp2Byte[i] = gOfflineDataByte1[j - 1, i];
                         }
@@ -1149,7 +1149,7 @@ namespace ObriRex
                             bOK = false;
                             // Only the high nibble 0x60 layout is decoded. The 0x40, 0x80 and 0xA0
                             // branches leave the position alone and report nothing.
-                            if ((lpData[2] & 0xf0) == 0x60)
+                            if ((lpData[2] & 0xf0) == Constants.Flag6X)
                             {
 								// version 4.0 & wireless
                                 gAbsX = ((lpData[4] & 0x3f) << 8) + (lpData[5] & 0xff);				
@@ -1167,15 +1167,15 @@ namespace ObriRex
 								// reported as a dot.
 								bOK = false;
                             }
-                            else if ((lpData[2] & 0xf0) == 0x40)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag4X)
                             {
 								// version 3.0 & USB
                             }
-                            else if ((lpData[2] & 0xf0) == 0x80)
+                            else if ((lpData[2] & 0xf0) == Constants.Flag8X)
                             {
                                 // version 3.0 & wireless
                             }
-                            else if ((lpData[2] & 0xf0) == 0xA0)
+                            else if ((lpData[2] & 0xf0) == Constants.FlagAX)
                             {
 								// version 4.0 & USB
                                 
@@ -1207,7 +1207,7 @@ namespace ObriRex
                     if ((lpData[1] & 0xff) == 1)
                     {
                         bOK = false;
-                        if ((lpData[2] & 0xf0) == 0x60)
+                        if ((lpData[2] & 0xf0) == Constants.Flag6X)
                         {
                             bOK = true;
 							
@@ -1284,17 +1284,17 @@ namespace ObriRex
 							}
 							
                         }
-                        else if ((lpData[2] & 0xf0) == 0x40)
+                        else if ((lpData[2] & 0xf0) == Constants.Flag4X)
                         {
 							// Version 3.0 dot usb
 							
                         }
-                        else if ((lpData[2] & 0xf0) == 0x80)
+                        else if ((lpData[2] & 0xf0) == Constants.Flag8X)
                         {
 							// Version 3.0 dot wireless
 							
                         }
-                        else if ((lpData[2] & 0xf0) == 0xa0)
+                        else if ((lpData[2] & 0xf0) == Constants.FlagAX)
                         {
 							// Version 4.0 dot usb
 			
