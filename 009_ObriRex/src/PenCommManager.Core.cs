@@ -370,10 +370,10 @@ namespace ObriRex
         {
             Dot dot = new Dot();
             dot.count = lpData[0] & 0xFF;
-            int temp16E = (lpData[1] & 0xFF) * 256 + (lpData[3] & 0xFF);
-            dot.sectionId = temp16E / 1024;
+            int sectionNoteCode = (lpData[1] & 0xFF) * 256 + (lpData[3] & 0xFF);
+            dot.sectionId = sectionNoteCode / 1024;
             dot.ownerId = lpData[2] & 0xFF;
-            dot.noteId = temp16E % 1024;
+            dot.noteId = sectionNoteCode % 1024;
             dot.pageId = lpData[4] & 0xFF;
             dot.x = (lpData[5] & 0xFF) + (lpData[6] & 0xFF) * 256;
             dot.fx = (lpData[7] & 0xFF) * 100 / 128;

@@ -26,11 +26,11 @@ namespace ObriRex
 			// noteId and pageId together form one tile number. Tiles run 74 to a row and are 221
 			// by 217 units. For example, noteId 1 and pageId 10 give tile 266, which is row 3 and
 			// column 44, so x grows by 9724 and y by 651.
-			int xx = dot.noteId * 256 + dot.pageId;
-			int yy = xx / 74;
-			int xxx = xx % 74;
-			dot.x = dot.x + xxx * 221;
-			dot.y = dot.y + yy * 217;
+			int cellIndex = dot.noteId * 256 + dot.pageId;
+			int cellRow = cellIndex / 74;
+			int cellColumn = cellIndex % 74;
+			dot.x = dot.x + cellColumn * 221;
+			dot.y = dot.y + cellRow * 217;
 			this.gCur_x = (float)dot.x + (float)dot.fx / 100f;
 			this.gCur_y = (float)dot.y + (float)dot.fy / 100f;
 			// Force is a 16-bit little-endian value, with the low byte at 7 and the high byte at
@@ -224,11 +224,11 @@ namespace ObriRex
 			dot.fx = ((int)lpData[4] & 255) * 100 / 128;
 			dot.y = (int)lpData[5] & 255;
 			dot.fy = ((int)lpData[6] & 255) * 100 / 128;
-			int xx = dot.noteId * 256 + dot.pageId;
-			int yy = xx / 74;
-			int xxx = xx % 74;
-			dot.x = dot.x + xxx * 221;
-			dot.y = dot.y + yy * 217;
+			int cellIndex = dot.noteId * 256 + dot.pageId;
+			int cellRow = cellIndex / 74;
+			int cellColumn = cellIndex % 74;
+			dot.x = dot.x + cellColumn * 221;
+			dot.y = dot.y + cellRow * 217;
 			this.gCur_x = (float)dot.x + (float)dot.fx / 100f;
 			this.gCur_y = (float)dot.y + (float)dot.fy / 100f;
 			dot.force = (int)lpData[8] & 255;
@@ -441,20 +441,20 @@ namespace ObriRex
 			// become tile 54 (noteId 0, pageId 54) with x=70 and y=91.
 			if (this.gXYDataFormat == 0 || this.gXYDataFormat == 2)
 			{
-				int xx = dot.noteId * 256 + dot.pageId;
-				int yy = xx / 74;
-				int xxx = xx % 74;
-				dot.x = dot.x + xxx * 221;
-				dot.y = dot.y + yy * 217;
+				int cellIndex = dot.noteId * 256 + dot.pageId;
+				int cellRow = cellIndex / 74;
+				int cellColumn = cellIndex % 74;
+				dot.x = dot.x + cellColumn * 221;
+				dot.y = dot.y + cellRow * 217;
 				dot.noteId = 0;
                 dot.pageId = 0;
 				if (this.gXYDataFormat == 2)
 				{
-					xxx = dot.x / 315;
-					yy = dot.y / 309;
-					xx = yy * 52 + xxx;
-					dot.noteId = xx / 256;
-					dot.pageId = xx % 256;
+					cellColumn = dot.x / 315;
+					cellRow = dot.y / 309;
+					cellIndex = cellRow * 52 + cellColumn;
+					dot.noteId = cellIndex / 256;
+					dot.pageId = cellIndex % 256;
 					dot.x %= 315;
 					dot.y %= 309;
 				}
@@ -695,10 +695,10 @@ namespace ObriRex
 			dot.count = count;
 			// Bytes 1 and 3 form a 16-bit value. The top 6 bits give sectionId and the low 10 bits
 			// give noteId. For example, 2050 gives section 2 and note 2.
-			int temp16E = ((int)lpData[1] & 255) * 256 + ((int)lpData[3] & 255);
-			dot.sectionId = temp16E / 1024;
+			int sectionNoteCode = ((int)lpData[1] & 255) * 256 + ((int)lpData[3] & 255);
+			dot.sectionId = sectionNoteCode / 1024;
 			dot.ownerId = (int)lpData[2] & 255;
-			dot.noteId = temp16E % 1024;
+			dot.noteId = sectionNoteCode % 1024;
 			dot.pageId = (int)lpData[4] & 255;
 			dot.x = (int)lpData[5] & 255;
 			dot.x += ((int)lpData[6] & 255) * 256;

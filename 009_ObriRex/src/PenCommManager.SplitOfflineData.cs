@@ -1158,12 +1158,12 @@ namespace ObriRex
                             long msecs1 = gFirstOfflineDots[i].timeLong / 1000;
                             // Section and book ids packed into 16 bits as SID*1024+BID, sent high
                             // byte in 1 and low byte in 3.
-                            int offtemp = (gOSID * 1024) + gOBID;
+                            int sectionNoteCode = (gOSID * 1024) + gOBID;
 
                             g_OCompressData[0] = (byte)gFirstOfflineDots[i].count;
-                            g_OCompressData[1] = (byte)(offtemp / 256);
+                            g_OCompressData[1] = (byte)(sectionNoteCode / 256);
                             g_OCompressData[2] = (byte)gOOID;
-                            g_OCompressData[3] = (byte)(offtemp % 256);
+                            g_OCompressData[3] = (byte)(sectionNoteCode % 256);
                             g_OCompressData[4] = (byte)gOPID;
                             // Little-endian low and high bytes; fractions take one byte each.
                             g_OCompressData[5] = (byte)(gFirstOfflineDots[i].x % 256);
@@ -1198,12 +1198,12 @@ namespace ObriRex
                 {
                     UInt16 msecs = (UInt16)(gPt3TimeLong % 1000);
                     long msecs1 = gPt3TimeLong / 1000;
-                    int offtemp = (gOSID * 1024) + gOBID;
+                    int sectionNoteCode = (gOSID * 1024) + gOBID;
 
                     g_OCompressData[0] = gPt3Counter;
-                    g_OCompressData[1] = (byte)(offtemp / 256);
+                    g_OCompressData[1] = (byte)(sectionNoteCode / 256);
                     g_OCompressData[2] = (byte)gOOID;
-                    g_OCompressData[3] = (byte)(offtemp % 256);
+                    g_OCompressData[3] = (byte)(sectionNoteCode % 256);
                     g_OCompressData[4] = (byte)gOPID;
                     g_OCompressData[5] = (byte)(gPt3X % 256);
                     g_OCompressData[6] = (byte)(gPt3X / 256);
@@ -1235,12 +1235,12 @@ namespace ObriRex
                     // Current point record, sent after the buffered dots and the held point.
                     UInt16 msecs = (UInt16)(gOfflineTimeLong % 1000);
                     long msecs1 = gOfflineTimeLong / 1000;
-                    int offtemp = (gOSID * 1024) + gOBID;
+                    int sectionNoteCode = (gOSID * 1024) + gOBID;
 
                     g_OCompressData[0] = count;
-                    g_OCompressData[1] = (byte)(offtemp / 256);
+                    g_OCompressData[1] = (byte)(sectionNoteCode / 256);
                     g_OCompressData[2] = (byte)gOOID;
-                    g_OCompressData[3] = (byte)(offtemp % 256);
+                    g_OCompressData[3] = (byte)(sectionNoteCode % 256);
                     g_OCompressData[4] = (byte)gOPID;
                     g_OCompressData[5] = (byte)(gOAbsXM % 256);
                     g_OCompressData[6] = (byte)(gOAbsXM / 256);
