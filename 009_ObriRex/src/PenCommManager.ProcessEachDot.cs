@@ -43,13 +43,11 @@ namespace ObriRex
 			if (this.gCur_x <= 0f && this.gCur_y <= 0f && dot.force > 0)
 			{
 				this.gbDotInvalidate[index] = true;
-				bool result = false;
-				return result;
+				return false;
 			}
 			if (dot.force == 0)
 			{
-				bool result = false;
-				return result;
+				return false;
 			}
 			this.gCurPressure = dot.force;
 			if (this.gbPrePtExist)
@@ -79,8 +77,7 @@ namespace ObriRex
 						this.gFlyCnt = 0;
 						this.gFlyPtMode = 0;
 						this.gFlyIndex[this.gFlyCnt++] = index;
-						bool result = false;
-						return result;
+						return false;
 					}
 					if (!this.gbPreAngleExist)
 					{
@@ -134,8 +131,7 @@ namespace ObriRex
 							this.gFlyCnt = 0;
 							this.gFlyPtMode = 0;
 							this.gFlyIndex[this.gFlyCnt++] = index;
-							bool result = false;
-							return result;
+							return false;
 						}
 					}
 					else
@@ -237,13 +233,11 @@ namespace ObriRex
 			if (this.gCur_x <= 0f && this.gCur_y <= 0f && dot.force > 0)
 			{
 				this.gbDotInvalidate[index] = true;
-				bool result = false;
-				return result;
+				return false;
 			}
 			if (dot.force == 0)
 			{
-				bool result = false;
-				return result;
+				return false;
 			}
 			this.gCurPressure = dot.force;
 			if (this.gbPrePtExist)
@@ -265,8 +259,7 @@ namespace ObriRex
 						this.gFlyCnt = 0;
 						this.gFlyPtMode = 0;
 						this.gFlyIndex[this.gFlyCnt++] = index;
-						bool result = false;
-						return result;
+						return false;
 					}
 					this.gPre_x = this.gCur_x;
 					this.gPre_y = this.gCur_y;
@@ -297,8 +290,7 @@ namespace ObriRex
 							this.gFlyCnt = 0;
 							this.gFlyPtMode = 0;
 							this.gFlyIndex[this.gFlyCnt++] = index;
-							bool result = false;
-							return result;
+							return false;
 						}
 					}
 					else

@@ -49,8 +49,7 @@ namespace ObriRex
                 g_InputByte[4] = 1;
                 g_InputByte[5] = bNo;
 
-                bool result = WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
-                return result;
+                return WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
             }
             return false;
         }
@@ -106,8 +105,7 @@ namespace ObriRex
                     g_InputByte[5 + i] = bytes[i];
 				}
 
-                bool result = WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
-                return result;
+                return WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
 			}
 			return false;
         }
@@ -245,8 +243,7 @@ namespace ObriRex
                 g_InputByte[5] = (byte)(offtime % 0x100);
                 g_InputByte[6] = (byte)(offtime / 0x100);
 
-                bool result = WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
-                return result;
+                return WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
             }
             return false;
         }
@@ -318,8 +315,7 @@ namespace ObriRex
                 g_InputByte[7] = (byte)(ID2 % 0x100);
                 g_InputByte[8] = (byte)(ID2 / 0x100);
 
-                bool result = WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
-                return result;
+                return WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
             }
             return false;
         }
@@ -420,8 +416,7 @@ namespace ObriRex
                 g_InputByte[7] = (byte)(SID % 0x100);
                 g_InputByte[8] = (byte)(SID / 0x100);
 
-                bool result = WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
-                return result;
+                return WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
             }
             return false;
         }
@@ -490,8 +485,7 @@ namespace ObriRex
                 g_InputByte[4] = 1;
                 g_InputByte[5] = bsetOn;
 
-                bool result = WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
-                return result;
+                return WriteUSB(g_hUSBDevice, g_InputByte, MAXINPUTLENGTH, out g_WriteNum);
             }
             return false;
 

@@ -77,8 +77,7 @@ namespace ObriRex
 			double diffx = lhs.ab_x - rhs.ab_x;
 			double diffy = lhs.ab_y - rhs.ab_y;
 
-			double tht = Math.Atan2(diffy, diffx);
-			return tht;
+			return Math.Atan2(diffy, diffx);
 		}
 
 

@@ -14,8 +14,7 @@ namespace ObriRex
 			TimeSpan toNow = DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1));
 			// Milliseconds since 1970 UTC, built from whole seconds, so the result is always a
 			// multiple of 1000.
-			long timeStamp = (long)toNow.TotalSeconds * 1000;
-            return timeStamp;
+			return (long)toNow.TotalSeconds * 1000;
         }
 
         /**
@@ -26,8 +25,7 @@ namespace ObriRex
             TimeSpan offset=TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
 
 			// Offset in milliseconds, e.g. UTC+8 gives 28,800,000. It is negative west of UTC.
-			int ret = (int)offset.TotalSeconds * 1000;
-			return ret;
+			return (int)offset.TotalSeconds * 1000;
 		}
 
         /**
@@ -37,8 +35,7 @@ namespace ObriRex
         {
             DateTime dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // Reads the timestamp as milliseconds since 1970 UTC and returns it as local time.
-            DateTime ret = dtStart.AddMilliseconds(timestamp).ToLocalTime();
-            return ret;
+            return dtStart.AddMilliseconds(timestamp).ToLocalTime();
         }
 
         /**
@@ -47,8 +44,7 @@ namespace ObriRex
         public static long GetTimeGap()
         {
             // 30 days in milliseconds is 2,592,000,000, which exceeds int, hence the long literal.
-            long ret = 86400L * 30 * 1000;
-            return ret;
+            return 86400L * 30 * 1000;
         }
     }
 }
