@@ -17,12 +17,12 @@ namespace ObriRex
 			// Bytes 3..6 hold the coarse x, fine x, coarse y and fine y. The fine byte is rescaled
 			// from 0..255 to 0..199 by *100/128, so a raw value of 64 becomes 50.
 			int count = lpData[0];
-			dot.noteId = (int)lpData[1] & 255;
-			dot.pageId = (int)lpData[2] & 255;
-			dot.x = (int)lpData[3] & 255;
-			dot.fx = ((int)lpData[4] & 255) * 100 / 128;
-			dot.y = (int)lpData[5] & 255;
-			dot.fy = ((int)lpData[6] & 255) * 100 / 128;
+			dot.noteId = lpData[1] & 255;
+			dot.pageId = lpData[2] & 255;
+			dot.x = lpData[3] & 255;
+			dot.fx = (lpData[4] & 255) * 100 / 128;
+			dot.y = lpData[5] & 255;
+			dot.fy = (lpData[6] & 255) * 100 / 128;
 			// noteId and pageId together form one tile number. Tiles run 74 to a row and are 221
 			// by 217 units. For example, noteId 1 and pageId 10 give tile 266, which is row 3 and
 			// column 44, so x grows by 9724 and y by 651.
@@ -35,9 +35,9 @@ namespace ObriRex
 			this.gCur_y = (float)dot.y + (float)dot.fy / 100f;
 			// Force is a 16-bit little-endian value, with the low byte at 7 and the high byte at
 			// 8.
-			dot.force = (int)lpData[8] & 255;
+			dot.force = lpData[8] & 255;
 			dot.force <<= 8;
-			dot.force += (int)lpData[7] & 255;
+			dot.force += lpData[7] & 255;
 			// A pressed dot at the origin is taken as a read failure and is marked invalid. A
 			// zero-force dot below is only skipped and is not marked.
 			if (this.gCur_x <= 0f && this.gCur_y <= 0f && dot.force > 0)
@@ -214,12 +214,12 @@ namespace ObriRex
 			Dot dot = new Dot();
 			this.gbDotInvalidate[index] = false;
 			int count = lpData[0];
-			dot.noteId = (int)lpData[1] & 255;
-			dot.pageId = (int)lpData[2] & 255;
-			dot.x = (int)lpData[3] & 255;
-			dot.fx = ((int)lpData[4] & 255) * 100 / 128;
-			dot.y = (int)lpData[5] & 255;
-			dot.fy = ((int)lpData[6] & 255) * 100 / 128;
+			dot.noteId = lpData[1] & 255;
+			dot.pageId = lpData[2] & 255;
+			dot.x = lpData[3] & 255;
+			dot.fx = (lpData[4] & 255) * 100 / 128;
+			dot.y = lpData[5] & 255;
+			dot.fy = (lpData[6] & 255) * 100 / 128;
 			int cellIndex = dot.noteId * 256 + dot.pageId;
 			int cellRow = cellIndex / 74;
 			int cellColumn = cellIndex % 74;
@@ -227,9 +227,9 @@ namespace ObriRex
 			dot.y = dot.y + cellRow * 217;
 			this.gCur_x = (float)dot.x + (float)dot.fx / 100f;
 			this.gCur_y = (float)dot.y + (float)dot.fy / 100f;
-			dot.force = (int)lpData[8] & 255;
+			dot.force = lpData[8] & 255;
 			dot.force <<= 8;
-			dot.force += (int)lpData[7] & 255;
+			dot.force += lpData[7] & 255;
 			if (this.gCur_x <= 0f && this.gCur_y <= 0f && dot.force > 0)
 			{
 				this.gbDotInvalidate[index] = true;
@@ -363,17 +363,17 @@ namespace ObriRex
 		private void ProcessEachDot(byte[] lpData)
 		{
 			Dot dot = new Dot();
-			int count = (int)lpData[0] & 255;
+			int count = lpData[0] & 255;
 			dot.count = count;
-			dot.noteId = (int)lpData[1] & 255;
-			dot.pageId = (int)lpData[2] & 255;
-			dot.x = (int)lpData[3] & 255;
-			dot.fx = ((int)lpData[4] & 255) * 100 / 128;
-			dot.y = (int)lpData[5] & 255;
-			dot.fy = ((int)lpData[6] & 255) * 100 / 128;
-			dot.force = (int)lpData[8] & 255;
+			dot.noteId = lpData[1] & 255;
+			dot.pageId = lpData[2] & 255;
+			dot.x = lpData[3] & 255;
+			dot.fx = (lpData[4] & 255) * 100 / 128;
+			dot.y = lpData[5] & 255;
+			dot.fy = (lpData[6] & 255) * 100 / 128;
+			dot.force = lpData[8] & 255;
 			dot.force <<= 8;
-			dot.force += (int)lpData[7] & 255;
+			dot.force += lpData[7] & 255;
 			// Levels 0 and 1 scale force up by 4 or 2 and cap it at 1023. Levels 3 and 4 scale it
 			// down but floor it at 1, so a pressed dot never turns into a pen-up. Level 2, and any
 			// level not listed, leaves force unchanged.
@@ -426,8 +426,8 @@ namespace ObriRex
 			}
 			// Seconds are a 32-bit little-endian value in bytes 9..12. Bytes 13..14 add
 			// milliseconds, so timeLong is in ms.
-			long sec = ((long)((int)lpData[9] & 255) + (long)(((int)lpData[10] & 255) << 8) + (((int)lpData[11] & 255) << 16) + ((long)((int)lpData[12] & 255) << 24));
-			dot.timeLong = sec * 1000L + (long)((int)lpData[13] & 255) + (long)(((int)lpData[14] & 255) << 8);
+			long sec = ((long)(lpData[9] & 255) + (long)((lpData[10] & 255) << 8) + ((lpData[11] & 255) << 16) + ((long)(lpData[12] & 255) << 24));
+			dot.timeLong = sec * 1000L + (long)(lpData[13] & 255) + (long)((lpData[14] & 255) << 8);
 			// Formats 0 and 2 merge the tile into absolute x/y and clear the ids. Format 2 then
 			// re-cuts the page into 315-by-309 tiles, 52 per row. For example, x=700 and y=400
 			// become tile 54 (noteId 0, pageId 54) with x=70 and y=91.
@@ -464,7 +464,7 @@ namespace ObriRex
 			}
 			this.pointZ = dot.force;
 			// Tilt angle is a 16-bit little-endian value in bytes 15..16.
-			int tmpAngle = ((int)lpData[15] & 255) + ((int)lpData[16] & 255) * 256;
+			int tmpAngle = (lpData[15] & 255) + (lpData[16] & 255) * 256;
 			dot.angle = tmpAngle;
 			if (!this.gbFirstDown && dot.force > 0)
 			{
@@ -683,24 +683,24 @@ namespace ObriRex
 		private void ProcessEachDot_OID4(byte[] lpData)
 		{
 			Dot dot = new Dot();
-			int count = (int)lpData[0] & 255;
+			int count = lpData[0] & 255;
 			dot.count = count;
 			// Bytes 1 and 3 form a 16-bit value. The top 6 bits give sectionId and the low 10 bits
 			// give noteId. For example, 2050 gives section 2 and note 2.
-			int sectionNoteCode = ((int)lpData[1] & 255) * 256 + ((int)lpData[3] & 255);
+			int sectionNoteCode = (lpData[1] & 255) * 256 + (lpData[3] & 255);
 			dot.sectionId = sectionNoteCode / 1024;
-			dot.ownerId = (int)lpData[2] & 255;
+			dot.ownerId = lpData[2] & 255;
 			dot.noteId = sectionNoteCode % 1024;
-			dot.pageId = (int)lpData[4] & 255;
-			dot.x = (int)lpData[5] & 255;
-			dot.x += ((int)lpData[6] & 255) * 256;
-			dot.fx = ((int)lpData[7] & 255) * 100 / 128;
-			dot.y = (int)lpData[8] & 255;
-			dot.y += ((int)lpData[9] & 255) * 256;
-			dot.fy = ((int)lpData[10] & 255) * 100 / 128;
-			dot.force = (int)lpData[12] & 255;
+			dot.pageId = lpData[4] & 255;
+			dot.x = lpData[5] & 255;
+			dot.x += (lpData[6] & 255) * 256;
+			dot.fx = (lpData[7] & 255) * 100 / 128;
+			dot.y = lpData[8] & 255;
+			dot.y += (lpData[9] & 255) * 256;
+			dot.fy = (lpData[10] & 255) * 100 / 128;
+			dot.force = lpData[12] & 255;
 			dot.force <<= 8;
-			dot.force += (int)lpData[11] & 255;
+			dot.force += lpData[11] & 255;
 			switch (this.gSensitivityLevel)
 			{
 			case 0:
@@ -748,15 +748,15 @@ namespace ObriRex
 			{
 				return;
 			}
-			long sec = ((long)((int)lpData[13] & 255) + (long)(((int)lpData[14] & 255) << 8) + (((int)lpData[15] & 255) << 16) + ((long)((int)lpData[16] & 255) << 24));
-			dot.timeLong = sec * 1000L + (long)((int)lpData[17] & 255) + (long)(((int)lpData[18] & 255) << 8);
+			long sec = ((long)(lpData[13] & 255) + (long)((lpData[14] & 255) << 8) + ((lpData[15] & 255) << 16) + ((long)(lpData[16] & 255) << 24));
+			dot.timeLong = sec * 1000L + (long)(lpData[17] & 255) + (long)((lpData[18] & 255) << 8);
 			if (!this.gbFirstDown && dot.force > 0)
 			{
 				this.gPre_x = (float)dot.x + (float)dot.fx / 100f;
 				this.gPre_y = (float)dot.y + (float)dot.fy / 100f;
 			}
 			this.pointZ = dot.force;
-			int tmpAngle = ((int)lpData[19] & 255) + ((int)lpData[20] & 255) * 256;
+			int tmpAngle = (lpData[19] & 255) + (lpData[20] & 255) * 256;
 			dot.angle = tmpAngle;
 			if (!this.gbFirstDown && dot.force > 0)
 			{

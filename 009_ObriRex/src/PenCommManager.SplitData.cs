@@ -22,25 +22,25 @@ namespace ObriRex
             System.DateTime dt2;
             // Byte 0 selects the packet kind. Each branch reads up to lpData[9], so the buffer
             // must hold at least ten bytes.
-            switch ((byte)lpData[0])
+            switch (lpData[0])
             {
                 case 0xFE:
                     {
                         // 0xFE packets come as a pair. Page 1 sets the absolute anchor and page
                         // ids, and page 2 starts the stroke with force, angle and counter.
-                        int page = (int)(lpData[1] & 0x0F);
+                        int page = lpData[1] & 0x0F;
                         switch (page)
                         {
                             case 1:
                                 {
                                     bReadData = true;
 
-                                    if (((int)lpData[2] & 0xF0) == Constants.Flag6X)  //0110 xxxx
+                                    if ((lpData[2] & 0xF0) == Constants.Flag6X)  //0110 xxxx
                                     {
-                                        gAbsX = (((int)lpData[4] & 0x3F) << 8) + (int)(lpData[5] & 0xFF);
-                                        gAbsfx = (int)(lpData[6] & 0xFE) >> 1;
-                                        gAbsY = (((int)lpData[8] & 0xFF) << 6) + ((int)(lpData[9] & 0xFC) >> 2);
-                                        gAbsfy = ((int)(lpData[9] & 0x03) << 5);
+                                        gAbsX = ((lpData[4] & 0x3F) << 8) + (lpData[5] & 0xFF);
+                                        gAbsfx = (lpData[6] & 0xFE) >> 1;
+                                        gAbsY = ((lpData[8] & 0xFF) << 6) + ((lpData[9] & 0xFC) >> 2);
+                                        gAbsfy = ((lpData[9] & 0x03) << 5);
                                         // The measured point is reset to the anchor, so a
                                         // following Down uses the anchor as its first dot.
                                         gAbsXM = gAbsX;
@@ -49,22 +49,22 @@ namespace ObriRex
                                         bReadData = false;
                                     }
                                     else
-                                        if (((int)lpData[2] & 0xF0) == Constants.Flag4X)  //0100 xxxx
+                                        if ((lpData[2] & 0xF0) == Constants.Flag4X)  //0100 xxxx
                                         {
                                         }
                                         else
-                                            if (((int)lpData[2] & 0xF0) == Constants.Flag8X)  //1000 xxxx
+                                            if ((lpData[2] & 0xF0) == Constants.Flag8X)  //1000 xxxx
                                             {
                                             }
                                             else
-                                                if (((int)lpData[2] & 0xF0) == Constants.FlagAX)  //1010 xxxx
+                                                if ((lpData[2] & 0xF0) == Constants.FlagAX)  //1010 xxxx
                                                 {
-                                                    gAbsXT = (((int)lpData[3] & 0x7F) << 16) + (((int)lpData[4] & 0xFF) << 8) + (int)(lpData[5] & 0xFF);
-                                                    gAbsYT = (((int)lpData[6] & 0x01) << 22) + (((int)lpData[7] & 0xFF) << 14) + ((int)(lpData[8] & 0xFF) << 6) + (int)((lpData[9] & 0xFC) >> 2);
-                                                    gxSID = (((int)lpData[3] & 0x40) >> 6);
-                                                    gySID = (int)(lpData[6] & 0x01);
-                                                    gxOID = ((int)lpData[3] & 0x3C) >> 2;
-                                                    gyOID = ((int)(lpData[7] & 0xF0) >> 4);
+                                                    gAbsXT = ((lpData[3] & 0x7F) << 16) + ((lpData[4] & 0xFF) << 8) + (lpData[5] & 0xFF);
+                                                    gAbsYT = ((lpData[6] & 0x01) << 22) + ((lpData[7] & 0xFF) << 14) + ((lpData[8] & 0xFF) << 6) + ((lpData[9] & 0xFC) >> 2);
+                                                    gxSID = ((lpData[3] & 0x40) >> 6);
+                                                    gySID = lpData[6] & 0x01;
+                                                    gxOID = (lpData[3] & 0x3C) >> 2;
+                                                    gyOID = ((lpData[7] & 0xF0) >> 4);
                                                     // The two 4-bit parts are packed as y * 16 + x, and
                                                     // the two 1-bit parts of gSID as y * 2 + x.
                                                     gOID = gyOID * 16 + gxOID;
@@ -78,34 +78,34 @@ namespace ObriRex
                                                         case 0:
                                                         case 1:
                                                         case 2:
-                                                            gxBID = (((int)lpData[3] & 0x03) << 3) + ((int)(lpData[4] & 0xE0) >> 5);
-                                                            gyBID = (((int)lpData[7] & 0x0F) << 1) + ((int)(lpData[8] & 0x80) >> 7);
-                                                            gxPID = ((int)(lpData[4] & 0x1E) >> 1);
-                                                            gyPID = ((int)(lpData[8] & 0x78) >> 3);
+                                                            gxBID = ((lpData[3] & 0x03) << 3) + ((lpData[4] & 0xE0) >> 5);
+                                                            gyBID = ((lpData[7] & 0x0F) << 1) + ((lpData[8] & 0x80) >> 7);
+                                                            gxPID = ((lpData[4] & 0x1E) >> 1);
+                                                            gyPID = ((lpData[8] & 0x78) >> 3);
                                                             // The block id packs y * 32 + x from the 5-bit
                                                             // fields. In case 3 it packs y * 4 + x from the
                                                             // 2-bit fields.
                                                             gBID = gyBID * 32 + gxBID;
                                                             gPID = gyPID * 16 + gxPID;
-                                                            gAbsX = (((int)lpData[4] & 0x01) << 8) + (int)(lpData[5] & 0xFF);
-                                                            gAbsY = (((int)lpData[8] & 0x07) << 6) + ((int)(lpData[9] & 0xFC) >> 2);
+                                                            gAbsX = ((lpData[4] & 0x01) << 8) + (lpData[5] & 0xFF);
+                                                            gAbsY = ((lpData[8] & 0x07) << 6) + ((lpData[9] & 0xFC) >> 2);
                                                             break;
                                                         case 3:
-                                                            gxBID = ((int)lpData[3] & 0x03);
-                                                            gyBID = (((int)lpData[7] & 0x0C) >> 2);
-                                                            gxPID = ((int)(lpData[4] & 0xF0) >> 4);
-                                                            gyPID = (((int)lpData[7] & 0x03) << 2) + ((int)(lpData[8] & 0xC0) >> 6);
+                                                            gxBID = (lpData[3] & 0x03);
+                                                            gyBID = ((lpData[7] & 0x0C) >> 2);
+                                                            gxPID = ((lpData[4] & 0xF0) >> 4);
+                                                            gyPID = ((lpData[7] & 0x03) << 2) + ((lpData[8] & 0xC0) >> 6);
                                                             gBID = gyBID * 4 + gxBID;
                                                             gPID = gyPID * 16 + gxPID;
-                                                            gAbsX = (((int)lpData[4] & 0x0F) << 8) + (int)(lpData[5] & 0xFF);
-                                                            gAbsY = (((int)lpData[8] & 0x3F) << 6) + ((int)(lpData[9] & 0xFC) >> 2);
+                                                            gAbsX = ((lpData[4] & 0x0F) << 8) + (lpData[5] & 0xFF);
+                                                            gAbsY = ((lpData[8] & 0x3F) << 6) + ((lpData[9] & 0xFC) >> 2);
                                                             break;
                                                         default:
                                                             break;
                                                     }
 
-                                                    gAbsfx = (int)(lpData[6] & 0xFE) >> 1;
-                                                    gAbsfy = (((int)(lpData[9] & 0x03)) << 5);
+                                                    gAbsfx = (lpData[6] & 0xFE) >> 1;
+                                                    gAbsfy = (((lpData[9] & 0x03)) << 5);
                                                     gAbsXM = gAbsX;
                                                     gAbsYM = gAbsY;
                                                     bReadData = false;
@@ -119,10 +119,10 @@ namespace ObriRex
                                     // The Y fraction is split across the two 0xFE packets. Page 1
                                     // supplies the top 2 bits shifted by 5, and page 2 adds the
                                     // low 5 bits here. Page 1 must therefore arrive first.
-                                    gAbsfy = gAbsfy + ((int)(lpData[2] & 0xF8) >> 3);
-                                    angle = (ushort)(((int)(lpData[2] & 0x07) << 6) + ((int)(lpData[3] & 0xFC) >> 2));
-                                    force = (ushort)(((int)(lpData[3] & 0x03) << 8) + (int)(lpData[4] & 0xFF));
-                                    pointCounter = (byte)lpData[5];
+                                    gAbsfy = gAbsfy + ((lpData[2] & 0xF8) >> 3);
+                                    angle = (ushort)(((lpData[2] & 0x07) << 6) + ((lpData[3] & 0xFC) >> 2));
+                                    force = (ushort)(((lpData[3] & 0x03) << 8) + (lpData[4] & 0xFF));
+                                    pointCounter = lpData[5];
                                     dt1 = System.DateTime.Now;
                                     dt2 = Convert.ToDateTime("2010-1-1");
                                     // The Down time is stored as a whole count times 1000 plus the
@@ -145,31 +145,31 @@ namespace ObriRex
                         bReadData = true;
                         // Move and Up packets carry a time increment in byte 1 that is added to
                         // the running time from the last Down.
-                        gTimeLong = gTimeLong + (int)(lpData[1] & 0xFF);
-                        if (((int)lpData[2] & 0xF0) == Constants.Flag6X)  //0110 xxxx
+                        gTimeLong = gTimeLong + (lpData[1] & 0xFF);
+                        if ((lpData[2] & 0xF0) == Constants.Flag6X)  //0110 xxxx
                         {
                             // Bit 2 is the sign and the 8-bit magnitude is the low two bits of
                             // this byte followed by the top six bits of the next, applied as an
                             // offset from the gAbsX anchor of the last 0xFE packet. For example,
                             // byte2 low bits 101 and byte3 0x28 give +((1 << 6) + 10) = +74.
-                            if (((int)lpData[2] & 0x04) == 0x04) //xxxx x1xx
-                                gAbsXM = gAbsX + (int)(((int)(lpData[2] & 0x03) << 6) + (((int)(lpData[3] & 0xFC) >> 2)));
-                            else if (((int)lpData[2] & 0x04) == 0x00) //xxxx x0xx
-                                gAbsXM = gAbsX - (int)(((int)(lpData[2] & 0x03) << 6) + (((int)(lpData[3] & 0xFC) >> 2)));
+                            if ((lpData[2] & 0x04) == 0x04) //xxxx x1xx
+                                gAbsXM = gAbsX + (((lpData[2] & 0x03) << 6) + (((lpData[3] & 0xFC) >> 2)));
+                            else if ((lpData[2] & 0x04) == 0x00) //xxxx x0xx
+                                gAbsXM = gAbsX - (((lpData[2] & 0x03) << 6) + (((lpData[3] & 0xFC) >> 2)));
 
                             // The fraction is 7 bits, 0..127, which is why it is always divided by
                             // 128 when converted to a float.
-                            gAbsfx = (int)(((int)(lpData[3] & 0x03) << 5) + ((int)(lpData[4] & 0xF8) >> 3));
+                            gAbsfx = (((lpData[3] & 0x03) << 5) + ((lpData[4] & 0xF8) >> 3));
 
-                            if (((int)lpData[4] & 0x04) == 0x04) //xxxx x1xx
-                                gAbsYM = gAbsY + (int)(((int)(lpData[4] & 0x03) << 6) + (((int)(lpData[5] & 0xFC) >> 2)));
-                            else if (((int)lpData[4] & 0x04) == 0x00) //xxxx x0xx
-                                gAbsYM = gAbsY - (int)(((int)(lpData[4] & 0x03) << 6) + (((int)(lpData[5] & 0xFC) >> 2)));
+                            if ((lpData[4] & 0x04) == 0x04) //xxxx x1xx
+                                gAbsYM = gAbsY + (((lpData[4] & 0x03) << 6) + (((lpData[5] & 0xFC) >> 2)));
+                            else if ((lpData[4] & 0x04) == 0x00) //xxxx x0xx
+                                gAbsYM = gAbsY - (((lpData[4] & 0x03) << 6) + (((lpData[5] & 0xFC) >> 2)));
 
-                            gAbsfy = (int)(((int)(lpData[5] & 0x03) << 5) + ((int)(lpData[6] & 0xF8) >> 3));
-                            angle = (UInt16)(((int)(lpData[6] & 0x07) << 6) + ((int)(lpData[7] & 0xFC) >> 2));
-                            force = (UInt16)(((int)(lpData[7] & 0x03) << 8) + (int)(lpData[8] & 0xFF));
-                            pointCounter = (byte)lpData[9];
+                            gAbsfy = (((lpData[5] & 0x03) << 5) + ((lpData[6] & 0xF8) >> 3));
+                            angle = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xFC) >> 2));
+                            force = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xFF));
+                            pointCounter = lpData[9];
                             if (force == 0)
                             {
                                 // Only the first zero-force packet of a stroke becomes the Up dot.
@@ -199,11 +199,11 @@ namespace ObriRex
                                 sPenStatus = "Pen Move";
                             }
                         }
-                        else if (((int)lpData[2] & 0xF0) == Constants.Flag7X)  //0111 xxxx
+                        else if ((lpData[2] & 0xF0) == Constants.Flag7X)  //0111 xxxx
                         {
-                            pointCounter = (byte)lpData[9];
-                            angle = (UInt16)(((int)(lpData[6] & 0x07) << 6) + ((int)(lpData[7] & 0xFC) >> 2));
-                            force = (UInt16)(((int)(lpData[7] & 0x03) << 8) + (int)(lpData[8] & 0xFF));
+                            pointCounter = lpData[9];
+                            angle = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xFC) >> 2));
+                            force = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xFF));
 
                             if (force > 0)
                             {
@@ -242,36 +242,36 @@ namespace ObriRex
                                     }
                                 }
                         }
-                        else if (((int)lpData[2] & 0xF0) == Constants.Flag4X)  //0100 xxxx
+                        else if ((lpData[2] & 0xF0) == Constants.Flag4X)  //0100 xxxx
                         {
                         }
-                        else if (((int)lpData[2] & 0xF0) == Constants.Flag8X)  //1000 xxxx
+                        else if ((lpData[2] & 0xF0) == Constants.Flag8X)  //1000 xxxx
                         {
                         }
-                        else if (((int)lpData[2] & 0xF0) == Constants.FlagAX)  //1010 xxxx
+                        else if ((lpData[2] & 0xF0) == Constants.FlagAX)  //1010 xxxx
                         {
-                            if (((int)lpData[2] & 0x04) == 0x04) //xxxx x1xx
-                                gAbsXM = gAbsX + (int)(((int)(lpData[2] & 0x03) << 6) + (((int)(lpData[3] & 0xFC) >> 2)));
-                            else if (((int)lpData[2] & 0x04) == 0x00) //xxxx x0xx
-                                gAbsXM = gAbsX - (int)(((int)(lpData[2] & 0x03) << 6) + (((int)(lpData[3] & 0xFC) >> 2)));
+                            if ((lpData[2] & 0x04) == 0x04) //xxxx x1xx
+                                gAbsXM = gAbsX + (((lpData[2] & 0x03) << 6) + (((lpData[3] & 0xFC) >> 2)));
+                            else if ((lpData[2] & 0x04) == 0x00) //xxxx x0xx
+                                gAbsXM = gAbsX - (((lpData[2] & 0x03) << 6) + (((lpData[3] & 0xFC) >> 2)));
 
-                            gAbsfx = (int)(((int)(lpData[3] & 0x03) << 5) + ((int)(lpData[4] & 0xF8) >> 3));
+                            gAbsfx = (((lpData[3] & 0x03) << 5) + ((lpData[4] & 0xF8) >> 3));
 
-                            if (((int)lpData[4] & 0x04) == 0x04) //xxxx x1xx
-                                gAbsYM = gAbsY + (int)(((int)(lpData[4] & 0x03) << 6) + (((int)(lpData[5] & 0xFC) >> 2)));
-                            else if (((int)lpData[4] & 0x04) == 0x00) //xxxx x0xx
-                                gAbsYM = gAbsY - (int)(((int)(lpData[4] & 0x03) << 6) + (((int)(lpData[5] & 0xFC) >> 2)));
+                            if ((lpData[4] & 0x04) == 0x04) //xxxx x1xx
+                                gAbsYM = gAbsY + (((lpData[4] & 0x03) << 6) + (((lpData[5] & 0xFC) >> 2)));
+                            else if ((lpData[4] & 0x04) == 0x00) //xxxx x0xx
+                                gAbsYM = gAbsY - (((lpData[4] & 0x03) << 6) + (((lpData[5] & 0xFC) >> 2)));
 
-                            gAbsfy = (int)(((int)(lpData[5] & 0x03) << 5) + ((int)(lpData[6] & 0xF8) >> 3));
-                            angle = (UInt16)(((int)(lpData[6] & 0x07) << 6) + ((int)(lpData[7] & 0xFC) >> 2));
-                            force = (UInt16)(((int)(lpData[7] & 0x03) << 8) + (int)(lpData[8] & 0xFF));
+                            gAbsfy = (((lpData[5] & 0x03) << 5) + ((lpData[6] & 0xF8) >> 3));
+                            angle = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xFC) >> 2));
+                            force = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xFF));
                             // A dot with force right after an Up, with no Down in between, is
                             // reported and discarded. It returns before any state is changed.
                             if(gPreStatus=="Pen Up" && force > 0){
                                 cb.onReceiveDotTest("No Pen Down, Count=" + pointCounter + ", p=" + gPID);
                                 return;
                             }
-                            pointCounter = (byte)lpData[9];
+                            pointCounter = lpData[9];
                             if (force == 0)
                             {
                                 if (!gbPenUpGot)
@@ -296,11 +296,11 @@ namespace ObriRex
                                 sPenStatus = "Pen Move";
                             }
                         }
-                        else if (((int)lpData[2] & 0xF0) == Constants.FlagBX)  //1011 xxxx
+                        else if ((lpData[2] & 0xF0) == Constants.FlagBX)  //1011 xxxx
                         {
-                            pointCounter = (byte)lpData[9];
-                            angle = (UInt16)(((int)(lpData[6] & 0x07) << 6) + ((int)(lpData[7] & 0xFC) >> 2));
-                            force = (UInt16)(((int)(lpData[7] & 0x03) << 8) + (int)(lpData[8] & 0xFF));
+                            pointCounter = lpData[9];
+                            angle = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xFC) >> 2));
+                            force = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xFF));
                             if (force > 0)
                             {
                                 bReadData = false;

@@ -60,7 +60,7 @@ namespace ObriRex
                                 gAbsfy += (lpData[2] & 0xf8) >> 3;
                                 ForceInt16 = (UInt16)(((lpData[2] & 0x07) << 6) + ((lpData[3] & 0xfc) >> 2));
                                 TimeInt16 = (UInt16)(((lpData[3] & 0x03) << 8) + (lpData[4] & 0xff));
-                                PenID = (byte)lpData[5];
+                                PenID = lpData[5];
                                 stype = "Pen Down";
                                 gbPenUpGot = false;
                                 gPenUpPtNo = 0;
@@ -96,7 +96,7 @@ namespace ObriRex
 
                                 ForceInt16 = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xfc) >> 2));//f
                                 TimeInt16 = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xff));//t
-                                PenID = (byte)lpData[9]; //penno
+                                PenID = lpData[9]; //penno
                                 // A time of zero marks the end of a stroke.
                                 if (TimeInt16 == 0x000)
                                 {
@@ -121,7 +121,7 @@ namespace ObriRex
                             else if ((lpData[2] & 0xf0) == Constants.Flag7X)
                             {
                                 bDotEntered = true;
-                                PenID = (byte)lpData[9];//penno
+                                PenID = lpData[9];//penno
                                 ForceInt16 = (UInt16)(((lpData[6] & 0x07) << 6) + ((lpData[7] & 0xfc) >> 2));//f
                                 TimeInt16 = (UInt16)(((lpData[7] & 0x03) << 8) + (lpData[8] & 0xff));//t
                                 // A 0x70 packet carries no new coordinates, so it is only reported
