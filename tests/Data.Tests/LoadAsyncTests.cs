@@ -116,6 +116,47 @@ namespace Data.Tests
         }
 
         [Fact]
+        public async Task LoadAsync_InterestGroupsWithoutMemberListsStillJoinTheClasses()
+        {
+            Route("/aam/aamif/rest/newGroup/queryMemberList", new { });
+
+            await LoadAsync();
+
+            Assert.Equal(new[] { "v1", "r1", "i1" }, Classes().Select(c => (string)c["classId"]));
+            Assert.Empty(Class("i1")["studentList"]);
+
+            // 7.0: a group reply that could not be read leaves the group not loaded from the cloud.
+            Route("/ta/teacher-assistant/api/platformParams/get", new { data = new { aam = new { open_url = server.Url + "/aam", userApi = "1" } } });
+            Route("/aam/user/api/user/get-user-info", new { code = "000000", result = new { user_org = new object[0] } });
+            Route("/aam/user/api/group/get-group-list-by-user-id", new { result = new { group_list = new[] { new { group_id = "i7", group_type = 4 } } } });
+            Route("/aam/user/api/group/get-group-info", new { code = "000001" });
+
+            await LoadAsync();
+
+            Assert.False((bool)Class("i7")["IsCloudLoaded"]);
+        }
+
+        [Fact]
+        public async Task LoadAsync_TeacherWithoutVirtualClassesSavesTheOtherClasses()
+        {
+            Main.HDKT_SetData("[]", "{\"cached\":true}");
+            for (var i = 0; i < 100 && Main.GetClassesJson() != "{\"cached\":true}"; i++) await Task.Delay(50);
+            Route("/zk/hdcourse/userClass/getVirtualClass", new { result = "000000", data = new { } });
+
+            await LoadAsync();
+
+            Assert.Equal(new[] { "r1", "i1" }, Classes().Select(c => (string)c["classId"]));
+        }
+
+        [Fact]
+        public async Task LoadAsync_FailsWhenTheServerTimeCannotBeHad()
+        {
+            Main.ServerDomain = "http://127.0.0.1:1";
+
+            await Assert.ThrowsAnyAsync<Exception>(() => Main.LoadAsync(user, EnvType.测试));
+        }
+
+        [Fact]
         public async Task LoadAsync_WithoutConfig_RequestsNoBooksOrClasses()
         {
             Route("/teacher-assistant/api/helpCenter/getHelp1", null);

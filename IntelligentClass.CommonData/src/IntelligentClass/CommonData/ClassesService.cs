@@ -142,9 +142,8 @@ namespace IntelligentClass.CommonData
                                     SexType = (SexType)st,
                                 });
                             }
-                            // An interest class whose Students is null is never added.
-                            realClasses.Add(realClass);
                         }
+                        realClasses.Add(realClass);
                     }
                 }
             }

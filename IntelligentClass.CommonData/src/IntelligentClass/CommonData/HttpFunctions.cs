@@ -263,7 +263,7 @@ namespace IntelligentClass.CommonData
                 {
                     // Null or missing content deserializes to null. That is treated as "no
                     // classes" and counts as success.
-                    teacher = JsonConvert.DeserializeObject<STeacherModel>(json.Value<JObject>("data")?.Value<string>("content"));
+                    teacher = JsonConvert.DeserializeObject<STeacherModel>(json.Value<JObject>("data")?.Value<string>("content") ?? string.Empty);
                     if (teacher == null)
                     {
                         // 这种情况是，接口返回了null，表示无班级，是成功的
@@ -875,12 +875,11 @@ namespace IntelligentClass.CommonData
                 string url = Config.Class_InterestListStudent7Url(user) + "?group_id=" + item.Id + "&accessToken=" + user.AccessToken;
                 var httpResult = await Main.HttpClient.GetAsync<string>(url, CancellationToken.None);
                 var json = JObject.Parse(httpResult);
-                item.IsCloudLoaded = true;
                 // Unlike the 3.0 path, members are not filtered by user type. Only the teacher's
                 // own entry is removed.
                 item.Students = json.Value<JObject>("result").GetValue("member_list")?.
                     ToObject<List<InterestStudent7>>().ToInterestStudentList();
-                item.Students.RemoveAll(s => string.Equals(s.Id, user.UserId));
+                item.Students?.RemoveAll(s => string.Equals(s.Id, user.UserId));
                 item.IsCloudLoaded = true;
             }
             catch (Exception ex)

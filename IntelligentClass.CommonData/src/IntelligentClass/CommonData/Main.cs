@@ -34,8 +34,8 @@ namespace IntelligentClass.CommonData
         #region 公开方法
         public static Task LoadAsync(UserParam userParam, EnvType envType, CancellationToken token = default)
         {
-            // The returned task also completes without error when the time sync or the config step
-            // fails. Completion alone does not mean books and classes were loaded.
+            // A failed time sync faults the returned task. A failed config step still completes it
+            // without error, so completion alone does not mean books and classes were loaded.
             return Task.Run(async () =>
             {
                 /*0-0 属性*/
@@ -51,9 +51,9 @@ namespace IntelligentClass.CommonData
                 catch (Exception e)
                 {
                     IntelligentClass.Logger.Log<IntelligentClass.Logger.Default>.Error("获取服务器时间失败，异常：" + e);
-                    // The exception is logged, not rethrown, and loading stops here. Config, books
-                    // and classes are then never requested.
-                    return;
+                    // Loading stops here and the caller gets the exception. Config, books and
+                    // classes are then never requested.
+                    throw;
                 }
 
                 /*0-1 获取配置、初始化域名、缓存用户信息*/
