@@ -36,10 +36,9 @@ namespace ObriRex
                     switch (type)
                     {
                         case 0x1://start 1byte
-                            // Set first and cleared by every branch that decodes, so a start
-                            // packet never emits a point itself; it only primes page and base
-                            // position.
-                            bCorrect = true; //if you have any bad read part
+                            // A start packet never emits a point itself, whatever its layout; it
+                            // only primes page and base position.
+                            bCorrect = false; //if you have any bad read part
                             gOfflineColorIndex = (lpData[1] & 0xf0) >> 4;
 
                             if ((lpData[2] & 0xf0) == Constants.Flag6X)//ABS_XYF
@@ -353,14 +352,14 @@ namespace ObriRex
                                         gbOPenUpGot = true;
                                         gOPenUpPtNo = 3;
 
-                                        // The up point is rebuilt from gx2 and gy2 because this
-                                        // packet has no position.
+                                        // The up point is rebuilt from gox2 and goy2, the last
+                                        // offline point, because this packet has no position.
                                         gbUpInvalid = true;
 
                                         PenStatus = "Pen Up";
                                         bCorrect = true;
-                                        gMUpX = gx2;
-                                        gMUpY = gy2;
+                                        gMUpX = gox2;
+                                        gMUpY = goy2;
 
                                         int itemp;
                                         float ftemp;

@@ -179,21 +179,43 @@ namespace ObriRex.Tests
             Assert.All(dots, d => Assert.InRange(d.x, firstX, lastX));
         }
 
-        [Fact]
-        public void OfflineTransfer_ReachesOnFinishDownloadOfflineData()
+        // Colour 2 in the anchor's high nibble; the down carries its time in bytes 6..9.
+        static readonly byte[] OfflineDown = { 0xfe, 2, 0, 1, 44, 1, 10, 0, 0, 0 };
+
+        Dot[] OfflineTransfer(params byte[][] packets)
         {
             Assert.True(manager.Open());
 
             HidLink.Feed(PenLink.Report(0xc3, 0));
-            // Colour 2 in the anchor's high nibble; the down carries its time in bytes 6..9.
-            PenLink.Feed(0xc4, Stroke(0x21, new byte[] { 0xfe, 2, 0, 1, 44, 1, 10, 0, 0, 0 }, Line));
+            PenLink.Feed(0xc4, packets);
             HidLink.Feed(PenLink.Report(0xc5, 0));
 
             Assert.True(pen.Finished.Wait(Wait));
-            Dot[] dots = pen.OfflineDots.Take(pen.OfflineCount).ToArray();
+            return pen.OfflineDots.Take(pen.OfflineCount).ToArray();
+        }
+
+        [Fact]
+        public void OfflineTransfer_ReachesOnFinishDownloadOfflineData()
+        {
+            // A start packet of the section/book id layout before the lift adds no dot.
+            var packets = Stroke(0x21, OfflineDown, Line).ToList();
+            packets.Insert(packets.Count - 1, new byte[] { 0xfe, 0x21, 0x40, 0, 0, 0, 0, 0, 0, 0 });
+            Dot[] dots = OfflineTransfer(packets.ToArray());
             AssertLine(dots);
             Assert.All(dots, d => Assert.Equal(2, d.color));
             Assert.Equal(10000, dots[0].timeLong);
+        }
+
+        [Fact]
+        public void OfflineTransfer_LiftWithoutPositionLandsOnTheLastPoint()
+        {
+            byte[][] packets = Stroke(0x21, OfflineDown, 2, 4, 6, 8);
+            packets[packets.Length - 1] = PenLink.Move(8, 4, 64, 300, 5);
+            // The lift's counter is two on, so a lift far from the last point would be pulled along the stroke.
+            Dot[] dots = OfflineTransfer(packets.Concat(new[] { new byte[] { 0xfc, 1, 0xb0, 0, 0, 0, 0, 0, 0, 7 } }).ToArray());
+
+            Assert.Equal(DotType.PEN_UP, dots.Last().type);
+            Assert.Equal(new[] { 1008, 2004 }, new[] { dots.Last().x, dots.Last().y });
         }
 
         [Fact]
