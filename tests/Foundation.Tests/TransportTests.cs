@@ -222,6 +222,8 @@ namespace Foundation.Tests
         {
             TcpReceiver receiver = new TcpReceiver(0) { RecvBufferSize = 64 };
             int errors = 0;
+            // Two handlers: each of them is told.
+            receiver.SocketExceptionOccured += e => Interlocked.Increment(ref errors);
             receiver.SocketExceptionOccured += e => Interlocked.Increment(ref errors);
             receiver.StartReceive();
             try
@@ -242,7 +244,7 @@ namespace Foundation.Tests
                         Thread.Sleep(100);
                         client.Client.Shutdown(SocketShutdown.Send);
                     }
-                    Assert.True(Loopback.Wait(() => errors == 1));
+                    Assert.True(Loopback.Wait(() => errors == 2));
                 }
             }
             finally

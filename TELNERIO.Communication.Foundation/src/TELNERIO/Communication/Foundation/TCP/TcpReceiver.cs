@@ -333,7 +333,15 @@ namespace TELNERIO.Communication.Foundation.TCP
 
             {
 
-                handle.BeginInvoke(e, null, null);
+                System.Threading.ThreadPool.QueueUserWorkItem(state =>
+                {
+                    try
+                    {
+                        handle(e);
+                    }
+                    catch
+                    { }
+                });
 
             }
 
@@ -822,7 +830,7 @@ namespace TELNERIO.Communication.Foundation.TCP
 
                     {
 
-                        tempSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, keepAliveOptionValues);
+                        tempSocket.IOControl(IOControlCode.KeepAliveValues, keepAliveOptionValues, null);
 
                     }
 
