@@ -23,6 +23,9 @@ namespace App.Tests
         [InlineData("song.mp3", true, false)]
         [InlineData("clip.avi", false, true)]
         [InlineData("noext", false, false)]
+        [InlineData("SONG.MP3", true, false)]
+        [InlineData("CLIP.AVI", false, true)]
+        [InlineData("part.mp", false, false)]
         public void AudioAndVideoAreToldByExtension(string fileName, bool isAudio, bool isVideo)
         {
             Assert.Equal(isAudio, fileName.IsAudio());

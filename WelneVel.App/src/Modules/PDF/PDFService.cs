@@ -356,7 +356,8 @@ namespace WelneVel.App.Modules.PDF
 				number = 0;
 			}
 
-			var sourceBitmap = onlyThumbnail ? frames[number].Thumbnail : frames[number];
+			// An imported page has no thumbnail of its own, so the page itself stands in.
+			var sourceBitmap = onlyThumbnail ? frames[number].Thumbnail ?? frames[number] : frames[number];
 
 			// CopyPixels copies raw bytes without conversion, so the source frame must have 4
 			// bytes per pixel to match. The caller owns and disposes the returned bitmap.
@@ -399,6 +400,7 @@ namespace WelneVel.App.Modules.PDF
 				}
 			}
 
+			memoryStream.Position = 0;
 			return memoryStream;
 		}
 

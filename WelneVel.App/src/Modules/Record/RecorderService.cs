@@ -117,14 +117,12 @@ namespace WelneVel.App.Modules.Record
             try
             {
                 Instance.CurrentRecorderModel = recorderModel;
-                int recordWidth = (int)recorderModel.RecordWidth;
-                // This rounds an odd size down to even before scaling to screen pixels, e.g. 1281
+                int recordWidth = ((int)recorderModel.RecordWidth).ToScreenX();
+                // This rounds an odd size down to even after scaling to screen pixels, e.g. 1281
                 // x 721 becomes 1280 x 720. H.264 with 4:2:0 chroma needs even dimensions.
                 recordWidth = recordWidth % 2 == 0 ? recordWidth : recordWidth - 1;
-                int recordHeight = (int)recorderModel.RecordHeight;
+                int recordHeight = ((int)recorderModel.RecordHeight).ToScreenY();
                 recordHeight = recordHeight % 2 == 0 ? recordHeight : recordHeight - 1;
-                recordWidth = recordWidth.ToScreenX();
-                recordHeight = recordHeight.ToScreenY();
 
                 var voiceType = GetValidVoiceTypeAndNotify(recorderModel.VoiceType);
                 // Capture target priority runs camera window, then the PPT window during remote

@@ -252,8 +252,8 @@ namespace WelneVel.App.Modules.Edit.Converter
 
         public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Returns the number written before "%", rounded to two decimals and not divided by
-            // 100, so "46%" gives 46. Text that is empty, lacks "%" or will not parse gives 0.
+            // Returns the number written before "%" divided by 100 and rounded to two decimals,
+            // so "46%" gives 0.46. Text that is empty, lacks "%" or will not parse gives 0.
             // Parsing uses the current culture.
             double percent = 0;
             if (value == null)
@@ -266,7 +266,7 @@ namespace WelneVel.App.Modules.Edit.Converter
                 return percent;
             }
             double.TryParse(str.Substring(0, str.Length - 1), out percent);
-            percent = Math.Round(percent, 2);
+            percent = Math.Round(percent / 100, 2);
             return percent;
         }
     }

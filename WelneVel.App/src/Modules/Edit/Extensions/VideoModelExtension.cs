@@ -87,8 +87,8 @@ namespace WelneVel.App.Modules.Edit.Extensions
 			{
 				return false;
 			}
-			// The extension keeps its dot, e.g. ".mp3", and is searched for inside each pattern.
-			return list.Find(a => a.Contains(ext)) != null;
+			// The extension keeps its dot, e.g. ".mp3", and must end a pattern, in any case.
+			return list.Find(a => a.EndsWith(ext, StringComparison.OrdinalIgnoreCase)) != null;
 		}
 
 		/// <summary>是否为视频文件</summary>
@@ -115,7 +115,7 @@ namespace WelneVel.App.Modules.Edit.Extensions
 			{
 				return false;
 			}
-			return list.Find(a => a.Contains(ext)) != null;
+			return list.Find(a => a.EndsWith(ext, StringComparison.OrdinalIgnoreCase)) != null;
 		}
 	}
 }

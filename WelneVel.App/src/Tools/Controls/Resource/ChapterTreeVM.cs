@@ -473,7 +473,7 @@ namespace WelneVel.App.Tools.Controls.Resource
         {
             ResourceSortItems.Add(new MyResourceType { Id = "3", Name = "上传时间" });
             ResourceSortItems.Add(new MyResourceType { Id = "1", Name = "收藏" });
-            ResourceSortItems.Add(new MyResourceType { Id = "3", Name = "下载" });
+            ResourceSortItems.Add(new MyResourceType { Id = "2", Name = "下载" });
             this.Param_orderBy = ResourceSortItems[0];
         }
 
