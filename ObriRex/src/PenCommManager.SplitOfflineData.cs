@@ -56,8 +56,6 @@ namespace ObriRex
                                 // deltas from gOAbsX and gOAbsY, not from the previous point.
                                 gOAbsXM = gOAbsX;// CPGetOfflineDataMMM
                                 gOAbsYM = gOAbsY;// CPGetOfflineDataMMM
-
-                                bCorrect = false; //if you have any bad read part
                             }
                             else if ((lpData[2] & 0xf0) == Constants.Flag4X)//ABS_SIDBID_0
                             {
@@ -127,8 +125,6 @@ namespace ObriRex
 
                                 gOAbsXM = gOAbsX; // CPGetOfflineDataMMM
                                 gOAbsYM = gOAbsY;
-
-                                bCorrect = false;  //if you have any bad read part
                             }
                             break;
 
